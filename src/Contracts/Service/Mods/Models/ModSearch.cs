@@ -1,0 +1,19 @@
+/*
+ * Search hit that extends Mod with the user's subscription and enabled state, a subscription date,
+ * an install count and third-party profiles.
+ */
+using System;
+using System.Collections.Generic;
+using PRILALIO.SDK.Contracts.Service.ThirdParty.Models;
+
+namespace PRILALIO.SDK.Contracts.Service.Mods.Models
+{
+    public class ModSearch : Mod
+    {
+        public bool IsSubscribed { get; set; }
+        public DateTime? SubscriptionDate { get; set; }
+        public bool IsEnabled { get; set; }
+        public int InstalledCount { get; set; }
+        public List<ThirdPartyProfile> ThirdPartyProfiles { get; set; }
+    }
+}

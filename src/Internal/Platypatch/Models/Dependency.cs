@@ -1,0 +1,10 @@
+using System.Runtime.Serialization;
+
+namespace PRILALIO.SDK.Internal.Platypatch.Models
+{
+    public class Dependency
+    {
+        [DataMember(Name = "exe")]
+        public DependencyExe Exe { get; set; }
+    }
+}

@@ -1,0 +1,29 @@
+using PRILALIO.SDK.Internal.Platypatch.Pgp.Enums;
+using System;
+
+namespace PRILALIO.SDK.Internal.Platypatch.Pgp.Packets
+{
+    class PacketFactory
+    {
+        public static Packet Create(TagType type, uint length, byte[] body)
+        {
+            switch (type)
+            {
+                case TagType.Signature:
+                    return new SignaturePacket(type, length, body);
+
+                case TagType.PublicKey:
+                    return new PublicKeyPacket(type, length, body, false);
+
+                case TagType.PublicSubkey:
+                    return new PublicKeyPacket(type, length, body, true);
+
+                case TagType.UserID:
+                    return new UserIdPacket(type, length, body);
+
+                default:
+                    throw new NotImplementedException($"Unsupported packet type {type}");
+            }
+        }
+    }
+}

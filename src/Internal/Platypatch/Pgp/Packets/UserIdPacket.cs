@@ -1,0 +1,18 @@
+using PRILALIO.SDK.Internal.Platypatch.Pgp.Enums;
+using System.IO;
+using System.Text;
+
+namespace PRILALIO.SDK.Internal.Platypatch.Pgp.Packets
+{
+    internal class UserIdPacket : Packet
+    {
+        public string UserIdString { get; set; }
+        public UserIdPacket(TagType type, uint length, byte[] body) : base(type, length, body) { }
+
+        protected override void ParseInternal(BinaryReader reader)
+        {
+            var rawBytes = reader.ReadBytes((int)Length);
+            UserIdString = Encoding.UTF8.GetString(rawBytes);
+        }
+    }
+}

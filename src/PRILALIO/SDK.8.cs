@@ -1,0 +1,787 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Collections.Generic;
+
+using PRILALIO.Network;
+using PRILALIO.Network.HTTP;
+using System.Threading;
+using System.Runtime.CompilerServices;
+using System.Net.Sockets;
+using UnityEngine;
+using TinyJson;
+using System.Linq;
+
+namespace PRILALIO
+{
+	public static partial class SDK
+	{
+		public static class TrustLevel
+		{
+			public enum Level
+			{
+				Undefined = -1,
+				Refresh = 3,
+				ThirdParty = 5,
+				Full = 9,
+			}
+
+			static TrustLevel()
+			{
+				levelKVs = new Dictionary<string, Level>(){
+					{ "Undefined"   , Level.Undefined },
+					{ "LimitedWrite", Level.Refresh },
+					{ "ThirdParty"  , Level.ThirdParty },
+					{ "Maximum"     , Level.Full },
+				}; 
+			}
+
+			static Dictionary<string, Level> levelKVs;
+
+			public static Level GetTrustLevel(string level)
+			{
+				if (level == null) return Level.Undefined;
+				return levelKVs.ContainsKey(level) ? levelKVs[level] : Level.Undefined;
+			}
+
+			public static string GetTrustLevel(Level level)
+			{
+				string undefinedString = "Undefined";
+				foreach (var elem in levelKVs)
+				{
+					if (level == elem.Value) return elem.Key;
+					if (elem.Value == Level.Undefined) undefinedString = elem.Key;
+				}
+				return undefinedString;
+			}
+		}
+
+		class _PRILALIOResponseParser : _PRILALIOResponseParser<_defaultHTTPBody>
+		{
+			public _PRILALIOResponseParser(
+				InternalContext internalContext,
+				Response response,
+				bool hasJSONBody = true,
+				FlowData flowData = null) : base(internalContext, response, hasJSONBody, flowData)
+			{ }
+		}
+
+		class _defaultHTTPBody
+		{
+			public string requestId { get; set; }
+			public string result { get; set; }
+			public string errorCode { get; set; }
+			public string errorMessage { get; set; }
+			public string details { get; set; }
+			public string message { get; set; }
+			public _Error error { get; set; }
+			public class _Error
+			{
+				public string category { get; set; }
+				public string subCategory { get; set; }
+				public string details { get; set; }
+			}
+		}
+
+		class _PRILALIOResponseParser<T> where T : _defaultHTTPBody
+		{
+			bool malformedJSON;
+			Response httpResponse;
+			T responseBody;
+			bool hasJSONBody = true;
+			InternalContext internalContext;
+			FlowData flowData;
+
+			public _PRILALIOResponseParser(InternalContext internalContext, Response response, bool hasJSONBody = true, FlowData fd = null)
+			{
+				this.internalContext = internalContext;
+				this.flowData = fd;
+				this.hasJSONBody = hasJSONBody;
+				httpResponse = response;
+				if (httpResponse != null)
+				{
+					try
+					{
+						var bodyByteResponse = httpResponse.Body;
+						if (bodyByteResponse == null)
+						{
+							responseBody = null;
+							return;
+						}
+						var bodyResponse = Encoding.UTF8.GetString(bodyByteResponse);
+
+						if (string.IsNullOrWhiteSpace(bodyResponse))
+						{
+							responseBody = null;
+							return;
+						}
+						if (hasJSONBody)
+						{
+							responseBody = bodyResponse.FromJson<T>();
+						}
+					}
+					catch (NullReferenceException)
+					{
+						responseBody = null;
+						malformedJSON = true;
+						Log("Could not parse HTTP response to default Result", LogLevel.L3_Error);
+					}
+					catch (IndexOutOfRangeException)
+					{
+						responseBody = null;
+						malformedJSON = true;
+						Log("Possible malformed JSON", LogLevel.L3_Error);
+					}
+				}
+			}
+			private void Log(string msg, LogLevel logLevel = LogLevel.L1_Debug)
+			{
+				internalContext.Log(msg, logLevel, flowData);
+			}
+
+			public bool IsSuccess()
+			{
+				if (httpResponse == null) return false;
+
+				if (httpResponse.StatusCode < 200 || httpResponse.StatusCode > 299) return false;
+
+				if (responseBody == null)
+				{
+					if (httpResponse.StatusCode == 204 || httpResponse.StatusCode == 205) return true;
+
+					if (hasJSONBody) return false;
+				}
+
+				if (hasJSONBody)
+				{
+					if (responseBody.result == null || responseBody.result != "OK") return false;
+				}
+
+				return true;
+			}
+
+			public T ParseResponse()
+			{
+				return responseBody;
+			}
+
+			public Result GetResultObject()
+			{
+				return GetResultObject<Result>();
+			}
+
+			public U GetResultObject<U>()
+				where U: Result
+			{
+				var result = Activator.CreateInstance<U>();
+				result.Success = !malformedJSON && IsSuccess();
+				if (responseBody != null && responseBody.requestId != null)
+				{
+					result.RequestId = responseBody.requestId;
+				}
+				if (!result.Success)
+				{
+					SDK.Error error = null;
+					string httpInfo = httpResponse == null || httpResponse.Body == null ? null : Encoding.UTF8.GetString(httpResponse.Body);
+
+					bool newError = responseBody == null || responseBody.message != null;
+					if (newError)
+					{
+						if (string.IsNullOrEmpty(httpInfo))
+						{
+							error = new SDK.Error(SDK.Error.InvalidNetworkResponse.NoResponseBody, "", httpInfo);
+						}
+						else if (malformedJSON)
+						{
+							error = new SDK.Error(SDK.Error.InvalidNetworkResponse.MalformedJSON, "", httpInfo);
+						}
+						else
+						{
+							error = new SDK.Error(httpInfo);
+						}
+					}
+					else
+					{
+						if (responseBody.error == null) // if error code doesn't exist, use legacy error transform functions
+						{
+							error = new SDK.Error(
+									OldErrorToNewErrorTransformer.Transform(responseBody.errorCode, responseBody.errorMessage),
+									responseBody.details ?? responseBody.errorMessage,
+									httpInfo
+								);
+						}
+						else
+						{
+							var category = responseBody.error.category.Replace("-", "");
+							var sub = responseBody.error.subCategory.Replace("-", "");
+							error = new SDK.Error(category, sub, responseBody.error.details, httpInfo);
+						}
+					}
+					result.Error = error;
+				}
+				return result;
+			}
+		}
+
+		public enum LogLevel
+		{
+			L0_Info,
+			L1_Debug,
+			L2_Warning,
+			L3_Error,
+			L4_Fatal,
+			L9_None = 999,
+		}
+
+		public enum BackendEnvironment
+		{
+			Local,
+			Sandbox,
+			Staging,
+			Test,
+			Live,
+		}
+
+		public enum EFileTransferStatusType
+		{
+			E_CLOUDSAVE_UPLOAD,
+			E_CLOUDSAVE_DOWNLOAD,
+			E_MOD_UPLOAD,
+			E_MOD_DOWNLOAD
+		}
+
+		[Obsolete("Use ETransferState instead.")]
+		public enum EFileTransferState
+		{
+			E_QUEUED,
+			E_STARTED,
+			E_COMPLETED,
+			E_ERROR,
+			E_ABORTED
+		}
+
+		[Obsolete("Use ITransferStatus instead")]
+		public interface IFileTransferStatus
+		{
+			void AddToProcessed(long processed);
+			void SetFileSize(long filesize);
+			void SetState(EFileTransferState state);
+			void SetRemotePath(string path);
+			void SetRelativePath(string path);
+			string GetRelativePath();
+			long GetProcessedBytes();
+		}
+
+		public interface IFileTransferStatusFactory
+		{
+			IFileTransferStatus Create(EFileTransferStatusType type);
+		}
+
+		[Obsolete("Use Network.TransferStatus instead")]
+		public class FileTransferStatus: IFileTransferStatus
+		{
+			public long ProcessedBytes;
+			public long FileSize;
+			public string RemotePath;
+			public string RelativePath;
+			
+			public EFileTransferState TransferState;
+			public EFileTransferStatusType TransferType;
+
+			public void SetFileSize(Int64 filesize)
+			{
+				FileSize = filesize;
+			}
+
+			public void SetState(EFileTransferState state)
+			{
+				TransferState = state;
+			}
+
+			public void SetRemotePath(string path) { RemotePath = path; }
+
+			public void SetRelativePath(string path) { RelativePath = path; }
+
+			public string GetRelativePath() { return RelativePath; }
+
+			public Int64 GetProcessedBytes() { return ProcessedBytes; }
+
+			public FileTransferStatus(EFileTransferStatusType type)
+			{
+				RemotePath = RelativePath = null;
+				FileSize = -1;
+				ProcessedBytes = 0;
+				TransferState = EFileTransferState.E_QUEUED;
+				TransferType = type;
+			}
+
+			public void AddToProcessed(long processed)
+			{
+				if (processed > 0) ProcessedBytes += processed;
+			}
+		}
+
+		public class FileTransferStatusFactoryDefault : IFileTransferStatusFactory
+		{
+			public IFileTransferStatus Create(EFileTransferStatusType type)
+			{
+				return new FileTransferStatus(type);
+			}
+		}
+
+		public class FlowData
+		{
+			// that will be the ids of the ancestors
+			List<string> identifiers;
+
+			// precomputed string representation of the ancestors ids (ex: [id1][id2][id3])
+			string idCache;
+
+			public FlowData()
+			{
+				identifiers = new List<string>();
+				PushId();
+			}
+
+			public FlowData(string id)
+			{
+				identifiers = new List<string>();
+				PushId(id);
+			}
+
+			public FlowData(FlowData data)
+			{
+				if (data == null) identifiers = new List<string>();
+				else identifiers = new List<string>(data.identifiers);
+				PushId();
+			}
+
+			public FlowData(FlowData data, string id)
+			{
+				if (data == null) identifiers = new List<string>();
+				else identifiers = new List<string>(data.identifiers);
+				PushId(id);
+			}
+
+			/// <summary>
+			/// Gets the id of the flow worker
+			/// </summary>
+			public string Id { get { return idCache; } }
+
+			/// <summary>
+			/// Gets the id for flow children (suppose they're needing to share the same ancestor hierarchy
+			/// </summary>
+			public string ChildId { get { return string.Format(SDK.Culture, "{0}[{1}]", Id, SDK.GenerateLogId(4)); } }
+
+			private void rebuild()
+			{
+				var sb = new StringBuilder("");
+				foreach (var id in identifiers) sb.AppendFormat("[{0}]", id);
+				idCache = sb.ToString();
+			}
+
+			/// <summary>
+			/// Append a new generated id to the ancestry
+			/// </summary>
+			public void PushId()
+			{
+				PushId(SDK.GenerateLogId(4));
+			}
+
+			/// <summary>
+			/// Appends a new id to the ancestry
+			/// </summary>
+			public void PushId(string id)
+			{
+				identifiers.Add(id);
+				rebuild();
+			}
+
+			/// <summary>
+			/// Removes the last inserted identifier from the ancestry
+			/// </summary>
+			public void PopId()
+			{
+				if (identifiers.Count > 0) identifiers.RemoveAt(identifiers.Count - 1);
+				rebuild();
+			}
+		}
+
+		public enum Platform
+		{
+			Windows,
+			Linux,
+
+			MacOS,
+
+			iPhoneOS_Handheld,
+			iPhoneOS_Tablet,
+
+			Android_Handheld,
+			Android_Tablet,
+
+			Others_Handheld,
+			Others_Tablet,
+
+			Playstation = 9,
+			Xbox,
+			Switch,
+		}
+
+		enum HostType
+		{
+			Default,
+			None,
+			Telemetry,
+		}
+
+		public delegate void Logger(string msg, LogLevel logLevel);
+
+		public class FileLocks
+		{
+			public FileLocks()
+			{
+				FileLockList = new Dictionary<string, SemaphoreSlim>();
+			}
+			public SemaphoreSlim FetchLock(string absolutePath)
+			{
+				SemaphoreSlim @lock = null;
+				lock (AccessList)
+				{
+					if (!FileLockList.TryGetValue(absolutePath, out @lock))
+					{
+						@lock = new SemaphoreSlim(1, 1);
+						FileLockList.Add(absolutePath, @lock);
+					}
+				}
+				return @lock;
+			}
+			private static object AccessList = new object();
+			private static Dictionary<string, SemaphoreSlim> FileLockList = null;
+		}
+
+		public interface IDiskIO
+		{
+			bool PathExists(string path);
+			void Delete(string path);
+			void DeleteDirectory(string path, bool recursive);
+			void CreateDirectory(string path);
+			List<string> ListDirectories(string path);
+			List<string> ListFiles(string path);
+			void Move(string sourcePath, string targetPath);
+
+			System.IO.Stream CreateFileStream(
+				string path,
+				FileMode fileMode,
+				FileAccess fileAccess,
+				FileShare fileShare);
+		}
+		private partial class FileIO
+		{
+			public enum DiskIOError
+			{
+				IOError,
+				OutOfSpace,
+				NotAllowed,
+				FileNotFound,
+				Error,
+				MaximumFileSizeReached
+			}
+
+			public enum FilePath
+			{
+				SessionId,
+				SessionData,
+				LegalCache,
+				PlayerData,
+				ModsData,
+				AchievementsMetadata,
+				AchievementsImagedata,	
+			}
+
+			// all writing happens atomically with respect to this object
+			public FileIOStatus Append(string path, System.IO.Stream data, FlowData flowData = null)
+			{
+				InternalContext.Log(string.Format(SDK.Culture, "Appending to file '{0}' on disk", path), LogLevel.L1_Debug, flowData);
+				FileLocks @lock = InternalContext.DiskFileLocks;
+				SemaphoreSlim fileLock = @lock.FetchLock(path);
+				fileLock.Wait();
+				try
+				{
+					using (System.IO.Stream stream = CreateAppendStream(path))
+					{
+						data.Seek(0, SeekOrigin.Begin);
+						data.CopyTo(stream);
+					}
+				}
+				catch (IOException e)
+				{
+					DiskIOError errorCode = DiskIOError.IOError;
+					const int ERROR_DISK_FULL = unchecked((int)0x80070070);
+					const int ERROR_HANDLE_DISK_FULL = unchecked((int)0x80070027);
+					if (e.HResult == ERROR_DISK_FULL || e.HResult == ERROR_HANDLE_DISK_FULL)
+					{
+						errorCode = DiskIOError.OutOfSpace;
+					}
+
+					InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+					return new FileIOStatus
+					{
+						Success = false,
+						ErrorCode = errorCode,
+						Message = e.Message
+					};
+				}
+				catch (Exception e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+					DiskIOError errorCode = DiskIOError.Error;
+					if ((e is NotSupportedException) ||
+						(e is System.Security.SecurityException) ||
+						(e is UnauthorizedAccessException))
+					{
+						errorCode = DiskIOError.NotAllowed;
+					}
+
+					return new FileIOStatus
+					{
+						Success = false,
+						ErrorCode = errorCode,
+						Message = e.Message
+					};
+				}
+				finally
+				{
+					fileLock.Release();
+				}
+
+
+				return new FileIOStatus { Success = true };
+			}
+
+			// all writing happens atomically with respect to this object
+			public FileIOStatus Append(FilePath path, string data, FlowData flowData = null)
+				=> Append(GetPath(path), new MemoryStream(Encoding.UTF8.GetBytes(data)), flowData);
+
+			public FileIOStatus Delete(FilePath path)
+				=> Delete(GetPath(path));
+
+			public FileIOStatus Delete(string path)
+			{
+				var status = new FileIOStatus { Success = false };
+				FileLocks @lock = InternalContext.DiskFileLocks;
+				lock (@lock.FetchLock(path))
+				{
+					try
+					{
+						DiskIO.Delete(path);
+						status.Success = true;
+					}
+					catch (IOException e)
+					{
+						InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+						status.ErrorCode = DiskIOError.IOError;
+						status.Message = e.Message;
+					}
+					catch (UnauthorizedAccessException e)
+					{
+						InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+						status.ErrorCode = DiskIOError.NotAllowed;
+						status.Message = e.Message;
+					}
+					catch (Exception e)
+					{
+						InternalContext.Log(e.ToString(), LogLevel.L2_Warning);
+						status.ErrorCode = DiskIOError.Error;
+						status.Message = e.Message;
+					}
+				}
+				return status;
+			}
+
+			public FileIOStatus DeleteDirectory(string path, bool recursive = false)
+			{
+				var status = new FileIOStatus { Success = false };
+				FileLocks @lock = InternalContext.DiskFileLocks;
+				SemaphoreSlim fileLock = @lock.FetchLock(path);
+				fileLock.Wait();
+				try
+				{
+					DiskIO.DeleteDirectory(path, recursive);
+					status.Success = true;
+				}
+				catch (IOException e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+					status.ErrorCode = DiskIOError.IOError;
+					status.Message = e.Message;
+				}
+				catch (UnauthorizedAccessException e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+					status.ErrorCode = DiskIOError.NotAllowed;
+					status.Message = e.Message;
+				}
+				catch (Exception e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L2_Warning);
+					status.ErrorCode = DiskIOError.Error;
+					status.Message = e.Message;
+				}
+				finally
+				{
+					fileLock.Release();
+				}
+
+				return status;
+			}
+
+			public FileIOStatus CreateDirectory(string path)
+			{
+				var status = new FileIOStatus { Success = false };
+				FileLocks @lock = InternalContext.DiskFileLocks;
+				SemaphoreSlim fileLock = @lock.FetchLock(path);
+				fileLock.Wait();
+				try
+				{
+					DiskIO.CreateDirectory(path);
+					status.Success = true;
+				}
+				catch (IOException e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+					status.ErrorCode = DiskIOError.IOError;
+					status.Message = e.Message;
+				}
+				catch (UnauthorizedAccessException e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+					status.ErrorCode = DiskIOError.NotAllowed;
+					status.Message = e.Message;
+				}
+				catch (Exception e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L2_Warning);
+					status.ErrorCode = DiskIOError.Error;
+					status.Message = e.Message;
+				}
+				finally
+				{
+					fileLock.Release();
+				}
+
+				return status;
+			}
+
+			public FileIOStatus ListDirectories(string path, out List<string> list)
+			{
+				var status = new FileIOStatus {Success = true};
+				try
+				{
+					list = DiskIO.ListDirectories(path);
+					return status;
+				}
+				catch (IOException e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+					status.ErrorCode = DiskIOError.IOError;
+					status.Message = e.Message;
+				}
+				catch (UnauthorizedAccessException e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+					status.ErrorCode = DiskIOError.NotAllowed;
+					status.Message = e.Message;
+				}
+				catch (Exception e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L2_Warning);
+					status.ErrorCode = DiskIOError.Error;
+					status.Message = e.Message;
+				}
+				list = new List<string>();
+				return status;
+			}
+
+			public FileIOStatus ListFiles(string path, out List<string> list)
+			{
+				var status = new FileIOStatus {Success = true};
+				try
+				{
+					list = DiskIO.ListFiles(path);
+					return status;
+				}
+				catch (IOException e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+					status.ErrorCode = DiskIOError.IOError;
+					status.Message = e.Message;
+				}
+				catch (UnauthorizedAccessException e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+					status.ErrorCode = DiskIOError.NotAllowed;
+					status.Message = e.Message;
+				}
+				catch (Exception e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L2_Warning);
+					status.ErrorCode = DiskIOError.Error;
+					status.Message = e.Message;
+				}
+				list = new List<string>();
+				return status;
+			}
+
+			public FileIOStatus Move(string sourcePath, string targetPath)
+			{
+				var status = new FileIOStatus { Success = false };
+				FileLocks @lock = InternalContext.DiskFileLocks;
+				SemaphoreSlim fileLock = @lock.FetchLock(sourcePath);
+				fileLock.Wait();
+				try
+				{
+					DiskIO.Move(sourcePath, targetPath);
+					status.Success = true;
+				}
+				catch (IOException e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+					status.ErrorCode = DiskIOError.IOError;
+					status.Message = e.Message;
+				}
+				catch (UnauthorizedAccessException e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L3_Error);
+					status.ErrorCode = DiskIOError.NotAllowed;
+					status.Message = e.Message;
+				}
+				catch (Exception e)
+				{
+					InternalContext.Log(e.ToString(), LogLevel.L2_Warning);
+					status.ErrorCode = DiskIOError.Error;
+					status.Message = e.Message;
+				}
+				finally
+				{
+					fileLock.Release();
+				}
+
+				return status;
+			}
+
+			public bool PathExists(string path)
+			{
+				return DiskIO.PathExists(path);
+			}
+
+			public class FileIOStatus
+			{
+				public bool Success { get; set; }
+				public DiskIOError ErrorCode { get; set; }
+				public string Message { get; set; }
+			}
+		}
+	}
+}
