@@ -1,0 +1,21 @@
+// Stand-in of TinyJson (not served): the two extension methods that the SDK calls, handing on to Newtonsoft.Json.
+using Newtonsoft.Json;
+
+namespace TinyJson
+{
+    public static class JSONWriter
+    {
+        private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
+        {
+            NullValueHandling = NullValueHandling.Ignore,
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore
+        };
+
+        public static string ToJson(this object item) => JsonConvert.SerializeObject(item, Settings);
+    }
+
+    public static class JSONParser
+    {
+        public static T FromJson<T>(this string json) => string.IsNullOrEmpty(json) ? default(T) : JsonConvert.DeserializeObject<T>(json);
+    }
+}
