@@ -224,24 +224,7 @@ namespace PRILALIO
 			}
 		}
 
-		public enum LogLevel
-		{
-			L0_Info,
-			L1_Debug,
-			L2_Warning,
-			L3_Error,
-			L4_Fatal,
-			L9_None = 999,
-		}
 
-		public enum BackendEnvironment
-		{
-			Local,
-			Sandbox,
-			Staging,
-			Test,
-			Live,
-		}
 
 		public enum EFileTransferStatusType
 		{
@@ -327,84 +310,6 @@ namespace PRILALIO
 			public IFileTransferStatus Create(EFileTransferStatusType type)
 			{
 				return new FileTransferStatus(type);
-			}
-		}
-
-		public class FlowData
-		{
-			// that will be the ids of the ancestors
-			List<string> identifiers;
-
-			// precomputed string representation of the ancestors ids (ex: [id1][id2][id3])
-			string idCache;
-
-			public FlowData()
-			{
-				identifiers = new List<string>();
-				PushId();
-			}
-
-			public FlowData(string id)
-			{
-				identifiers = new List<string>();
-				PushId(id);
-			}
-
-			public FlowData(FlowData data)
-			{
-				if (data == null) identifiers = new List<string>();
-				else identifiers = new List<string>(data.identifiers);
-				PushId();
-			}
-
-			public FlowData(FlowData data, string id)
-			{
-				if (data == null) identifiers = new List<string>();
-				else identifiers = new List<string>(data.identifiers);
-				PushId(id);
-			}
-
-			/// <summary>
-			/// Gets the id of the flow worker
-			/// </summary>
-			public string Id { get { return idCache; } }
-
-			/// <summary>
-			/// Gets the id for flow children (suppose they're needing to share the same ancestor hierarchy
-			/// </summary>
-			public string ChildId { get { return string.Format(SDK.Culture, "{0}[{1}]", Id, SDK.GenerateLogId(4)); } }
-
-			private void rebuild()
-			{
-				var sb = new StringBuilder("");
-				foreach (var id in identifiers) sb.AppendFormat("[{0}]", id);
-				idCache = sb.ToString();
-			}
-
-			/// <summary>
-			/// Append a new generated id to the ancestry
-			/// </summary>
-			public void PushId()
-			{
-				PushId(SDK.GenerateLogId(4));
-			}
-
-			/// <summary>
-			/// Appends a new id to the ancestry
-			/// </summary>
-			public void PushId(string id)
-			{
-				identifiers.Add(id);
-				rebuild();
-			}
-
-			/// <summary>
-			/// Removes the last inserted identifier from the ancestry
-			/// </summary>
-			public void PopId()
-			{
-				if (identifiers.Count > 0) identifiers.RemoveAt(identifiers.Count - 1);
-				rebuild();
 			}
 		}
 

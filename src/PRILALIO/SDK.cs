@@ -16,7 +16,6 @@ namespace PRILALIO
                 TaskContinuationOptions.OnlyOnFaulted);
         }
 
-        private static Random random = new Random();
         public static readonly CultureInfo Culture = CultureInfo.InvariantCulture;
 
         public static readonly string MajorVersion = "0";
@@ -38,29 +37,9 @@ namespace PRILALIO
             "L4_Fatal__"
         };
 
-        public static string GenerateLogId(int size = 4)
-        {
-            string id = random.Next().ToString("X", Culture);
-            if (id.Length >= size)
-            {
-                return id.Substring(id.Length - size);
-            }
-
-            return id.PadLeft(size, '0');
-        }
-
         private static string GenerateUUId()
         {
             return BitConverter.ToString(Guid.NewGuid().ToByteArray()).Replace("-", "");
-        }
-
-        private static T CastResult<T>(PRILALIO.SDK.Result result) where T : PRILALIO.SDK.Result
-        {
-            T value = Activator.CreateInstance<T>();
-            value.Error = result.Error;
-            value.RequestId = result.RequestId;
-            value.Success = result.Success;
-            return value;
         }
 
         private static bool ParseBool(string input)
