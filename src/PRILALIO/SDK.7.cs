@@ -636,15 +636,6 @@ namespace PRILALIO
                 NintendoSwitch = new NintendoSwitchService(context);
             }
 
-            public enum Provider
-            {
-                XboxLive,
-                PSN,
-                NintendoAccount,
-                AppleSignIn,
-                Google,
-                Unknown
-            }
 
             public class NintendoSwitchService : Service
             {
@@ -730,12 +721,6 @@ namespace PRILALIO
                 return AutoLoginPromptState.PromptNotShown;
             }
 
-            public enum AutoLoginPromptState
-            {
-                PromptNotShown,
-                AutoLoginAccepted,
-                AutoLoginRejected
-            }
 
             public void SetAutoLoginPromptState(AutoLoginPromptState autoLoginPromptState)
             {

@@ -19,13 +19,6 @@ namespace PRILALIO
 	{
 		public static class TrustLevel
 		{
-			public enum Level
-			{
-				Undefined = -1,
-				Refresh = 3,
-				ThirdParty = 5,
-				Full = 9,
-			}
 
 			static TrustLevel()
 			{
@@ -384,15 +377,6 @@ namespace PRILALIO
 		}
 		private partial class FileIO
 		{
-			public enum DiskIOError
-			{
-				IOError,
-				OutOfSpace,
-				NotAllowed,
-				FileNotFound,
-				Error,
-				MaximumFileSizeReached
-			}
 
 			public enum FilePath
 			{

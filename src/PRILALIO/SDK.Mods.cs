@@ -182,12 +182,6 @@ namespace PRILALIO
                 }
             }
 
-            public enum DependencyType
-            {
-                Dlc,
-                Mod,
-                Unknown
-            }
             public static string GetDependencyType(DependencyType type)
             {
                 switch (type)
@@ -359,15 +353,6 @@ namespace PRILALIO
                 return result;
             }
 
-            public enum SortMethod
-            {
-                DisplayName,
-                Created,
-                Updated,
-                Rating,
-                Popularity,
-                ActivationOrder
-            }
             public static string GetSortString(SortMethod method)
             {
                 if (sortKVs.ContainsKey(method))
@@ -377,11 +362,6 @@ namespace PRILALIO
                 return "";
             }
 
-            public enum SearchOrder
-            {
-                Ascending,
-                Descending
-            }
             public static string GetSearchOrderString(SearchOrder order)
             {
                 if (order == SearchOrder.Ascending)
@@ -395,15 +375,6 @@ namespace PRILALIO
                 return "";
             }
 
-            public enum ModState
-            {
-                Published,
-                Publishing,
-                Disabled,
-                Removed,
-                Rejected,
-                AutoBlocked
-            }
             public static ModState GetModState(string state)
             {
                 if (state == null)
@@ -455,19 +426,6 @@ namespace PRILALIO
                 public List<Playset> Playsets { get; set; }
                 public LocalData LocalData { get; set; }
                 public DateTime? LatestUpdate { get; set; }
-            }
-            public enum FileType
-            {
-                Thumbnail,
-                DescriptionImage,
-                Screenshot,
-                Content
-            }
-            public enum LocalType
-            {
-                Subscribed,
-                WorkInProgress,
-                Unmanaged
             }
             public class LocalData
             {
@@ -671,17 +629,6 @@ namespace PRILALIO
                 return result;
             }
 
-            public enum ReportReason
-            {
-                Copyright,
-                Nudity,
-                Violence,
-                Harrassment,
-                Spam,
-                Hate,
-                DoesNotWork,
-                Other
-            }
             public static string GetReportReason(ReportReason reason)
             {
                 switch (reason)
@@ -765,12 +712,6 @@ namespace PRILALIO
                 return await this.InternalMods.GetVersions(modId);
             }
 
-            public enum SyncDirection
-            {
-                Default,
-                Downstream,
-                Upstream
-            }
         }
     }
 }

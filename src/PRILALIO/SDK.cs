@@ -16,8 +16,6 @@ namespace PRILALIO
                 TaskContinuationOptions.OnlyOnFaulted);
         }
 
-        public static readonly CultureInfo Culture = CultureInfo.InvariantCulture;
-
         public static readonly string MajorVersion = "0";
         public static readonly string MinorVersion = "12";
         public static readonly string PatchVersion = "0";

@@ -1,0 +1,9 @@
+namespace PRILALIO.SDK.Contracts.Enums
+{
+    public enum AutoLoginPromptState
+    {
+        PromptNotShown,
+        AutoLoginAccepted,
+        AutoLoginRejected
+    }
+}
