@@ -17,38 +17,6 @@ namespace PRILALIO
 {
 	public static partial class SDK
 	{
-		public static class TrustLevel
-		{
-
-			static TrustLevel()
-			{
-				levelKVs = new Dictionary<string, Level>(){
-					{ "Undefined"   , Level.Undefined },
-					{ "LimitedWrite", Level.Refresh },
-					{ "ThirdParty"  , Level.ThirdParty },
-					{ "Maximum"     , Level.Full },
-				}; 
-			}
-
-			static Dictionary<string, Level> levelKVs;
-
-			public static Level GetTrustLevel(string level)
-			{
-				if (level == null) return Level.Undefined;
-				return levelKVs.ContainsKey(level) ? levelKVs[level] : Level.Undefined;
-			}
-
-			public static string GetTrustLevel(Level level)
-			{
-				string undefinedString = "Undefined";
-				foreach (var elem in levelKVs)
-				{
-					if (level == elem.Value) return elem.Key;
-					if (elem.Value == Level.Undefined) undefinedString = elem.Key;
-				}
-				return undefinedString;
-			}
-		}
 
 		class _PRILALIOResponseParser : _PRILALIOResponseParser<_defaultHTTPBody>
 		{

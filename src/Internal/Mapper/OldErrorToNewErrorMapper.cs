@@ -7,7 +7,7 @@
  */
 using System;
 using System.Collections.Generic;
-using PRILALIO.SDK.Contracts.Enums.Errors;
+using static PRILALIO.SDK.Contracts.Enums.Errors;
 
 namespace PRILALIO.SDK.Internal.Mapper
 {

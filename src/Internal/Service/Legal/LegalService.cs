@@ -21,7 +21,7 @@ using PRILALIO.SDK.Internal.Util;
 using PRILALIO.SDK.Internal.Cache;
 using PRILALIO.SDK.Contracts.Internal;
 using PRILALIO.SDK.Contracts.Enums;
-using PRILALIO.SDK.Contracts.Enums.Errors;
+using static PRILALIO.SDK.Contracts.Enums.Errors;
 using PRILALIO.SDK.Network.Models;
 using PRILALIO.SDK.Network.Enums;
 using PRILALIO.SDK.Util;

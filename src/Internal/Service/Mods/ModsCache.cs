@@ -18,7 +18,7 @@ using System.Threading.Tasks;
 using PRILALIO.SDK.Contracts;
 using PRILALIO.SDK.Contracts.Attributes;
 using PRILALIO.SDK.Contracts.Enums;
-using PRILALIO.SDK.Contracts.Enums.Errors;
+using static PRILALIO.SDK.Contracts.Enums.Errors;
 using PRILALIO.SDK.Contracts.Internal;
 using PRILALIO.SDK.Contracts.Logging;
 using PRILALIO.SDK.Contracts.Service.Mods.Enums;

@@ -11,7 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using PRILALIO.SDK.Contracts;
 using PRILALIO.SDK.Contracts.Attributes;
-using PRILALIO.SDK.Contracts.Enums.Errors;
+using static PRILALIO.SDK.Contracts.Enums.Errors;
 using PRILALIO.SDK.Events;
 using PRILALIO.SDK.Internal.Enums;
 using PRILALIO.SDK.Internal.Events.Mods;

@@ -1,0 +1,11 @@
+using System;
+
+namespace PRILALIO.SDK.Contracts.Events.Mods
+{
+    public interface IModUnsubscribed
+    {
+        Guid EventId { get; }
+        int ManagedModId { get; }
+        string UnmanagedOrWipModName { get; }
+    }
+}
