@@ -1,0 +1,33 @@
+using System.Linq;
+using PRILALIO.SDK.Internal.Platypatch.Pgp.Enums;
+using PRILALIO.SDK.Internal.Platypatch.Pgp.Packets;
+using Xunit;
+
+namespace PRILALIO.SDK.Tests.Platypatch
+{
+    public class PgpPacketTests
+    {
+        [Fact]
+        public void ParsesAV4RsaSignatureWithItsIssuerAndValue()
+        {
+            byte[] body =
+            {
+                4, 0x00, 1, 8,                                                     // v4, binary document, RSA, SHA256
+                0, 16,                                                             // hashed subpackets
+                5, 2, 0x60, 0, 0, 0,                                               // creation time
+                9, 16, 0x01, 0x23, 0x45, 0x67, 0x89, 0xAB, 0xCD, 0xEF,             // issuer
+                0, 0,                                                              // no unhashed subpackets
+                0xAA, 0xBB,                                                        // left 16 bits of the hash
+                0, 24, 0xFF, 0xC3, 0x28,                                           // one 24-bit MPI
+            };
+
+            var packet = (SignaturePacket)PacketFactory.Create(TagType.Signature, (uint)body.Length, body);
+
+            Assert.Equal(SignatureType.SignatureOfBinaryDocument, packet.SignatureType);
+            Assert.Equal(HashAlgorithm.SHA256, packet.HashAlgorithm);
+            Assert.Equal("123456789ABCDEF", packet.IssuerKey);
+            Assert.Equal(22u, packet.HashedLength);
+            Assert.Equal(new byte[] { 0xFF, 0xC3, 0x28 }, packet.Signature.Single().RawValue);
+        }
+    }
+}
