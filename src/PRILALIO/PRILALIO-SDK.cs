@@ -49,42 +49,7 @@ AgeCheck(InternalContext internalContext){InternalContext=internalContext;}publi
 async Task<UserUnderAge>IsUserUnderAgeAsync(FlowData flowData=null){FlowData fd=new FlowData(flowData);InternalContext.Log("AgeCheck.IsUserUnderAgeAsync",LogLevel.L1_Debug,fd);Task<UserUnderAge>task=new
 Task<UserUnderAge>(delegate(){return IsUserUnderAge();});task.RunSynchronously();return await task;}private
 UserUnderAge IsUserUnderAge(FlowData flowData=null){FlowData fd=new
-FlowData(flowData);InternalContext.Log("AgeCheck.IsUserUnderAge",LogLevel.L1_Debug,fd);return UserUnderAge.Unknown;}}public abstract class
-IChunkHandler{public PRILALIO.Network.TransferStatus TransferStatus{get;set;}public int bufferSize{get;private set;}public Stream
-Stream{get;private set;}public string fileAbsolutePath{get;private set;}public Enum
-Error;public string ErrorString=null;public abstract void
-Initialize();public abstract bool HandleBytes(byte[]
-chunk,int size);public abstract void
-Done();public IChunkHandler(PRILALIO.Network.TransferStatus transfer,int bufSize,Stream fileStream,string
-absolutePath){TransferStatus=transfer;if(bufSize<minRecommendedChunkSize){bufferSize=minRecommendedChunkSize;}else{bufferSize=bufSize;}Stream=fileStream;fileAbsolutePath=absolutePath;}}private
-class DownloadChunkHandler:IChunkHandler{private int
-currentWriteSize;private byte[] writeBuf;public
-DownloadChunkHandler(PRILALIO.Network.TransferStatus transfer,int bufSize,Stream fileStream=null,string fileAbsolutePath=null):base(transfer,bufSize,fileStream,fileAbsolutePath){currentWriteSize=0;}public
-override void Initialize(){writeBuf=new
-byte[base.bufferSize];if(TransferStatus!=null){TransferStatus.State=ETransferState.Ongoing;TransferStatus.Start();}}public
-override bool HandleBytes(byte[] chunk,int size){try{if(currentWriteSize+size<=base.bufferSize){Buffer.BlockCopy(chunk,0,writeBuf,currentWriteSize,size);currentWriteSize+=size;}else{if(currentWriteSize>0){if(base.Stream!=null){base.Stream.Write(writeBuf,0,currentWriteSize);}currentWriteSize=0;}if(size>=writeBuf.Length){if(base.Stream!=null){base.Stream.Write(chunk,0,size);}}else{Buffer.BlockCopy(chunk,0,writeBuf,0,size);currentWriteSize=size;}}}catch(IOException
-e){if(TransferStatus!=null){TransferStatus.State=ETransferState.Failed;}int diskFullHResult=-2147024857;int quotaExceededHResult=-2147024784;if (e.HResult == diskFullHResult || e.HResult == quotaExceededHResult) {base.Error = SDK.Error.InternalError.DiskFullError;} else {base.Error = SDK.Error.InternalError.FileIOError;}base.ErrorString = e.ToString();return false;}catch(Exception e){if(TransferStatus!=null){TransferStatus.State=ETransferState.Failed;}base.Error=SDK.Error.InvalidNetworkResponse.NetworkSendError;base.ErrorString=e.ToString();return false;}if(TransferStatus!=null){TransferStatus.AddToProcessedBytes((UInt64)(size<0?0:size));}return true;}public
-override void Done(){if(currentWriteSize>0){if(base.Stream!=null){base.Stream.Write(writeBuf,0,currentWriteSize);base.Stream.Dispose();}currentWriteSize=0;}if(TransferStatus!=null){TransferStatus.State=ETransferState.Successful;}}}private
-class UploadChunkHandler:IChunkHandler{public UploadChunkHandler(PRILALIO.Network.TransferStatus transfer,int
-bufSize,Stream fileStream,string fileAbsolutePath):base(transfer,bufSize,fileStream,fileAbsolutePath){}public
-override void Initialize(){if(TransferStatus!=null){TransferStatus.State=ETransferState.Ongoing;TransferStatus.Start();}}public
-override bool HandleBytes(byte[] chunk,int
-size){if(TransferStatus!=null){TransferStatus.AddToProcessedBytes((UInt64)(size<0?0:size));}return
-true;}public override void Done(){if(TransferStatus!=null)
-TransferStatus.State=ETransferState.Successful;}}private class DiskIODefault:IDiskIO{public bool
-PathExists(string path){return
-File.Exists(path)||Directory.Exists(path);}public void Delete(string path){if(PathExists(path)){File.Delete(path);}}public
-void DeleteDirectory(string path,bool
-recursive=false){if(PathExists(path)){Directory.Delete(path,recursive);}}public void
-CreateDirectory(string path){if(!PathExists(path)){Directory.CreateDirectory(path);}}public
-List<string>ListDirectories(string path){if(PathExists(path)){return Directory.GetDirectories(path).ToList<string>();}return
-new
-List<string>();}public List<string>ListFiles(string path){if(PathExists(path)){return
-Directory.GetFiles(path).ToList<string>();}return new List<string>();}public void
-Move(string sourcePath,string targetPath){if(PathExists(sourcePath)){Directory.Move(sourcePath,targetPath);}}public
-Stream CreateFileStream(string path,FileMode fileMode,FileAccess fileAccess,FileShare
-fileShare){return new
-FileStream(path,fileMode,fileAccess,fileShare);}}private partial class FileIO{private string DefaultRootPath;private const int MaxUploadSize=100 * 1024 * 1024;private const string
+FlowData(flowData);InternalContext.Log("AgeCheck.IsUserUnderAge",LogLevel.L1_Debug,fd);return UserUnderAge.Unknown;}}private partial class FileIO{private string DefaultRootPath;private const int MaxUploadSize=100 * 1024 * 1024;private const string
 SubscribedFolderName="Subscribed";private const string
 WorkInProgressFolderName="WorkInProgress";private const string
 UnmanagedFolderName="Unmanaged";private InternalContext InternalContext;public
@@ -115,12 +80,7 @@ GetPath(System.IO.Path.Combine(InternalContext.Namespace,"mods",path));}return
 System.IO.Path.Combine(ModsRootPath,path);}public string
 GetPath(string path){if(string.IsNullOrEmpty(RootPath)){return
 System.IO.Path.Combine(DefaultRootPath,path);}return
-System.IO.Path.Combine(RootPath,path);}public static Enum
-ConvertInternalFileError(DiskIOError error){switch(error){case
-DiskIOError.OutOfSpace:return Error.InternalError.DiskFullError;case
-DiskIOError.NotAllowed:return
-Error.InternalError.DiskPermissionError;default:return
-Error.InternalError.FileIOError;}}public Stream CreateReadStream(string
+System.IO.Path.Combine(RootPath,path);}public Stream CreateReadStream(string
 path,FlowData flowData=null){if(!DiskIO.PathExists(path)){return
 null;}InternalContext.Log(string.Format(PRILALIO.SDK.Culture,"Reading file '{0}' from disk",path),LogLevel.L1_Debug,flowData);return
 DiskIO.CreateFileStream(path,FileMode.Open,FileAccess.Read,FileShare.Read);}public

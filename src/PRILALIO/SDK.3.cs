@@ -19,18 +19,6 @@ namespace PRILALIO
         /// All arguments have to be evaluated ahead of time
         /// </summary>
         private class _RequestBuilder
-        {
-            private ContentType contentType;
-            private InternalContext internalContext;
-            private FlowData flowData;
-            private RESTMethod method;
-            private Request request;
-            private HostType hostType;
-            private string path;
-            private List<_kv> pathParameters;
-            private string error = null;
-            private IChunkHandler chunkHandler;
-
             public _RequestBuilder SetAuthHeader(Credential.ThirdParty.AppleSignIn credential)
             {
                 if (!string.IsNullOrEmpty(credential.Id_Token))
@@ -276,87 +264,6 @@ namespace PRILALIO
                 return this;
             }
 
-            public _RequestBuilder(InternalContext context)
-            {
-                internalContext = context;
-                flowData = null;
-                request = new Request();
-                hostType = HostType.Default;
-                pathParameters = new List<_kv>();
-            }
-
-            public _RequestBuilder(InternalContext context, FlowData fd) : this(context)
-            {
-                flowData = new FlowData(fd);
-            }
-
-            private void Log(string msg, LogLevel logLevel = LogLevel.L1_Debug)
-            {
-                internalContext.Log(msg, logLevel, flowData);
-            }
-
-            public _RequestBuilder SetRestMethod(RESTMethod restMethod)
-            {
-                method = restMethod;
-                return this;
-            }
-
-            public _RequestBuilder SetPath(string path)
-            {
-                this.path = path;
-                return this;
-            }
-
-            public _RequestBuilder AddToPath(string pathPart)
-            {
-                if (path == null)
-                {
-                    path = pathPart;
-                }
-                else
-                {
-                    path = path.TrimEnd('/') + "/" + pathPart;
-                }
-                return this;
-            }
-
-            public _RequestBuilder AddNamespaceToPath()
-            {
-                return AddToPath(internalContext.Namespace);
-            }
-
-            public _RequestBuilder AddParameterToPath(string key, string value)
-            {
-                if (value == null || string.IsNullOrEmpty(key))
-                {
-                    return this;
-                }
-
-                pathParameters.Add(new _kv(key, value));
-                return this;
-            }
-
-            public _RequestBuilder SetContentType(ContentType type)
-            {
-                contentType = type;
-                return this;
-            }
-
-            public _RequestBuilder AddHeader(string key, string value)
-            {
-                request.Headers.Add(new Header() { Key = key, Value = value });
-                return this;
-            }
-
-            public _RequestBuilder SetAuthHeader(string auth)
-            {
-                if (auth == null)
-                {
-                    return this;
-                }
-                return AddHeader("Authorization", auth);
-            }
-
             public _RequestBuilder SetAuthHeader(Credential credential)
             {
                 if (credential is Credential.EmailAndPassword)
@@ -411,31 +318,6 @@ namespace PRILALIO
                 return SetAuthHeader(new Credential.SessionToken());
             }
 
-            public _RequestBuilder SetBody(string body)
-            {
-                if (contentType == ContentType.None)
-                {
-                    contentType = ContentType.JSON;
-                }
-                request.SetBody(body);
-                return this;
-            }
-            public _RequestBuilder SetBody(byte[] body)
-            {
-                request.SetBody(body);
-                return this;
-            }
-
-            public _RequestBuilder SetBody(object body)
-            {
-                if (contentType == ContentType.None)
-                {
-                    contentType = ContentType.JSON;
-                }
-                request.SetBody(body.ToJson());
-                return this;
-            }
-
             public _RequestBuilder SetBody(Credential credential)
             {
                 if (credential is Credential.ThirdParty.PSN)
@@ -468,108 +350,6 @@ namespace PRILALIO
                     "PRILALIO.SDK._RequestBuilder.SetBody(Credential)",
                     credential.ToString()));
                 return this;
-            }
-
-            public _RequestBuilder SetHostType(HostType hostType)
-            {
-                this.hostType = hostType;
-                return this;
-            }
-
-            public _RequestBuilder SetError(Enum subCategory, string details)
-            {
-                error = GenerateErrorBody(subCategory, details);
-                return this;
-            }
-
-            public Request GetRequest()
-            {
-                return request;
-            }
-
-            public string GetURL()
-            {
-                StringBuilder stringBuilder = new StringBuilder();
-                stringBuilder.Append(internalContext.GetHostname(hostType).TrimEnd('/'));
-
-                if (path != null && path.Length > 0)
-                {
-                    if (hostType != HostType.None)
-                    {
-                        stringBuilder.Append("/");
-                    }
-                    stringBuilder.Append(path.TrimStart('/'));
-
-                    for (int i = 0; i < pathParameters.Count; i++)
-                    {
-                        if (i == 0)
-                        {
-                            stringBuilder.Append("?");
-                        }
-                        else
-                        {
-                            stringBuilder.Append("&");
-                        }
-                        var kv = pathParameters[i];
-                        stringBuilder.Append(kv.key).Append("=").Append(kv.value);
-                    }
-                }
-
-                return stringBuilder.ToString();
-            }
-            private Response GetInternalErrorResponse()
-            {
-                return Response.CreateErrorResponse(error);
-            }
-
-            public _RequestBuilder SetChunkHandler(IChunkHandler chunkHandler)
-            {
-                this.chunkHandler = chunkHandler;
-                return this;
-
-            }
-            public async Task<Response> Send(string url = null)
-            {
-                if (error != null)
-                {
-                    return GetInternalErrorResponse();
-                }
-
-                // POST and PUT with no body is not allowed by firewall
-                // Set an empty body, required by firewall rule, unless a file is uploaded
-                if (method == RESTMethod.POST || method == RESTMethod.PUT)
-                {
-                    if (request.Body == null)
-                    {
-                        if (chunkHandler == null || string.IsNullOrEmpty(chunkHandler.fileAbsolutePath))
-                        {
-                            request.Body = new byte[0];
-                            contentType = ContentType.JSON;
-                        }
-                    }
-                }
-
-                if (contentType != ContentType.None)
-                {
-                    request.Headers.Add(new Header { Key = "Content-Type", Value = GetContentTypeString(contentType) });
-
-                }
-                request.FlowData = flowData;
-
-                if (chunkHandler != null)
-                {
-                    if (chunkHandler is DownloadChunkHandler)
-                    {
-                        return await internalContext.HTTP.Download(GetURL(), request, chunkHandler);
-                    }
-
-                    if (chunkHandler is UploadChunkHandler)
-                    {
-                        return await internalContext.HTTP.Upload(GetURL(), request, chunkHandler);
-                    }
-                }
-
-                return await internalContext.HTTP.REST(GetURL(), method, request);
             }
 
 /// <summary>
@@ -715,16 +495,6 @@ namespace PRILALIO
                 }
             }
 
-            private class _kv
-            {
-                public string key;
-                public string value;
-
-                public _kv(string k, string v)
-                {
-                    key = k;
-                    value = v;
-                }
             }
         }
     }

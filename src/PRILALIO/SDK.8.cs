@@ -18,16 +18,6 @@ namespace PRILALIO
 	public static partial class SDK
 	{
 
-		class _PRILALIOResponseParser : _PRILALIOResponseParser<_defaultHTTPBody>
-		{
-			public _PRILALIOResponseParser(
-				InternalContext internalContext,
-				Response response,
-				bool hasJSONBody = true,
-				FlowData flowData = null) : base(internalContext, response, hasJSONBody, flowData)
-			{ }
-		}
-
 		class _defaultHTTPBody
 		{
 			public string requestId { get; set; }
@@ -44,148 +34,6 @@ namespace PRILALIO
 				public string details { get; set; }
 			}
 		}
-
-		class _PRILALIOResponseParser<T> where T : _defaultHTTPBody
-		{
-			bool malformedJSON;
-			Response httpResponse;
-			T responseBody;
-			bool hasJSONBody = true;
-			InternalContext internalContext;
-			FlowData flowData;
-
-			public _PRILALIOResponseParser(InternalContext internalContext, Response response, bool hasJSONBody = true, FlowData fd = null)
-			{
-				this.internalContext = internalContext;
-				this.flowData = fd;
-				this.hasJSONBody = hasJSONBody;
-				httpResponse = response;
-				if (httpResponse != null)
-				{
-					try
-					{
-						var bodyByteResponse = httpResponse.Body;
-						if (bodyByteResponse == null)
-						{
-							responseBody = null;
-							return;
-						}
-						var bodyResponse = Encoding.UTF8.GetString(bodyByteResponse);
-
-						if (string.IsNullOrWhiteSpace(bodyResponse))
-						{
-							responseBody = null;
-							return;
-						}
-						if (hasJSONBody)
-						{
-							responseBody = bodyResponse.FromJson<T>();
-						}
-					}
-					catch (NullReferenceException)
-					{
-						responseBody = null;
-						malformedJSON = true;
-						Log("Could not parse HTTP response to default Result", LogLevel.L3_Error);
-					}
-					catch (IndexOutOfRangeException)
-					{
-						responseBody = null;
-						malformedJSON = true;
-						Log("Possible malformed JSON", LogLevel.L3_Error);
-					}
-				}
-			}
-			private void Log(string msg, LogLevel logLevel = LogLevel.L1_Debug)
-			{
-				internalContext.Log(msg, logLevel, flowData);
-			}
-
-			public bool IsSuccess()
-			{
-				if (httpResponse == null) return false;
-
-				if (httpResponse.StatusCode < 200 || httpResponse.StatusCode > 299) return false;
-
-				if (responseBody == null)
-				{
-					if (httpResponse.StatusCode == 204 || httpResponse.StatusCode == 205) return true;
-
-					if (hasJSONBody) return false;
-				}
-
-				if (hasJSONBody)
-				{
-					if (responseBody.result == null || responseBody.result != "OK") return false;
-				}
-
-				return true;
-			}
-
-			public T ParseResponse()
-			{
-				return responseBody;
-			}
-
-			public Result GetResultObject()
-			{
-				return GetResultObject<Result>();
-			}
-
-			public U GetResultObject<U>()
-				where U: Result
-			{
-				var result = Activator.CreateInstance<U>();
-				result.Success = !malformedJSON && IsSuccess();
-				if (responseBody != null && responseBody.requestId != null)
-				{
-					result.RequestId = responseBody.requestId;
-				}
-				if (!result.Success)
-				{
-					SDK.Error error = null;
-					string httpInfo = httpResponse == null || httpResponse.Body == null ? null : Encoding.UTF8.GetString(httpResponse.Body);
-
-					bool newError = responseBody == null || responseBody.message != null;
-					if (newError)
-					{
-						if (string.IsNullOrEmpty(httpInfo))
-						{
-							error = new SDK.Error(SDK.Error.InvalidNetworkResponse.NoResponseBody, "", httpInfo);
-						}
-						else if (malformedJSON)
-						{
-							error = new SDK.Error(SDK.Error.InvalidNetworkResponse.MalformedJSON, "", httpInfo);
-						}
-						else
-						{
-							error = new SDK.Error(httpInfo);
-						}
-					}
-					else
-					{
-						if (responseBody.error == null) // if error code doesn't exist, use legacy error transform functions
-						{
-							error = new SDK.Error(
-									OldErrorToNewErrorTransformer.Transform(responseBody.errorCode, responseBody.errorMessage),
-									responseBody.details ?? responseBody.errorMessage,
-									httpInfo
-								);
-						}
-						else
-						{
-							var category = responseBody.error.category.Replace("-", "");
-							var sub = responseBody.error.subCategory.Replace("-", "");
-							error = new SDK.Error(category, sub, responseBody.error.details, httpInfo);
-						}
-					}
-					result.Error = error;
-				}
-				return result;
-			}
-		}
-
-
 
 		public enum EFileTransferStatusType
 		{
@@ -274,27 +122,6 @@ namespace PRILALIO
 			}
 		}
 
-		public enum Platform
-		{
-			Windows,
-			Linux,
-
-			MacOS,
-
-			iPhoneOS_Handheld,
-			iPhoneOS_Tablet,
-
-			Android_Handheld,
-			Android_Tablet,
-
-			Others_Handheld,
-			Others_Tablet,
-
-			Playstation = 9,
-			Xbox,
-			Switch,
-		}
-
 		enum HostType
 		{
 			Default,
@@ -327,35 +154,8 @@ namespace PRILALIO
 			private static Dictionary<string, SemaphoreSlim> FileLockList = null;
 		}
 
-		public interface IDiskIO
-		{
-			bool PathExists(string path);
-			void Delete(string path);
-			void DeleteDirectory(string path, bool recursive);
-			void CreateDirectory(string path);
-			List<string> ListDirectories(string path);
-			List<string> ListFiles(string path);
-			void Move(string sourcePath, string targetPath);
-
-			System.IO.Stream CreateFileStream(
-				string path,
-				FileMode fileMode,
-				FileAccess fileAccess,
-				FileShare fileShare);
-		}
 		private partial class FileIO
 		{
-
-			public enum FilePath
-			{
-				SessionId,
-				SessionData,
-				LegalCache,
-				PlayerData,
-				ModsData,
-				AchievementsMetadata,
-				AchievementsImagedata,	
-			}
 
 			// all writing happens atomically with respect to this object
 			public FileIOStatus Append(string path, System.IO.Stream data, FlowData flowData = null)

@@ -36,17 +36,6 @@ namespace PRILALIO
 			/// </summary>
 			public static class Result
 			{
-				public class Document
-				{
-					public string Title { get; set; }
-					public Legal.DocumentType Type { get; set; }
-					/// <summary>
-					/// Stays null unless the server response supplies a value.
-					/// </summary>
-					public string Text { get; set; } = null;
-					public Language Language { get; set; }
-					public string URL { get; set; } = null;
-				}
 				public class Get : SDK.Result
 				{
 					public Document Document { get; set; }

@@ -16,6 +16,12 @@ namespace TinyJson
 
     public static class JSONParser
     {
-        public static T FromJson<T>(this string json) => string.IsNullOrEmpty(json) ? default(T) : JsonConvert.DeserializeObject<T>(json);
+        // Broken JSON fails as TinyJson's parser fails on it, with an IndexOutOfRangeException.
+        public static T FromJson<T>(this string json)
+        {
+            if (string.IsNullOrEmpty(json)) return default(T);
+            try { return JsonConvert.DeserializeObject<T>(json); }
+            catch (JsonReaderException e) { throw new System.IndexOutOfRangeException(e.Message, e); }
+        }
     }
 }

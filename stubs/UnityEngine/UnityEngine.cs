@@ -16,6 +16,11 @@ namespace UnityEngine
         public static string unityVersion = "stub";
     }
 
+    public static class SystemInfo
+    {
+        public static string deviceUniqueIdentifier => System.Environment.MachineName;
+    }
+
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }

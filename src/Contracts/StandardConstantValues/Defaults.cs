@@ -1,9 +1,12 @@
 using System.Globalization;
 
-namespace PRILALIO.SDK.Contracts.StandardConstantValues
+namespace PRILALIO.SDK.Contracts
 {
-    public static class Defaults
+    public static class StandardConstantValues
     {
-        public static readonly CultureInfo Culture = CultureInfo.InvariantCulture;
+        public static class Defaults
+        {
+            public static readonly CultureInfo Culture = CultureInfo.InvariantCulture;
+        }
     }
 }

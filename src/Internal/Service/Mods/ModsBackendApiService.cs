@@ -20,7 +20,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
     using PRILALIO.SDK.Contracts.Service.Mods.Enums;
     using PRILALIO.SDK.Contracts.Service.Mods.Models;
     using PRILALIO.SDK.Contracts.Service.Mods.Result;
-    using PRILALIO.SDK.Contracts.StandardConstantValues;
+    using static PRILALIO.SDK.Contracts.StandardConstantValues;
     using PRILALIO.SDK.Internal.Mapper;
     using PRILALIO.SDK.Internal.Service.Mods.Enums;
     using PRILALIO.SDK.Internal.Service.Mods.Helpers;

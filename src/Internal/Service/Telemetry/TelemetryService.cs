@@ -15,7 +15,7 @@ using PRILALIO.SDK.Contracts;
 using PRILALIO.SDK.Contracts.Attributes;
 using PRILALIO.SDK.Contracts.Enums;
 using PRILALIO.SDK.Contracts.Internal;
-using PRILALIO.SDK.Contracts.StandardConstantValues;
+using static PRILALIO.SDK.Contracts.StandardConstantValues;
 using PRILALIO.SDK.Contracts.Service.Telemetry;
 using PRILALIO.SDK.Contracts.Service.Telemetry.Models;
 using PRILALIO.SDK.Contracts.Service.Telemetry.Result;
