@@ -21,7 +21,7 @@ namespace TinyJson
         {
             if (string.IsNullOrEmpty(json)) return default(T);
             try { return JsonConvert.DeserializeObject<T>(json); }
-            catch (JsonReaderException e) { throw new System.IndexOutOfRangeException(e.Message, e); }
+            catch (JsonException e) { throw new System.IndexOutOfRangeException(e.Message, e); }
         }
     }
 }
