@@ -73,6 +73,7 @@ namespace PRILALIO.SDK
                 public NintendoConfig Nintendo;
                 public AppleConfig Apple;
                 public GoogleConfig Google;
+                public StadiaConfig Stadia;
                 public bool? AutoLogin;
                 public bool? CheckForThirdPartyAutoLoginPrompt;
 
@@ -83,6 +84,7 @@ namespace PRILALIO.SDK
                     Nintendo = new NintendoConfig();
                     Apple = new AppleConfig();
                     Google = new GoogleConfig();
+                    Stadia = new StadiaConfig();
                 }
 
                 public void SetIfNotNull(ThirdPartyConfig cfg)
@@ -94,6 +96,7 @@ namespace PRILALIO.SDK
                     Nintendo.SetIfNotNull(cfg.Nintendo);
                     Apple.SetIfNotNull(cfg.Apple);
                     Google.SetIfNotNull(cfg.Google);
+                    Stadia.SetIfNotNull(cfg.Stadia);
                 }
 
                 public class PsnConfig
@@ -151,6 +154,16 @@ namespace PRILALIO.SDK
                         setIfNotNull(ref this.Enabled, cfg.Enabled);
                         setIfNotNull(ref this.ClientId, cfg.ClientId);
                         setIfNotNull(ref this.SilentSignInOnly, cfg.SilentSignInOnly);
+                    }
+                }
+
+                public class StadiaConfig
+                {
+                    public bool? Enabled;
+
+                    public void SetIfNotNull(StadiaConfig cfg)
+                    {
+                        setIfNotNull(ref this.Enabled, cfg.Enabled);
                     }
                 }
             }

@@ -1,12 +1,31 @@
 // Stand-in of TinyJson (not served): the two extension methods that the SDK calls, handing on to Newtonsoft.Json.
+using System.Reflection;
+using System.Runtime.Serialization;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace TinyJson
 {
+    // As TinyJson does, a member's DataMember name and IgnoreDataMember count without a DataContract.
+    internal class DataMemberNames : DefaultContractResolver
+    {
+        internal static readonly DataMemberNames Instance = new DataMemberNames();
+
+        protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+        {
+            var property = base.CreateProperty(member, memberSerialization);
+            var name = member.GetCustomAttribute<DataMemberAttribute>()?.Name;
+            if (name != null) property.PropertyName = name;
+            if (member.GetCustomAttribute<IgnoreDataMemberAttribute>() != null) property.Ignored = true;
+            return property;
+        }
+    }
+
     public static class JSONWriter
     {
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
+            ContractResolver = DataMemberNames.Instance,
             NullValueHandling = NullValueHandling.Ignore,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore
         };
@@ -20,7 +39,7 @@ namespace TinyJson
         public static T FromJson<T>(this string json)
         {
             if (string.IsNullOrEmpty(json)) return default(T);
-            try { return JsonConvert.DeserializeObject<T>(json); }
+            try { return JsonConvert.DeserializeObject<T>(json, new JsonSerializerSettings { ContractResolver = DataMemberNames.Instance }); }
             catch (JsonException e) { throw new System.IndexOutOfRangeException(e.Message, e); }
         }
     }

@@ -8,9 +8,11 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
+using PRILALIO.SDK.Contracts.Credential;
 using PRILALIO.SDK.Contracts.Enums;
 using PRILALIO.SDK.Contracts.Internal;
 using PRILALIO.SDK.Contracts.Util;
+using PRILALIO.SDK.Internal.Credential;
 using PRILALIO.SDK.Network.Enums;
 using PRILALIO.SDK.Network.Models;
 using PRILALIO.SDK.Network.Util;
@@ -35,6 +37,7 @@ namespace PRILALIO.SDK.Internal.Util
             private List<_kv> pathParameters;
             private string error = null;
             private IChunkHandler chunkHandler;
+            private readonly IRequestBuilderCredentialBridge credentialBridge = new RequestBuilderCredentialBridge();
 
             public RequestBuilder(Context context)
             {
@@ -115,6 +118,21 @@ namespace PRILALIO.SDK.Internal.Util
                     return this;
                 }
                 return AddHeader("Authorization", auth);
+            }
+
+            public RequestBuilder SetAuthHeader(ICredential credential)
+            {
+                return credentialBridge.SetAuthHeader(this, credential);
+            }
+
+            public RequestBuilder SetAuthHeader()
+            {
+                return SetAuthHeader(new SessionToken());
+            }
+
+            public RequestBuilder SetBody(ICredential credential)
+            {
+                return credentialBridge.SetBody(this, credential);
             }
 
             public RequestBuilder SetBody(string body)
