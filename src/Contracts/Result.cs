@@ -10,6 +10,16 @@ namespace PRILALIO.SDK.Contracts
 
         public Error Error { get; set; }
 
+        public Result() { }
+
+        // Copy constructor
+        public Result(Result result)
+        {
+            RequestId = result.RequestId;
+            Success = result.Success;
+            Error = result.Error;
+        }
+
         public static Result ResultSuccessful()
         {
             return new Result { Success = true };

@@ -620,14 +620,6 @@ namespace PRILALIO
                     }
                 };
 
-            private static Dictionary<String, Provider> providers = new Dictionary<string, Provider>()
-            {
-                {"psn", Provider.PSN},
-                {"xbox", Provider.XboxLive},
-                {"nintendo", Provider.NintendoAccount},
-                {"apple", Provider.AppleSignIn},
-                {"google", Provider.Google},
-            };
 
             public NintendoSwitchService NintendoSwitch { get; set; }
             internal ThirdParty(object context)
@@ -652,20 +644,6 @@ namespace PRILALIO
                 }
             }
 
-            public static class Result
-            {
-                public class AccountLink
-                {
-                    public String RenmezaUserId { get; set; }
-                    public String ThirdPartyUserId { get; set; }
-                    public Provider Provider { get; set; }
-                }
-
-                public class GetAccountLinks : SDK.Result
-                {
-                    public List<AccountLink> AccountLinks { get; set; }
-                }
-            }
 
             private InternalThirdParty InternalThirdParty;
 
@@ -757,19 +735,6 @@ namespace PRILALIO
                 return await InternalThirdParty.Unlink(credential);
             }
 
-            public static Provider GetProvider(string provider)
-            {
-                if (provider == null)
-                {
-                    return Provider.Unknown;
-                }
-                if (providers.ContainsKey(provider.ToLower()))
-                {
-                    return providers[provider.ToLower()];
-                }
-
-                return Provider.Unknown;
-            }
 
             public async Task<SDK.Result> Link(Credential.ThirdParty.XboxLive credential)
             {

@@ -1,0 +1,10 @@
+/*
+ * Nintendo Switch calls of the third-party service.
+ */
+namespace PRILALIO.SDK.Contracts.Service.ThirdParty
+{
+    public interface INintendoSwitchService
+    {
+        Contracts.Result ResolveNetworkIssues();
+    }
+}
