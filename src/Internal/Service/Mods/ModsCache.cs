@@ -24,7 +24,6 @@ using PRILALIO.SDK.Contracts.Logging;
 using PRILALIO.SDK.Contracts.Service.Mods.Enums;
 using PRILALIO.SDK.Contracts.Service.Mods.Models;
 using PRILALIO.SDK.Contracts.Service.Mods.Result;
-using PRILALIO.SDK.Internal.Errors;
 using PRILALIO.SDK.Internal.Mapper;
 using PRILALIO.SDK.Internal.Results;
 using PRILALIO.SDK.Internal.Service.Mods.Helpers;

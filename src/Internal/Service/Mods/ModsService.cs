@@ -21,7 +21,6 @@ using PRILALIO.SDK.Contracts.Service.Mods.Enums;
 using PRILALIO.SDK.Contracts.Service.Mods.Models;
 using PRILALIO.SDK.Contracts.Service.Mods.Result;
 using PRILALIO.SDK.Contracts.Service.Profile.Result;
-using PRILALIO.SDK.Internal.Errors;
 using PRILALIO.SDK.Internal.Mapper;
 using PRILALIO.SDK.Internal.Service.Mods.Helpers;
 using PRILALIO.SDK.Internal.Service.Mods.Models;

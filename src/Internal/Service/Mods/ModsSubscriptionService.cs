@@ -19,7 +19,6 @@ using PRILALIO.SDK.Contracts.Service.Mods.Enums;
 using PRILALIO.SDK.Contracts.Service.Mods.Models;
 using PRILALIO.SDK.Contracts.Service.Mods.Result;
 using PRILALIO.SDK.Events;
-using PRILALIO.SDK.Internal.Errors;
 using PRILALIO.SDK.Internal.Events;
 using PRILALIO.SDK.Internal.Events.Internal.Mods;
 using PRILALIO.SDK.Internal.Mapper;

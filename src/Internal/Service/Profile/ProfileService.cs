@@ -18,13 +18,13 @@ using PRILALIO.SDK.Internal.Service.Profile.Response;
 using PRILALIO.SDK.Internal.Util;
 using PRILALIO.SDK.Network.Enums;
 using PRILALIO.SDK.Network.Models;
+using Errors = PRILALIO.SDK.Contracts.Enums.Errors.NotFound;
 using GetProfileResult = PRILALIO.SDK.Contracts.Service.Profile.Result.GetProfileResult;
 using GetProfileInternalResult = PRILALIO.SDK.Internal.Service.Profile.Result.GetProfileResult;
 
 #pragma warning disable CS1998
 namespace PRILALIO.SDK.Internal.Service.Profile
 {
-    using Errors = PRILALIO.SDK.Contracts.Enums.Errors.NotFound;
     /// <inheritdoc cref="IProfileService" />
     internal class ProfileService : InternalService, IProfileService
     {

@@ -3,10 +3,10 @@
  * with a third-party exception error saying the operation is unsupported on the platform.
  */
 using PRILALIO.SDK.Contracts.Service.ThirdParty;
+using Errors = PRILALIO.SDK.Contracts.Enums.Errors;
 
 namespace PRILALIO.SDK.Internal.Service.ThirdParty
 {
-	using Errors = PRILALIO.SDK.Contracts.Enums.Errors;
 	internal class NintendoSwitchService : InternalService, INintendoSwitchService
 	{
 		public NintendoSwitchService(Context context) : base("ThirdParty.Nintendo", context) { }

@@ -22,12 +22,12 @@ using PRILALIO.SDK.Internal.Service.ThirdParty.Response;
 using PRILALIO.SDK.Internal.Util;
 using PRILALIO.SDK.Network.Enums;
 using PRILALIO.SDK.Network.Models;
+using Errors = PRILALIO.SDK.Contracts.Enums.Errors;
 using Result = PRILALIO.SDK.Contracts.Result;
 using GetAccountLinksResult = PRILALIO.SDK.Contracts.Service.ThirdParty.Result.GetAccountLinksResult;
 
 namespace PRILALIO.SDK.Internal.Service.ThirdParty
 {
-	using Errors = PRILALIO.SDK.Contracts.Enums.Errors;
 	internal class ThirdPartyService : InternalService, IThirdPartyService
 	{
 		public INintendoSwitchService NintendoSwitch { get; set; }
