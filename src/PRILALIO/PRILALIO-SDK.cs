@@ -44,12 +44,7 @@ Result
 ResolveNetworkIssues(){return(new Result(){Error=new Error(Error.InternalError.ThirdPartyException,"Operation unsupported on platform",""),Success=false});}}private static class _Response{public class
 _GetAccountLinks:_defaultHTTPBody{public _AccountLink[] connections{get;set;}public _GetAccountLinks(){}public class
 _AccountLink{public string accountId{get;set;}public string userid{get;set;}public string
-universe{get;set;}public _AccountLink(){}}}}}private class AgeCheck{private InternalContext InternalContext;public
-AgeCheck(InternalContext internalContext){InternalContext=internalContext;}public enum UserUnderAge{Yes,No,Unknown}public
-async Task<UserUnderAge>IsUserUnderAgeAsync(FlowData flowData=null){FlowData fd=new FlowData(flowData);InternalContext.Log("AgeCheck.IsUserUnderAgeAsync",LogLevel.L1_Debug,fd);Task<UserUnderAge>task=new
-Task<UserUnderAge>(delegate(){return IsUserUnderAge();});task.RunSynchronously();return await task;}private
-UserUnderAge IsUserUnderAge(FlowData flowData=null){FlowData fd=new
-FlowData(flowData);InternalContext.Log("AgeCheck.IsUserUnderAge",LogLevel.L1_Debug,fd);return UserUnderAge.Unknown;}}private partial class FileIO{private string DefaultRootPath;private const int MaxUploadSize=100 * 1024 * 1024;private const string
+universe{get;set;}public _AccountLink(){}}}}}private partial class FileIO{private string DefaultRootPath;private const int MaxUploadSize=100 * 1024 * 1024;private const string
 SubscribedFolderName="Subscribed";private const string
 WorkInProgressFolderName="WorkInProgress";private const string
 UnmanagedFolderName="Unmanaged";private InternalContext InternalContext;public

@@ -57,24 +57,24 @@ namespace PRILALIO.SDK.Internal.Service
 		}
 
 		protected PRILALIOResponseParser CreateResponseParser(Response response, FlowData flowData = null,
-			bool hasJSONBody = true, bool strictHttpCode = false)
+			bool validateContents = true, bool strictHttpCode = false)
 		{
 			// strictHttpCode picks the StrictHttpCode parser subclass; by default the plain parser
 			// is used, and the generic overload below makes the same choice.
 			return
 				!strictHttpCode
-					? new PRILALIOResponseParser(_context, response, hasJSONBody, flowData)
-					: new StrictHttpCodePRILALIOResponseParser(_context, response, hasJSONBody, flowData);
+					? new PRILALIOResponseParser(_context, response, validateContents, flowData)
+					: new StrictHttpCodePRILALIOResponseParser(_context, response, validateContents, flowData);
 		}
 		
 		protected PRILALIOResponseParser<T> CreateResponseParser<T>(Response response, FlowData flowData = null,
-			bool hasJSONBody = true, bool strictHttpCode = false)
+			bool validateContents = true, bool strictHttpCode = false)
 			where T : HTTPBodyBase
 		{
 			return
 				!strictHttpCode
-					? new PRILALIOResponseParser<T>(_context, response, hasJSONBody, flowData)
-					: new StrictHttpCodePRILALIOResponseParser<T>(_context, response, hasJSONBody, flowData);
+					? new PRILALIOResponseParser<T>(_context, response, validateContents, flowData)
+					: new StrictHttpCodePRILALIOResponseParser<T>(_context, response, validateContents, flowData);
 		}
 
 		protected RequestBuilder CreateRequestBuilder(FlowData fd)
