@@ -28,77 +28,6 @@ namespace PRILALIO
                 {
                     InternalCloudSave = new InternalDataStorage.InternalCloudSaveService(context);
                 }
-
-                public async Task<SDK.Result> Delete(CloudSaveService.Entry entry)
-                {
-                    return await InternalCloudSave.Delete(entry.Path);
-                }
-
-                public async Task<SDK.Result> Delete(string remotePath)
-                {
-                    return await InternalCloudSave.Delete(remotePath);
-                }
-
-                public async Task<SDK.Result> Delete(IEnumerable<CloudSaveService.Entry> entries)
-                {
-                    return await InternalCloudSave.Delete(entries);
-                }
-
-                public async Task<SDK.Result> Delete(params string[] remotePaths)
-                {
-                    return await InternalCloudSave.Delete((IEnumerable<string>)remotePaths);
-                }
-
-                public async Task<CloudSaveService.Result.Download> Download(string remotePath, string relativePath, string etag = null)
-                {
-                    return await InternalCloudSave.Download(remotePath, relativePath, etag);
-                }
-
-                public async Task<CloudSaveService.Result.ListEntries> ListEntries()
-                {
-                    return await InternalCloudSave.ListEntries();
-                }
-
-                public async Task<CloudSaveService.Result.Upload> Upload(string relativePath, string remotePath, bool @public = false)
-                {
-                    return await InternalCloudSave.Upload(relativePath, remotePath, @public);
-                }
-
-                public class Entry
-                {
-                    public string Hash { get; set; }
-                    public string Path { get; set; }
-                    public bool IsPublic { get; set; }
-                    public string UserAgent { get; set; }
-                    public DateTime? Modified { get; set; }
-                    public string Id { get; set; }
-                    public bool IsOfficial { get; set; }
-                    public string Owner { get; set; }
-                    public int ContentLength { get; set; }
-                    public string Game { get; set; }
-                    public DateTime? Created { get; set; }
-                }
-
-                public static class Result
-                {
-                    public class Download : SDK.Result
-                    {
-                        public int Size { get; set; }
-                        public string Etag { get; set; }
-                        public string RelativePath { get; set; }
-                    }
-
-                    public class ListEntries : SDK.Result
-                    {
-                        public List<CloudSaveService.Entry> Entries { get; set; }
-                    }
-
-                    public class Upload : SDK.Result
-                    {
-                        public string Etag { get; set; }
-                        public string Url { get; set; }
-                    }
-                }
             }
 
             public class KeyValueService : Service
@@ -184,44 +113,6 @@ namespace PRILALIO
                     }
 
                     return await InternalKeyValue.Set(entries);
-                }
-
-                public class Entry
-                {
-                    public string Key { get; set; }
-                    public string Value { get; set; }
-                    public string Timestamp { get; private set; }
-
-                    public Entry(string key)
-                    {
-                        Key = key;
-                    }
-
-                    public Entry(string key, string value)
-                    {
-                        Key = key;
-                        Value = value;
-                    }
-
-                    public Entry(string key, string value, string timestamp)
-                    {
-                        Key = key;
-                        Value = value;
-                        Timestamp = timestamp;
-                    }
-                }
-
-                public static class Result
-                {
-                    public class Get : SDK.Result
-                    {
-                        public Entry Entry { get; set; }
-                    }
-
-                    public class GetAll : SDK.Result
-                    {
-                        public List<Entry> Entries { get; set; }
-                    }
                 }
             }
         }

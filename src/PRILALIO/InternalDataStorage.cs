@@ -14,15 +14,6 @@ namespace PRILALIO
                 if (InternalContext != null)
                     InternalContext.InternalDataStorage = this;
             }
-
-            public partial class InternalCloudSaveService : InternalService
-            {
-                public InternalCloudSaveService(object internalContext) : base("DataStorage.CloudSave", internalContext)
-                {
-                    if (InternalContext != null)
-                        InternalContext.InternalDataStorage.InternalCloudSave = this;
-                }
-            }
         }
     }
 }

@@ -67,8 +67,6 @@ GetAchievementsPath(InternalContext.Namespace,"achievements","metadata");}else i
 GetAchievementsPath(InternalContext.Namespace,"achievements","imagedata");}return
 GetPath("default");}private string GetPath(params string[]
 path){var cleanPath=path.Where(s=>!string.IsNullOrEmpty(s)).ToList();return GetPath(System.IO.Path.Combine(cleanPath.ToArray()));}public
-string GetCloudSavesPath(string path=""){if(string.IsNullOrEmpty(CloudSavesRootPath)){return
-GetPath(System.IO.Path.Combine("cloudsaves",path));}return System.IO.Path.Combine(CloudSavesRootPath,path);}public
 string GetAchievementsPath(params string[]
 path){var cleanPath=path.Where(s=>!string.IsNullOrEmpty(s)).ToList();if(string.IsNullOrEmpty(AchievementsRootPath)){return
 GetPath(System.IO.Path.Combine(cleanPath.ToArray()));}cleanPath.Insert(0,AchievementsRootPath);return

@@ -17,6 +17,7 @@ namespace PRILALIO.SDK.Contracts.Enums
     {
         NotSpecified,
         FolderContent,
-        Mods
+        Mods,
+        CloudSaves
     }
 }

@@ -652,7 +652,7 @@ namespace PRILALIO.SDK.Internal.Util
         /// Returns null for a missing path so callers can report FileNotFound; otherwise opens the
         /// file read-only and lets other readers share it.
         /// </summary>
-        internal Stream CreateReadStream(string path, FlowData flowData = null)
+        public Stream CreateReadStream(string path, FlowData flowData = null)
         {
             if (!DiskIO.PathExists(path))
             {
@@ -681,7 +681,7 @@ namespace PRILALIO.SDK.Internal.Util
         /// Creates the parent directory first; FileMode.Create truncates an existing file to zero
         /// length before writing.
         /// </summary>
-        internal Stream CreateWriteStream(string path, FlowData flowData = null)
+        public Stream CreateWriteStream(string path, FlowData flowData = null)
         {
             var dir = DiskIO.GetDirectoryName(path);
             if (!DiskIO.PathExists(dir))

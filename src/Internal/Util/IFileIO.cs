@@ -34,5 +34,7 @@ namespace PRILALIO.SDK.Internal.Util
         bool PathExists(string path);
         bool PathExists(FilePath path);
         string GetPath(FilePath path);
+        Stream CreateReadStream(string path, FlowData flowData = null);
+        Stream CreateWriteStream(string path, FlowData flowData = null);
     }
 }

@@ -7,5 +7,6 @@ namespace PRILALIO.SDK.Internal.Util
     {
         string GetPath(string path);
         string GetAchievementsPath(string path);
+        string GetCloudSavesPath(string path = "");
     }
 }

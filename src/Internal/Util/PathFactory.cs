@@ -1,7 +1,8 @@
 /*
  * Resolves paths under the root folder (Config.DiskIORoot, else "ExampleStudio" in the
  * application's persistent data folder); achievements files go under Config.Achievements.RootPath
- * when set, else under <namespace>/achievements in the root folder.
+ * when set, else under <namespace>/achievements in the root folder; cloud saves go under
+ * Config.CloudSaves.RootPath when set, else under cloudsaves in the root folder.
  */
 using System.IO;
 
@@ -36,6 +37,15 @@ namespace PRILALIO.SDK.Internal.Util
                 return GetPath(Path.Combine(_namespace ?? "", "achievements", path));
             }
             return Path.Combine(AchievementsRootPath, path);
+        }
+
+        public string GetCloudSavesPath(string path = "")
+        {
+            if (string.IsNullOrEmpty(CloudSavesRootPath))
+            {
+                return GetPath(Path.Combine("cloudsaves", path));
+            }
+            return Path.Combine(CloudSavesRootPath, path);
         }
     }
 }

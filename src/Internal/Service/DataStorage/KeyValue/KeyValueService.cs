@@ -22,6 +22,8 @@ using PRILALIO.SDK.Network.Enums;
 
 namespace PRILALIO.SDK.Internal.Service.DataStorage.KeyValue
 {
+    using Errors = PRILALIO.SDK.Contracts.Enums.Errors;
+
     internal class KeyValueService : InternalService, IKeyValueService
     {
         internal KeyValueService(Context context) : base("DataStorage.KeyValue", context)
