@@ -197,5 +197,12 @@ namespace PRILALIO.SDK
                     setIfNotNull(ref this.RootPath, cfg.RootPath);
                 }
             }
+
+            // TEMPORARY (helper h1): read by telemetry; to be placed and copied in SetIfNotNull.
+            public Ecosystem? Ecosystem;
+            public string GameChecksum;
+            public bool? TelemetryDebugEnabled;
+            public string UserId;
+            public string UserIdType;
         }
 }

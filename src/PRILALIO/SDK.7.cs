@@ -347,14 +347,6 @@ namespace PRILALIO
 
             private struct _StandardCall
             {
-                public enum Call
-                {
-                    Start,
-                    Exit,
-                    Login,
-                    Create
-                }
-
                 public Call call;
             }
 

@@ -36,18 +36,6 @@ namespace PRILALIO
 			/// </summary>
 			public static class Result
 			{
-				public class Get : SDK.Result
-				{
-					public Document Document { get; set; }
-				}
-				public class GetAll : SDK.Result
-				{
-					public List<Document> Documents { get; set; }
-				}
-				public class ListUnviewed : SDK.Result
-				{
-					public List<Document> Documents { get; set; }
-				}
 			}
 
 			public enum DocumentType
@@ -475,11 +463,6 @@ namespace PRILALIO
 			{
 				public string Title { get; set; }
 				public Legal.DocumentType Type { get; set; }
-			}
-
-			private class _Viewed : Result
-			{
-				public List<string> DocumentTitles;
 			}
 		}
 

@@ -31,60 +31,6 @@ namespace PRILALIO
 			/// </summary>
 			public static class Result
 			{
-				public class UserPoints : SDK.Result {
-					/// <summary>
-					/// Keyed by point type, with the summed amount as the value.
-					/// </summary>
-					public Dictionary<string, int> Points { get; set; }
-				}
-
-				public class Campaign
-				{
-					public string Name { get; set; } = null;
-					public DateTime? Start { get; set; } = null;
-					public DateTime? End { get; set; } = null;
-					public string Description { get; set; } = null;
-					public List<Rule> Rules { get; set; }
-				}
-				public class Rule
-				{
-					public string Event { get; set; } = null;
-					public string Type { get; set; } = null;
-					public string Metadata { get; set; } = null;
-					public string Description { get; set; } = null;
-					public List<Reward> Rewards { get; set; }
-				}
-				public class ThresholdReached
-				{
-					public string PointType { get; set; } = null;
-					public List<Threshold> Thresholds { get; set; }
-				}
-				public class Threshold
-				{
-					public int Limit { get; set; }
-					public List<Reward> Rewards { get; set; }
-				}
-				public class Reward
-				{
-					public RewardType Type { get; set; }
-					public int Received { get; set; }
-				}
-
-				public class Status : SDK.Result
-				{
-					public List<Campaign> Campaigns { get; set; }
-					public List<ThresholdReached> ThresholdsReached { get; set; }
-				}
-
-				/// <summary>
-				/// Point is the first member and therefore the default value, which is what a
-				/// reward type string that fails to parse turns into.
-				/// </summary>
-				public enum RewardType {
-					Point,
-					SKU,
-					Item
-				}
 			}
 
 			#region Points

@@ -19,6 +19,8 @@ using System.Threading.Tasks;
 
 namespace PRILALIO.SDK.Internal.Service.Telemetry
 {
+    using Errors = PRILALIO.SDK.Contracts.Enums.Errors;
+
     /// <summary>
     /// This service deal with a unique
     /// identifier to help the developer to identify unique user.

@@ -19,7 +19,6 @@ using static PRILALIO.SDK.Contracts.StandardConstantValues;
 using PRILALIO.SDK.Contracts.Service.Telemetry;
 using PRILALIO.SDK.Contracts.Service.Telemetry.Models;
 using PRILALIO.SDK.Contracts.Service.Telemetry.Result;
-using PRILALIO.SDK.Internal.Network.Models;
 using PRILALIO.SDK.Internal.Service.Telemetry.Enums;
 using PRILALIO.SDK.Internal.Service.Telemetry.Request;
 using PRILALIO.SDK.Internal.Service.Telemetry.Response;
@@ -32,6 +31,8 @@ using BackendEnvironment = PRILALIO.SDK.Contracts.Enums.BackendEnvironment;
 
 namespace PRILALIO.SDK.Internal.Service.Telemetry
 {
+    using Errors = PRILALIO.SDK.Contracts.Enums.Errors;
+
     internal class TelemetryService : InternalService, ITelemetryService
     {
         /// <summary>
