@@ -28,6 +28,11 @@ namespace PRILALIO.SDK
             public ModsConfig Mods;
             public bool? StandardTelemetryEnabled;
             public bool? SkipLegalChecksAndEnableTelemetry;
+            public Ecosystem? Ecosystem;
+            public string GameChecksum;
+            public bool? TelemetryDebugEnabled;
+            public string UserId;
+            public string UserIdType;
 
             static void setIfNotNull<T>(ref T local, T external)
             {
@@ -60,6 +65,11 @@ namespace PRILALIO.SDK
                 setIfNotNull(ref this.DefaultHeaders, cfg.DefaultHeaders);
                 setIfNotNull(ref this.StandardTelemetryEnabled, cfg.StandardTelemetryEnabled);
                 setIfNotNull(ref this.SkipLegalChecksAndEnableTelemetry, cfg.SkipLegalChecksAndEnableTelemetry);
+                setIfNotNull(ref this.Ecosystem, cfg.Ecosystem);
+                setIfNotNull(ref this.GameChecksum, cfg.GameChecksum);
+                setIfNotNull(ref this.TelemetryDebugEnabled, cfg.TelemetryDebugEnabled);
+                setIfNotNull(ref this.UserId, cfg.UserId);
+                setIfNotNull(ref this.UserIdType, cfg.UserIdType);
                 ThirdParty.SetIfNotNull(cfg.ThirdParty);
                 CloudSaves.SetIfNotNull(cfg.CloudSaves);
                 Achievements.SetIfNotNull(cfg.Achievements);
@@ -197,12 +207,5 @@ namespace PRILALIO.SDK
                     setIfNotNull(ref this.RootPath, cfg.RootPath);
                 }
             }
-
-            // TEMPORARY (helper h1): read by telemetry; to be placed and copied in SetIfNotNull.
-            public Ecosystem? Ecosystem;
-            public string GameChecksum;
-            public bool? TelemetryDebugEnabled;
-            public string UserId;
-            public string UserIdType;
         }
 }

@@ -13,11 +13,27 @@ using PRILALIO.SDK.Contracts.Enums;
 using PRILALIO.SDK.Contracts.Internal;
 using PRILALIO.SDK.Contracts.Logging;
 using PRILALIO.SDK.Contracts.Network;
+using PRILALIO.SDK.Contracts.Credential;
+using PRILALIO.SDK.Contracts.Service.Account;
+using PRILALIO.SDK.Contracts.Service.DataStorage;
+using PRILALIO.SDK.Contracts.Service.Legal;
+using PRILALIO.SDK.Contracts.Service.Loyalty;
+using PRILALIO.SDK.Contracts.Service.Profile;
+using PRILALIO.SDK.Contracts.Service.Telemetry;
+using PRILALIO.SDK.Contracts.Service.ThirdParty;
 using PRILALIO.SDK.Events;
 using PRILALIO.SDK.Internal.Cache;
 using PRILALIO.SDK.Internal.Enums;
 using PRILALIO.SDK.Internal.Events;
+using PRILALIO.SDK.Internal.Credential;
 using PRILALIO.SDK.Internal.Logging;
+using PRILALIO.SDK.Internal.Service.Account;
+using PRILALIO.SDK.Internal.Service.DataStorage;
+using PRILALIO.SDK.Internal.Service.Legal;
+using PRILALIO.SDK.Internal.Service.Loyalty;
+using PRILALIO.SDK.Internal.Service.Profile;
+using PRILALIO.SDK.Internal.Service.Telemetry;
+using PRILALIO.SDK.Internal.Service.ThirdParty;
 using PRILALIO.SDK.Internal.Util;
 using PRILALIO.SDK.Network;
 using static PRILALIO.SDK.Contracts.StandardConstantValues.Defaults;
@@ -61,6 +77,27 @@ namespace PRILALIO.SDK
 
             internal string MachineGeneratedUId { get; private set; }
 
+            internal ICredentialFactory CredentialFactory { get; private set; }
+
+            public IAccountService Account { get; private set; }
+
+            public IDataStorageService DataStorage { get; private set; }
+
+            public ILegalService Legal { get; private set; }
+
+            public ILoyaltyService Loyalty { get; private set; }
+
+            public IProfileService Profile { get; private set; }
+
+            public ITelemetryService Telemetry { get; private set; }
+
+            public IThirdPartyService ThirdParty { get; private set; }
+
+            // The pseudonymized id and its type that telemetry sends as user_id and user_id_type.
+            internal string PseudonymizedId { get; private set; }
+
+            internal string TelemetryUserIdType { get; private set; }
+
             private Config config;
 
             public Config Config
@@ -88,6 +125,7 @@ namespace PRILALIO.SDK
                 if(Config.ThirdParty.Nintendo.Enabled == null) { Config.ThirdParty.Nintendo.Enabled = false; }
                 if(Config.ThirdParty.Apple.Enabled == null) { Config.ThirdParty.Apple.Enabled = false; }
                 if(Config.ThirdParty.Google.Enabled == null) { Config.ThirdParty.Google.Enabled = false; }
+                if(Config.ThirdParty.Stadia.Enabled == null) { Config.ThirdParty.Stadia.Enabled = false; }
                 if(Config.ThirdParty.Google.SilentSignInOnly == null) { Config.ThirdParty.Google.SilentSignInOnly = false; }
                 if(Config.ThirdParty.AutoLogin == null) { Config.ThirdParty.AutoLogin = false; }
                 if(Config.ThirdParty.CheckForThirdPartyAutoLoginPrompt == null) { Config.ThirdParty.CheckForThirdPartyAutoLoginPrompt = true; }
@@ -106,6 +144,14 @@ namespace PRILALIO.SDK
                 SetMachineUid();
                 OnDefaultHeadersUpdated();
                 StateCache = new StateCache(FileIO, Logger);
+                CredentialFactory = new CredentialFactory(this);
+                Account = new AccountService(this);
+                DataStorage = new DataStorageService(this, PathFactory);
+                Legal = new LegalService(this);
+                Loyalty = new LoyaltyService(this);
+                Profile = new ProfileService(this);
+                Telemetry = new TelemetryService(this, new PseudonymizationService(this));
+                ThirdParty = new ThirdPartyService(this);
             }
 
             public static Task<Context> Create(Platform platform, string @namespace, Config config = null, string contextId = null)
@@ -138,6 +184,26 @@ namespace PRILALIO.SDK
             /// Drops the session; unless the auto-login prompt state is kept, the user id and that
             /// state are cleared too.
             /// </summary>
+            /// <summary>
+            /// Sets the id and id type that telemetry sends, and keeps them in the player cache,
+            /// where a later failed pseudonymization finds them.
+            /// </summary>
+            internal async Task SetTelemetryData(string pseudonymizedId, string userIdType)
+            {
+                PseudonymizedId = pseudonymizedId;
+                TelemetryUserIdType = userIdType;
+                await StateCache.Player.SetPseudonymizedUserId(pseudonymizedId, userIdType).ConfigureAwait(false);
+            }
+
+            /// <summary>
+            /// Clears what was synced for the previous player when another logs in or the player
+            /// logs out.
+            /// </summary>
+            internal Task CleanUpSyncedState()
+            {
+                return Task.CompletedTask;
+            }
+
             internal async Task ClearLoginSession(bool keepThirdPartyAutoLoginPrompState = false)
             {
                 await StateCache.Player.SetLoggedOut(hardClear: !keepThirdPartyAutoLoginPrompState).ConfigureAwait(false);

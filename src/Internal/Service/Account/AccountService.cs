@@ -19,7 +19,6 @@ using PRILALIO.SDK.Contracts.Enums;
 using PRILALIO.SDK.Internal;
 using PRILALIO.SDK.Contracts.Internal;
 using PRILALIO.SDK.Contracts.Service.Account;
-using PRILALIO.SDK.Contracts.Service.Account.Models;
 using PRILALIO.SDK.Contracts.Service.Account.Result;
 using PRILALIO.SDK.Contracts.Service.Legal.Result;
 using PRILALIO.SDK.Contracts.Service.ThirdParty.Result;
