@@ -12,15 +12,7 @@ namespace PRILALIO
 #pragma warning disable 414, 169
         class InternalAchievements : InternalService
         {
-            class _GetAllMetadata : Result
-            {
-                public Dictionary<string, Achievements.Metadata> Metadata { get; set; }
-            }
 
-            class _GetAllProgress : Result
-            {
-                public Dictionary<string, Achievements.Progress> Progress { get; set; }
-            }
 
             static class _Response
             {

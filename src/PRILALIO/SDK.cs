@@ -212,17 +212,6 @@ namespace PRILALIO
                     }
                 }
 
-                public void SetImageDataEtag(string etag)
-                {
-                    lock (InternalContext.CacheLock)
-                    {
-                        if (!String.IsNullOrWhiteSpace(etag))
-                        {
-                            this.ImagedataEtag = etag;
-                        }
-                    }
-                }
-
                 public void SetMetadataEtag(string etag)
                 {
                     lock (InternalContext.CacheLock)
@@ -319,31 +308,6 @@ namespace PRILALIO
                     if (!firstLineStatus.Success || !append.Success)
                     {
                         this.InternalContext.Log($"Saving achievements imagedata from Cache to Disk failed", LogLevel.L2_Warning);
-                    }
-                }
-
-                public void LoadImages(string images)
-                {
-                    lock (InternalContext.CacheLock)
-                    {
-                        if (images != null)
-                        {
-                            foreach (var line in images.Split('\n'))
-                            {
-                                var split = line.Split('\t');
-                                if (this.AllMetadata.ContainsKey(split[0]))
-                                {
-                                    if (split[1] == "0")
-                                    {
-                                        this.AllMetadata[split[0]].UnachievedImage = Convert.FromBase64String(split[2]);
-                                    }
-                                    else
-                                    {
-                                        this.AllMetadata[split[0]].AchievedImage = Convert.FromBase64String(split[2]);
-                                    }
-                                }
-                            }
-                        }
                     }
                 }
             }

@@ -65,5 +65,43 @@ namespace PRILALIO.SDK.Internal.Service.Achievements
         {
             return Update<IAchievementsMetadataData>(state => { state.MetadataEtag = etag; });
         }
+
+        /// <summary>
+        /// Builds the returned definitions from the cached ones and attaches each cached image
+        /// whose id has a definition, as AchievedImage or UnachievedImage by its achieved flag.
+        /// Images with no definition are left out.
+        /// </summary>
+        public async Task<Dictionary<string, AchievementsMetadata>> GetAllMetadata(IAchievementsImageCache imageCache)
+        {
+            var data = await ObtainReadlockAndReturnData(CachedData).ConfigureAwait(false);
+            var imageData = await imageCache.GetAchievementsImageData().ConfigureAwait(false);
+
+            var metadata = data.Metadata.ToDictionary(x => x.Key, x => new AchievementsMetadata
+            {
+                Name = x.Value.Name,
+                Titles = x.Value.Titles,
+                Descriptions = x.Value.Descriptions,
+                ProgressMax = x.Value.ProgressMax,
+                ProgressMin = x.Value.ProgressMin,
+                Hidden = x.Value.Hidden
+            });
+
+            foreach (var image in imageData.Images)
+            {
+                if (metadata.ContainsKey(image.Id))
+                {
+                    if (image.Achieved)
+                    {
+                        metadata[image.Id].AchievedImage = image.BinaryData;
+                    }
+                    else
+                    {
+                        metadata[image.Id].UnachievedImage = image.BinaryData;
+                    }
+                }
+            }
+
+            return metadata;
+        }
     }
 }
