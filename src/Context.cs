@@ -15,7 +15,9 @@ using PRILALIO.SDK.Contracts.Logging;
 using PRILALIO.SDK.Contracts.Network;
 using PRILALIO.SDK.Contracts.Credential;
 using PRILALIO.SDK.Contracts.Service.Account;
+using PRILALIO.SDK.Contracts.Service.Achievements;
 using PRILALIO.SDK.Contracts.Service.DataStorage;
+using PRILALIO.SDK.Contracts.Service.Inventory;
 using PRILALIO.SDK.Contracts.Service.Legal;
 using PRILALIO.SDK.Contracts.Service.Loyalty;
 using PRILALIO.SDK.Contracts.Service.Profile;
@@ -28,7 +30,9 @@ using PRILALIO.SDK.Internal.Events;
 using PRILALIO.SDK.Internal.Credential;
 using PRILALIO.SDK.Internal.Logging;
 using PRILALIO.SDK.Internal.Service.Account;
+using PRILALIO.SDK.Internal.Service.Achievements;
 using PRILALIO.SDK.Internal.Service.DataStorage;
+using PRILALIO.SDK.Internal.Service.Inventory;
 using PRILALIO.SDK.Internal.Service.Legal;
 using PRILALIO.SDK.Internal.Service.Loyalty;
 using PRILALIO.SDK.Internal.Service.Profile;
@@ -81,7 +85,11 @@ namespace PRILALIO.SDK
 
             public IAccountService Account { get; private set; }
 
+            public IAchievementsService Achievements { get; private set; }
+
             public IDataStorageService DataStorage { get; private set; }
+
+            public IInventoryService Inventory { get; private set; }
 
             public ILegalService Legal { get; private set; }
 
@@ -97,6 +105,10 @@ namespace PRILALIO.SDK
             internal string PseudonymizedId { get; private set; }
 
             internal string TelemetryUserIdType { get; private set; }
+
+            private AchievementsMetadataCache achievementsMetadataCache;
+
+            private AchievementsImageCache achievementsImageCache;
 
             private Config config;
 
@@ -146,7 +158,11 @@ namespace PRILALIO.SDK
                 StateCache = new StateCache(FileIO, Logger);
                 CredentialFactory = new CredentialFactory(this);
                 Account = new AccountService(this);
+                achievementsMetadataCache = new AchievementsMetadataCache(FileIO, Logger);
+                achievementsImageCache = new AchievementsImageCache(FileIO, Logger);
+                Achievements = new AchievementsService(this, achievementsMetadataCache, achievementsImageCache);
                 DataStorage = new DataStorageService(this, PathFactory);
+                Inventory = new InventoryService(this);
                 Legal = new LegalService(this);
                 Loyalty = new LoyaltyService(this);
                 Profile = new ProfileService(this);
@@ -163,6 +179,8 @@ namespace PRILALIO.SDK
             {
                 var context = new Context(platform, @namespace, contextId, config ?? new Config());
                 await context.StateCache.Init().ConfigureAwait(false);
+                await context.achievementsMetadataCache.Init().ConfigureAwait(false);
+                await context.achievementsImageCache.Init().ConfigureAwait(false);
                 await context.SetTelemetryUUId().ConfigureAwait(false);
                 context.OnUniverseUpdated();
                 return context;

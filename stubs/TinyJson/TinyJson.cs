@@ -6,7 +6,8 @@ using Newtonsoft.Json.Serialization;
 
 namespace TinyJson
 {
-    // As TinyJson does, a member's DataMember name and IgnoreDataMember count without a DataContract.
+    // As TinyJson does, a member's DataMember name and IgnoreDataMember count without a DataContract,
+    // and a property with a non-public setter is read back too.
     internal class DataMemberNames : DefaultContractResolver
     {
         internal static readonly DataMemberNames Instance = new DataMemberNames();
@@ -17,6 +18,7 @@ namespace TinyJson
             var name = member.GetCustomAttribute<DataMemberAttribute>()?.Name;
             if (name != null) property.PropertyName = name;
             if (member.GetCustomAttribute<IgnoreDataMemberAttribute>() != null) property.Ignored = true;
+            if (member is PropertyInfo info && info.GetSetMethod(true) != null) property.Writable = true;
             return property;
         }
     }

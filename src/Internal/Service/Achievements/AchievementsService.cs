@@ -148,7 +148,7 @@ namespace PRILALIO.SDK.Internal.Service.Achievements
             if (failedAchievements.Count > 0)
             {
                 result.Success = false;
-                result.Error = new(Contracts.Enums.Errors.InternalError.InternalError,
+                result.Error = new(Errors.InternalError.InternalError,
                     string.Format(StandardConstantValues.Defaults.Culture,
                         "The following achievements failed to register in the backend: {0}",
                         string.Join(",", failedAchievements)));
@@ -232,9 +232,9 @@ namespace PRILALIO.SDK.Internal.Service.Achievements
             {
                 // A generic not-found from the backend is rewritten as no achievement progress, so
                 // callers can tell it apart from other missing resources.
-                if (result.Error == Contracts.Enums.Errors.NotFound.NoResource)
+                if (result.Error == Errors.NotFound.NoResource)
                 {
-                    result.Error = new(Contracts.Enums.Errors.NotFound.NoAchievement,
+                    result.Error = new(Errors.NotFound.NoAchievement,
                         "No achievement progress has been registered for the current user");
                 }
 

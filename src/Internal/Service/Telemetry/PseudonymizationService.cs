@@ -19,7 +19,6 @@ using System.Threading.Tasks;
 
 namespace PRILALIO.SDK.Internal.Service.Telemetry
 {
-    using Errors = PRILALIO.SDK.Contracts.Enums.Errors;
 
     /// <summary>
     /// This service deal with a unique

@@ -31,7 +31,6 @@ using BackendEnvironment = PRILALIO.SDK.Contracts.Enums.BackendEnvironment;
 
 namespace PRILALIO.SDK.Internal.Service.Telemetry
 {
-    using Errors = PRILALIO.SDK.Contracts.Enums.Errors;
 
     internal class TelemetryService : InternalService, ITelemetryService
     {

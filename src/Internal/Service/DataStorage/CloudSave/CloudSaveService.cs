@@ -25,7 +25,6 @@ using static PRILALIO.SDK.Contracts.StandardConstantValues.Defaults;
 
 namespace PRILALIO.SDK.Internal.Service.DataStorage.CloudSave
 {
-    using Errors = PRILALIO.SDK.Contracts.Enums.Errors;
 
     internal class CloudSaveService : InternalService, ICloudSaveService
     {

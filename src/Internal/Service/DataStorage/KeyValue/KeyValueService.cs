@@ -22,7 +22,6 @@ using PRILALIO.SDK.Network.Enums;
 
 namespace PRILALIO.SDK.Internal.Service.DataStorage.KeyValue
 {
-    using Errors = PRILALIO.SDK.Contracts.Enums.Errors;
 
     internal class KeyValueService : InternalService, IKeyValueService
     {
