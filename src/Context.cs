@@ -183,7 +183,24 @@ namespace PRILALIO.SDK
                 await context.achievementsImageCache.Init().ConfigureAwait(false);
                 await context.SetTelemetryUUId().ConfigureAwait(false);
                 context.OnUniverseUpdated();
+                if (true == context.Config.StandardTelemetryEnabled)
+                {
+                    await context.Telemetry.Start().ConfigureAwait(false);
+                }
                 return context;
+            }
+
+            /// <summary>
+            /// Requests a clean shutdown of the Telemetry system if <see cref="Config.StandardTelemetryEnabled"/> is true.
+            /// Otherwise returns a successful result right away.
+            /// </summary>
+            public async Task<Result> Shutdown()
+            {
+                if (true == Config.StandardTelemetryEnabled)
+                {
+                    return await Telemetry.Exit().ConfigureAwait(false);
+                }
+                return new Result { Success = true };
             }
 
             internal async Task<bool> GetLoggedIn()
