@@ -19,6 +19,8 @@ public static class BackendServer
         var store = new Store();
         AccountRoutes.Map(app, store);
         LegalRoutes.Map(app, store);
+        LoyaltyRoutes.Map(app, store);
+        TelemetryRoutes.Map(app, store);
         return app;
     }
 
