@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using PRILALIO.SDK.Tests.Jobs;
 using Xunit;
+using static PRILALIO.SDK.Contracts.Enums.Errors;
 
 namespace PRILALIO.SDK.Tests.Services
 {
@@ -42,6 +43,26 @@ namespace PRILALIO.SDK.Tests.Services
             finally
             {
                 foreach (var title in new[] { terms, rules, optional, once }) await StandIn.Delete("standin/legal/documents/" + title);
+            }
+        }
+
+        [Fact]
+        public async Task ARequiredDocumentMissingInThePlayersLanguageFailsTheLogin()
+        {
+            var title = "german-only-" + Guid.NewGuid().ToString("N");
+            var email = await StandIn.NewAccount();
+            await StandIn.Post("standin/legal/documents", new { title, type = "tos", text = "T", language = "de", required = true });
+            try
+            {
+                var (context, login) = await StandIn.Login(email);
+                Assert.Equal(NotFound.NoDocument, login.Error.SubCategory);
+                Assert.False(await context.GetLoggedIn());
+                Assert.Equal(NotFound.NoDocument, (await context.Legal.DownloadDocument(title, "tos")).Error.SubCategory);
+                Assert.Equal("T", (await context.Legal.DownloadDocument(title, "tos", Contracts.Enums.Language.de)).Document.Text);
+            }
+            finally
+            {
+                await StandIn.Delete("standin/legal/documents/" + title);
             }
         }
     }
