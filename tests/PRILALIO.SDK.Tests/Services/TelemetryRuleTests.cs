@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using PRILALIO.SDK.Contracts.Enums;
 using PRILALIO.SDK.Contracts.Service.Telemetry;
 using PRILALIO.SDK.Contracts.Service.Telemetry.Models;
+using PRILALIO.SDK.Internal.Service.Telemetry;
 using PRILALIO.SDK.Tests.Jobs;
 using Xunit;
 using static PRILALIO.SDK.Contracts.Enums.Errors;
@@ -45,6 +46,23 @@ namespace PRILALIO.SDK.Tests.Services
             Assert.True(result.Success, result.Error?.Details);
             Assert.Equal(new[] { "events[0].event_payload", "events[2].event_payload", "cheat" }, result.RejectedEvents.Select(r => r.Field));
             Assert.Equal(new[] { "start_game", "level_end" }, (await StandIn.ReceivedEvents(ns)).Select(e => (string)e["event_name"]));
+        }
+
+        [Fact]
+        public async Task TheConfiguredIdIsPseudonymizedElseTheMachineId()
+        {
+            Task<Context> Create(Config config)
+            {
+                config.Environment = BackendEnvironment.Local;
+                config.DiskIORoot = TestContext.NewRoot();
+                return Context.Create(Platform.Linux, "ns", config);
+            }
+            var xbox = await ((TelemetryService)(await Create(new Config { UserId = "token-1", UserIdType = "xsts_token" })).Telemetry).PseudonymizationService.GetPseudonymizedUserId();
+            var noId = await ((TelemetryService)(await Create(new Config { UserIdType = "psn" })).Telemetry).PseudonymizationService.GetPseudonymizedUserId();
+
+            Assert.True(xbox.Success && noId.Success);
+            Assert.Equal(("xbox_xsts", "sdk_generated_id"), (xbox.PseudonymIdType, noId.PseudonymIdType));
+            Assert.NotEqual(xbox.PseudonymId, noId.PseudonymId);
         }
     }
 }
