@@ -19,6 +19,9 @@ public static class BackendServer
         var store = new Store();
         AccountRoutes.Map(app, store);
         LegalRoutes.Map(app, store);
+        StorageRoutes.Map(app, store);
+        AchievementsRoutes.Map(app, store);
+        InventoryRoutes.Map(app, store);
         return app;
     }
 
