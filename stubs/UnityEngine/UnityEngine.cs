@@ -161,8 +161,9 @@ namespace UnityEngine.Networking
                     }
                 }
                 downloadHandler?.Complete();
-                result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
-                if (!response.IsSuccessStatusCode) error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
+                // As in Unity, only codes from 400 up are protocol errors (304 Not Modified is not).
+                result = responseCode < 400 ? Result.Success : Result.ProtocolError;
+                if (responseCode >= 400) error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
             }
             catch (Exception e)
             {
