@@ -53,7 +53,8 @@ namespace PRILALIO.SDK.Tests.Jobs
             Assert.Equal(new[] { "gold", "level", "saves/slot1" }, (await keyValue.GetAll()).Entries.Select(e => e.Key));
 
             Assert.True((await keyValue.Delete(new Entry("gold"))).Success);
-            Assert.Equal(new[] { "level", "saves/slot1" }, (await keyValue.GetAll()).Entries.Select(e => e.Key));
+            Assert.True((await keyValue.Delete(new List<string> { "level" })).Success);
+            Assert.Equal("saves/slot1", Assert.Single((await keyValue.GetAll()).Entries).Key);
             Assert.True((await keyValue.DeleteAll()).Success);
             Assert.Null((await keyValue.GetAll()).Entries);
         }
