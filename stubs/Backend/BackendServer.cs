@@ -21,6 +21,9 @@ public static class BackendServer
         LegalRoutes.Map(app, store);
         LoyaltyRoutes.Map(app, store);
         TelemetryRoutes.Map(app, store);
+        StorageRoutes.Map(app, store);
+        AchievementsRoutes.Map(app, store);
+        InventoryRoutes.Map(app, store);
         return app;
     }
 
