@@ -95,7 +95,7 @@ namespace PRILALIO.SDK.Contracts
             return b.SubCategory.GetType() != a.GetType() || b.SubCategory.ToString() != a.ToString();
         }
 
-        public override bool Equals(object obj) { return this == (Error) obj; }
+        public override bool Equals(object obj) { return obj is Enum subCategory ? this == subCategory : this == (Error) obj; }
 
         public override int GetHashCode() { return (Category + SubCategory.ToString()).GetHashCode(); }
 

@@ -19,6 +19,7 @@ public static class BackendServer
         var store = new Store();
         AccountRoutes.Map(app, store);
         LegalRoutes.Map(app, store);
+        ProfileRoutes.Map(app, store);
         LoyaltyRoutes.Map(app, store);
         TelemetryRoutes.Map(app, store);
         StorageRoutes.Map(app, store);
