@@ -53,6 +53,11 @@ public static class AccountRoutes
                 store.Sessions.TryRemove(old.Token, out _);
                 return SessionReply(store.OpenSession(store.AccountsById[old.UserId], ns, "Maximum"));
             }
+            var (universe, linked) = ThirdPartyRoutes.SignedIn(request, store);
+            if (universe != null)
+                return linked == null
+                    ? BackendServer.NotAuthorized("No account is linked to this " + universe + " user")
+                    : SessionReply(store.OpenSession(linked, ns, "ThirdParty"));
             return FetchSession(auth, store);
         });
 
@@ -99,7 +104,7 @@ public static class AccountRoutes
 
         app.MapGet("/accounts/connections/u", (HttpRequest request) =>
         {
-            var account = BackendServer.SessionAccount(request, store);
+            var account = BackendServer.SessionAccount(request, store) ?? ThirdPartyRoutes.SignedIn(request, store).Account;
             if (account == null) return BackendServer.NotAuthorized();
             return BackendServer.Ok(new
             {

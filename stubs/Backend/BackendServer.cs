@@ -20,6 +20,7 @@ public static class BackendServer
         AccountRoutes.Map(app, store);
         LegalRoutes.Map(app, store);
         ProfileRoutes.Map(app, store);
+        ThirdPartyRoutes.Map(app, store);
         LoyaltyRoutes.Map(app, store);
         TelemetryRoutes.Map(app, store);
         StorageRoutes.Map(app, store);
