@@ -1,5 +1,5 @@
 // Example game: creates the SDK context on the Local backend (start stubs/Backend first), creates
-// an account, logs in with email and password and prints what comes back.
+// an account, logs in with email and password, reads the details and profile and prints what comes back.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -21,6 +21,13 @@ public static class Program
 
         var login = await context.Account.Login(credential);
         Console.WriteLine("Login: " + (login.Success ? "ok, user " + login.UserId + ", trust level " + login.TrustLevel : login.Error.Category + "/" + login.Error.SubCategory));
+
+        var details = await context.Account.GetDetails();
+        Console.WriteLine("Details: " + details.Email + ", country " + details.Country + ", language " + details.Language);
+
+        await context.Profile.CreateGameDisplayName("ExamplePlayer");
+        var profile = await context.Profile.Get();
+        Console.WriteLine("Profile: game display name " + profile.Game.DisplayName);
 
         var wrong = await context.Account.Login(new EmailAndPasswordCredential(credential.Email, "wrong"));
         Console.WriteLine("Login with a wrong password: " + (wrong.Success ? "ok" : wrong.Error.Category + "/" + wrong.Error.SubCategory));

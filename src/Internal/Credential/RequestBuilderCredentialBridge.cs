@@ -36,7 +36,7 @@ internal class RequestBuilderCredentialBridge : IRequestBuilderCredentialBridge
         builder._context.Log(
             string.Format(StandardConstantValues.Defaults.Culture,
                 "Unknown Credential type set in Auth header: \"{0}\", the type has not " +
-                "been implemented in PRILALIO.SDK.RequestBuilder.SetAuthHeader(Credential)", credential.ToString()),
+                "been implemented in PRILALIO.SDK.RequestBuilder.SetAuthHeader(Credential)", credential?.ToString()),
             LogLevel.L1_Debug);
         return builder;
     }
