@@ -60,5 +60,33 @@ namespace PRILALIO.SDK.Tests.Jobs
             Assert.False((await context.ThirdParty.Link(new GoogleCredential())).Success);
             Assert.False(context.ThirdParty.NintendoSwitch.ResolveNetworkIssues().Success);
         }
+
+        [Fact]
+        public async Task EachProviderCredentialLinksSignsInAndUnlinks()
+        {
+            var context = await StandIn.LoggedIn();
+            string Token() => System.Guid.NewGuid().ToString("N");
+            var apple = new AppleSignInCredential(Token());
+            var google = new GoogleCredential(Token());
+            var stadia = new StadiaCredential(Token());
+            var nintendo = new NintendoAccountCredential(Token());
+            var psn = new PsnCredential(Token(), 1);
+            Assert.True((await context.ThirdParty.Link(apple)).Success);
+            Assert.True((await context.ThirdParty.Link(google)).Success);
+            Assert.True((await context.ThirdParty.Link(stadia)).Success);
+            Assert.True((await context.ThirdParty.Link(nintendo)).Success);
+            Assert.True((await context.ThirdParty.Link(psn)).Success);
+            Assert.Equal(5, (await context.ThirdParty.GetAccountLinks()).AccountLinks.Count);
+
+            foreach (ICredential credential in new ICredential[] { apple, google, stadia, nintendo, psn })
+                Assert.True((await (await TestContext.Create()).Account.Login(credential)).Success, credential.GetType().Name);
+
+            Assert.True((await context.ThirdParty.Unlink(apple)).Success);
+            Assert.True((await context.ThirdParty.Unlink(google)).Success);
+            Assert.True((await context.ThirdParty.Unlink(stadia)).Success);
+            Assert.True((await context.ThirdParty.Unlink(nintendo)).Success);
+            Assert.True((await context.ThirdParty.Unlink(psn)).Success);
+            Assert.Empty((await context.ThirdParty.GetAccountLinks()).AccountLinks);
+        }
     }
 }
