@@ -44,10 +44,7 @@ Result
 ResolveNetworkIssues(){return(new Result(){Error=new Error(Error.InternalError.ThirdPartyException,"Operation unsupported on platform",""),Success=false});}}private static class _Response{public class
 _GetAccountLinks:_defaultHTTPBody{public _AccountLink[] connections{get;set;}public _GetAccountLinks(){}public class
 _AccountLink{public string accountId{get;set;}public string userid{get;set;}public string
-universe{get;set;}public _AccountLink(){}}}}}private partial class FileIO{private string DefaultRootPath;private const int MaxUploadSize=100 * 1024 * 1024;private const string
-SubscribedFolderName="Subscribed";private const string
-WorkInProgressFolderName="WorkInProgress";private const string
-UnmanagedFolderName="Unmanaged";private InternalContext InternalContext;public
+universe{get;set;}public _AccountLink(){}}}}}private partial class FileIO{private string DefaultRootPath;private const int MaxUploadSize=100 * 1024 * 1024;private InternalContext InternalContext;public
 IDiskIO DiskIO{get;set;}=null;public string RootPath{private get;set;}=null;public string
 CloudSavesRootPath{private get;set;}=null;public string AchievementsRootPath{private
 get;set;}=null;public string
@@ -66,11 +63,6 @@ string GetAchievementsPath(params string[]
 path){var cleanPath=path.Where(s=>!string.IsNullOrEmpty(s)).ToList();if(string.IsNullOrEmpty(AchievementsRootPath)){return
 GetPath(System.IO.Path.Combine(cleanPath.ToArray()));}cleanPath.Insert(0,AchievementsRootPath);return
 System.IO.Path.Combine(cleanPath.ToArray());}public string
-GetModsPath(string path="",PRILALIO.SDK.Mods.LocalType type=Mods.LocalType.Subscribed){switch(type){case Mods.LocalType.Subscribed:path=System.IO.Path.Combine(SubscribedFolderName,path);break;case
-Mods.LocalType.WorkInProgress:path=System.IO.Path.Combine(WorkInProgressFolderName,path);break;case
-Mods.LocalType.Unmanaged:path=System.IO.Path.Combine(UnmanagedFolderName,path);break;}if(string.IsNullOrEmpty(ModsRootPath)){return
-GetPath(System.IO.Path.Combine(InternalContext.Namespace,"mods",path));}return
-System.IO.Path.Combine(ModsRootPath,path);}public string
 GetPath(string path){if(string.IsNullOrEmpty(RootPath)){return
 System.IO.Path.Combine(DefaultRootPath,path);}return
 System.IO.Path.Combine(RootPath,path);}public Stream CreateReadStream(string

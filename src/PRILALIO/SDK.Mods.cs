@@ -16,11 +16,6 @@ namespace PRILALIO
             private const string TemporaryFolderPrefix = "Temp";
             InternalCache Cache;
             const char ModIdVersionFoldernameDelimiter = '_';
-            static Dictionary<Platform, string> modsPlatformStrings = new Dictionary<Platform, string> {
-                 { Platform.Windows, "windows" },
-                 { Platform.Linux, "linux" },
-                 { Platform.MacOS, "osx" }
-            };
             const string TemporarySuffix = "old";
             static readonly object SyncLock = new object();
         }
@@ -28,11 +23,6 @@ namespace PRILALIO
         {
             public class ModDetails : Mod
             {
-                public class Screenshot
-                {
-                    public string Image { get; set; }
-                    public string Thumbnail { get; set; }
-                }
                 public class Change
                 {
                     public string Version { get; set; }
@@ -182,18 +172,6 @@ namespace PRILALIO
                 }
             }
 
-            public static string GetDependencyType(DependencyType type)
-            {
-                switch (type)
-                {
-                    case DependencyType.Dlc:
-                        return "DLC";
-                    case DependencyType.Mod:
-                        return "MOD";
-                }
-
-                return "";
-            }
             public static DependencyType GetDependencyType(string type)
             {
                 if (type.Equals("DLC", StringComparison.OrdinalIgnoreCase))

@@ -24,7 +24,6 @@ using PRILALIO.SDK.Internal.Platypatch.Pgp;
 using PRILALIO.SDK.Internal.Platypatch.Pgp.Messages;
 using PRILALIO.SDK.Internal.Platypatch.Results;
 using PRILALIO.SDK.Internal.Util;
-using PRILALIO.SDK.Internal.Util.Logging;
 using PRILALIO.SDK.Internal.Util.Progress;
 using PRILALIO.SDK.Network.Models;
 

@@ -80,7 +80,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             // PUT to mods/enable with the mod id and the playset id as parameters named modId and
             // activationSetId; the backend's name for a playset is activation set. The auth header
             // is required because the change is made on the user's own account.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.PUT)
                 .SetPath("mods/enable")
                 .AddParameterToPath("modId", modId.ToString())
@@ -107,7 +107,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
 
             // Same shape as MarkAsEnabled; only the path differs (mods/disable), with the same
             // modId and activationSetId parameters.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.PUT)
                 .SetPath("mods/disable")
                 .AddParameterToPath("modId", modId.ToString())
@@ -134,7 +134,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             // form the body as an array, e.g. the list 3, 7, 12 is sent as [3, 7, 12]. An empty
             // list still sends an empty array, while a null list throws at ToArray before anything
             // is sent.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.POST)
                 .SetPath("mods/enableBulk")
                 .AddParameterToPath("activationSetId", playsetId.ToString())
@@ -159,7 +159,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
 
             // Counterpart of EnableBulk that posts to mods/disableBulk with the same parameter and
             // body layout.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.POST)
                 .SetPath("mods/disableBulk")
                 .AddParameterToPath("activationSetId", playsetId.ToString())
@@ -213,7 +213,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
 
             // POST to mods/installed with the v2 header. MarkAsUnsubscribed uses DELETE on the
             // same path, and GetAllSubscribed uses GET on it.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.POST)
                 .SetPath("mods/installed")
                 .SetAuthHeader()
@@ -253,7 +253,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
 
             // DELETE on mods/installed removes one mod from one playset. Unlike MarkAsSubscribed,
             // it sends no v2 header and no body.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.DELETE)
                 .SetPath("mods/installed")
                 .AddParameterToPath("modId", modId.ToString())
@@ -287,7 +287,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 requestBuilder.SetAuthHeader();
             }
 
-            Response response = await requestBuilder.Send().ConfigureAwait(false);
+            PRILALIO.SDK.Network.Models.Response response = await requestBuilder.Send().ConfigureAwait(false);
 
             PRILALIOResponseParser<DetailsFilterResponse> parser = this.CreateResponseParser<DetailsFilterResponse>(response, fd, true);
             DetailsFilterResponse modDetails = parser.GetResponse();
@@ -351,7 +351,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 requestBuilder.SetAuthHeader();
             }
 
-            Response response = await requestBuilder.Send().ConfigureAwait(false);
+            PRILALIO.SDK.Network.Models.Response response = await requestBuilder.Send().ConfigureAwait(false);
 
             PRILALIOResponseParser<GraphQLResponse<GetGameDataResponse>> parser = this.CreateResponseParser<GraphQLResponse<GetGameDataResponse>>(response, fd, true, true);
             GraphQLResponse<GetGameDataResponse> gameDataResponse = parser.GetResponse();
@@ -418,7 +418,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
 
             // No login check and no auth header: the version list is requested anonymously by mod
             // id alone.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.GET)
                 .SetPath("mods/versions")
                 .AddParameterToPath("modId", modId.ToString())
@@ -502,7 +502,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 requestBuilder.SetAuthHeader();
             }
 
-            Response response = await requestBuilder.Send().ConfigureAwait(false);
+            PRILALIO.SDK.Network.Models.Response response = await requestBuilder.Send().ConfigureAwait(false);
 
             PRILALIOResponseParser<SearchResponse> parser = this.CreateResponseParser<SearchResponse>(response, fd, true);
             SearchResponse responseData = parser.GetResponse();
@@ -547,7 +547,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             };
 
             // POST to mods/report with auth; only success or failure comes back.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.POST)
                 .SetPath("mods/report")
                 .SetAuthHeader()
@@ -581,7 +581,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             };
 
             // POST to mods/rating with modId as a parameter and the rating in the body.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.POST)
                 .SetPath("mods/rating")
                 .AddParameterToPath("modId", modId.ToString())
@@ -622,7 +622,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
 
             // GET on the same mods/rating path that Rate posts to; the auth header is always set
             // because login was checked first.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.GET)
                 .SetPath("mods/rating")
                 .AddParameterToPath("modId", modId.ToString())
@@ -664,7 +664,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
 
             // The requested mod ids form the body as an array, as in the bulk enable and disable
             // calls.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.POST)
                 .SetPath(path)
                 .SetAuthHeader()
@@ -722,7 +722,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 amount = amount,
             };
 
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.POST)
                 .SetPath("mods/dependencies")
                 .SetAuthHeader()
@@ -788,7 +788,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 mods = activationOrders,
             };
 
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.POST)
                 .SetPath("mods/setOrder")
                 .SetAuthHeader()
@@ -819,7 +819,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 gameName = _context.Namespace,
             };
 
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.POST)
                 .SetPath("mods/resetOrder")
                 .SetAuthHeader()
@@ -870,7 +870,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             };
 
             // POST to mods/sets with an explicit JSON content type.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.POST)
                 .SetPath("mods/sets")
                 .SetAuthHeader()
@@ -912,7 +912,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 name = playsetName,
             };
 
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.PUT)
                 .SetPath($"mods/sets/{playsetId}")
                 .SetAuthHeader()
@@ -948,7 +948,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             }
 
             // DELETE on the same mods/sets/{id} path that renaming uses, with no body.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.DELETE)
                 .SetPath($"mods/sets/{playsetId}")
                 .SetAuthHeader()
@@ -971,7 +971,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             }
 
             // GET on mods/sets/list, with the namespace added through AddNamespaceToPath.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.GET)
                 .SetPath("mods/sets/list")
                 .AddNamespaceToPath()
@@ -1027,7 +1027,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 requestBuilder = requestBuilder.AddParameterToPath("page", page.ToString());
             }
 
-            Response response = await requestBuilder.Send().ConfigureAwait(false);
+            PRILALIO.SDK.Network.Models.Response response = await requestBuilder.Send().ConfigureAwait(false);
 
             PRILALIOResponseParser<ListModsInPlaysetResponse> parser = this.CreateResponseParser<ListModsInPlaysetResponse>(response, fd, true);
             ListModsInPlaysetResponse modsInPlayset = parser.GetResponse();
@@ -1086,7 +1086,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 requestBuilder = requestBuilder.AddParameterToPath("page", page.ToString());
             }
 
-            Response response = await requestBuilder.Send().ConfigureAwait(false);
+            PRILALIO.SDK.Network.Models.Response response = await requestBuilder.Send().ConfigureAwait(false);
 
             PRILALIOResponseParser<ListOfFeaturedModsResponse> parser = this.CreateResponseParser<ListOfFeaturedModsResponse>(response, fd, true);
             ListOfFeaturedModsResponse featuredResponse = parser.GetResponse();
@@ -1162,7 +1162,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
 
             // GET on mods/installed for the current game, with the platform string from the
             // context and arch Any; no playset is named.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.GET)
                 .SetPath("mods/installed")
                 .AddParameterToPath("game", _context.Namespace)
@@ -1245,7 +1245,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 request.SetPath("mods/publish");
             }
 
-            Response response = await request.Send().ConfigureAwait(false);
+            PRILALIO.SDK.Network.Models.Response response = await request.Send().ConfigureAwait(false);
 
             PRILALIOResponseParser<PublishResponse> parser = this.CreateResponseParser<PublishResponse>(response, fd, true);
             PublishResponse publishResponse = parser.GetResponse();
@@ -1274,7 +1274,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             }
 
             // POST to mods/publishUpdate with the input object as the JSON body.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.POST)
                 .SetPath("mods/publishUpdate")
                 .SetAuthHeader()
@@ -1315,7 +1315,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
 
             // PUT to mods/{modId}/versions with the v2 header, e.g. modId 25 gives
             // mods/25/versions.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.PUT)
                 .SetPath(string.Format("mods/{0}/versions", modId))
                 .SetAuthHeader()
@@ -1356,7 +1356,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
 
             // PATCH to mods/{modId}/versions/{version} with version inserted as given, e.g. 25 and
             // "3" give mods/25/versions/3.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.PATCH)
                 .SetPath(string.Format("mods/{0}/versions/{1}", modId, version))
                 .SetAuthHeader()
@@ -1402,7 +1402,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 modId = modId.ToString(),
             };
 
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.POST)
                 .SetPath("mods/delete")
                 .SetAuthHeader()
@@ -1436,7 +1436,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             // PUT as an octet stream to mods/content/{namespace}/{uuid}/{file type}/{file name},
             // with the type string from GetFileType; for example, uuid u1 and cover.png give
             // mods/content/{namespace}/u1/{type}/cover.png.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.PUT)
                 .SetPath("mods/content/" + _context.Namespace + "/" + uuid + "/" + filetype.GetFileType() + "/" + fileName)
                 .SetAuthHeader()
@@ -1464,7 +1464,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             // using the values it was uploaded with.
             string fileName = System.IO.Path.GetFileName(filePath);
 
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.DELETE)
                 .SetPath("mods/content/" + _context.Namespace + "/" + uuid + "/" + filetype.GetFileType() + "/" + fileName)
                 .SetAuthHeader()
@@ -1497,7 +1497,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             };
 
             // POST to mods/presigned-urls with auth and the v2 header.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.POST)
                 .SetPath("mods/presigned-urls")
                 .SetAuthHeader()
@@ -1537,7 +1537,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             // HostType None is set because the path is a full URL, such as the PresignedUrl
             // returned by GetPresignedUrl, rather than a path relative to the backend. The content
             // type is the one passed in, not a fixed octet stream.
-            Response response = await CreateRequestBuilder(fd)
+            PRILALIO.SDK.Network.Models.Response response = await CreateRequestBuilder(fd)
                 .SetRestMethod(RESTMethod.PUT)
                 .SetHostType(HostTypes.HostType.None)
                 .SetPath(url)

@@ -31,9 +31,7 @@ using PRILALIO.SDK.Contracts.Service.Mods.Models;
 using PRILALIO.SDK.Contracts.Service.Mods.Result;
 using PRILALIO.SDK.Internal.Service.Mods.Models;
 using ContractsEnums = PRILALIO.SDK.Contracts.Enums;
-using PRILALIO.SDK.Internal.Network;
 using PRILALIO.SDK.Internal.Service.Mods.Response;
-using PRILALIO.SDK.Internal.Service.Mods.Response.Mapper;
 using PRILALIO.SDK.Internal.Util;
 using PRILALIO.SDK.Internal.Service.Mods.Helpers;
 

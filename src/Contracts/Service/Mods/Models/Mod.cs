@@ -32,6 +32,7 @@ namespace PRILALIO.SDK.Contracts.Service.Mods.Models
         int Rating { get; set; }
         int RatingsTotal { get; set; }
         ModState State { get; set; }
+        LocalData LocalData { get; set; }
         DateTime? LatestUpdate { get; set; }
     }
 

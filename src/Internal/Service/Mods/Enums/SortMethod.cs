@@ -1,6 +1,6 @@
 namespace PRILALIO.SDK.Internal.Service.Mods.Enums
 {
-    internal enum SortMethod
+    public enum SortMethod
     {
         Best,
         DisplayName,

@@ -153,6 +153,24 @@ namespace PRILALIO.SDK.Internal.Service.Mods.Helpers
         }
         
         /// <summary>
+        /// Server spelling of a dependency type; Unknown gives "".
+        /// </summary>
+        internal static string ToDependencyTypeString(this DependencyType type)
+        {
+            switch (type)
+            {
+                case DependencyType.Dlc:
+                    return "DLC";
+                case DependencyType.Mod:
+                    return "MOD";
+                case DependencyType.Tag:
+                    return "TAG";
+            }
+
+            return "";
+        }
+
+        /// <summary>
         /// Comparison ignores case, so "dlc" and "Mod" match; any other text gives
         /// DependencyType.Unknown.
         /// </summary>
