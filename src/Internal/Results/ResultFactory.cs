@@ -10,7 +10,7 @@ namespace PRILALIO.SDK.Internal.Results
 {
     internal static class ResultFactory
     {
-        public static Contracts.Result CreateCancellationResult(bool success)
+        public static Contracts.Result CreateCancellationResult(bool success = false)
         {
             return new Contracts.Result
             {

@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using PRILALIO.SDK.Contracts;
 using PRILALIO.SDK.Contracts.Attributes;
 using static PRILALIO.SDK.Contracts.Enums.Errors;
+using Errors = PRILALIO.SDK.Contracts.Enums.Errors;
 using PRILALIO.SDK.Events;
 using PRILALIO.SDK.Internal.Enums;
 using PRILALIO.SDK.Internal.Events.Mods;
