@@ -24,6 +24,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
     using PRILALIO.SDK.Internal.Mapper;
     using PRILALIO.SDK.Internal.Service.Mods.Enums;
     using PRILALIO.SDK.Internal.Service.Mods.Helpers;
+    using PRILALIO.SDK.Internal.Service.Mods.Models;
     using PRILALIO.SDK.Internal.Service.Mods.Request;
     using PRILALIO.SDK.Internal.Service.Mods.Response;
     using PRILALIO.SDK.Internal.Util;
@@ -1519,7 +1520,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             result.PresignedUrl = responseData.presignedUrl;
             // The reply's content-type string is converted to the ContentType enum, the type that
             // UploadFileToPresignedUrl takes.
-            result.ContentType = responseData.contentType.GetContentTypeEnum();
+            result.ContentType = ContentTypeExtensionMethods.GetContentTypeEnum(responseData.contentType);
 
             return result;
         }
