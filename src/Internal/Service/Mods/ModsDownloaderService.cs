@@ -78,9 +78,9 @@ namespace PRILALIO.SDK.Internal.Service.Mods {
             // The controller is keyed by mod id. Every later failure path marks it failed, and it
             // is marked successful only after the move into the final folder succeeds.
             var progressController = new ModsDownloadProgressController(modDownloadMetadata.Id);
-            // The temporary folder name is built with legacyFallback true. A null name stops the
+            // The temporary folder name is built with tempFolder true. A null name stops the
             // download before anything on disk is touched.
-            var modFolderName = ModPath.GetModFolderName(modDownloadMetadata.Id, modDownloadMetadata.Version, legacyFallback: true, _logger);
+            var modFolderName = ModPath.GetModFolderName(modDownloadMetadata.Id, modDownloadMetadata.Version, tempFolder: true, _logger);
             if (modFolderName == null) {
                 progressController.MarkAsFailed();
                 return new DownloadResult {
@@ -118,9 +118,9 @@ namespace PRILALIO.SDK.Internal.Service.Mods {
                 progressController.MarkAsFailed();
                 return downloadImages.CastTo<DownloadResult>();
             }
-            // The final name differs from the temporary one only by legacyFallback false. The
+            // The final name differs from the temporary one only by tempFolder false. The
             // content and images stay in the temporary folder until the move below.
-            var finalFolderAbsolutePath = _pathFactory.GetModsPath(ModPath.GetModFolderName(modDownloadMetadata.Id, modDownloadMetadata.Version, legacyFallback: false, _context.Logger), LocalType.Subscribed);
+            var finalFolderAbsolutePath = _pathFactory.GetModsPath(ModPath.GetModFolderName(modDownloadMetadata.Id, modDownloadMetadata.Version, tempFolder: false, _context.Logger), LocalType.Subscribed);
             // Remove original folder if it exists (it does in case of an update).
             if (_context.FileIO.PathExists(finalFolderAbsolutePath))
                 await _context.FileIO.DeleteDirectory(finalFolderAbsolutePath, true).ConfigureAwait(false);
@@ -299,7 +299,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods {
             var repositoryMetaDataResult = await _executor.GetRepositoryMetaData(modDetails.RepositoryPath, fd);
             if (!repositoryMetaDataResult.Success)
                 return repositoryMetaDataResult.CastTo<SdkContracts.Service.Mods.Result.ModInstallSizeResult>();
-            var modFolderName = ModPath.GetModFolderName(modDetails.Id, versionToInstall, legacyFallback: false, _logger);
+            var modFolderName = ModPath.GetModFolderName(modDetails.Id, versionToInstall, tempFolder: false, _logger);
             var folderAbsolutePath = _pathFactory.GetModsPath(modFolderName, LocalType.Subscribed);
             var patchSizeResult = await _executor.CalculateSizeOfPatch(
                 repositoryMetaDataResult.RepositoryMetaData,
@@ -326,7 +326,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods {
             var repositoryMetaDataResult = await _executor.GetRepositoryMetaData(modDetails.RepositoryPath, fd);
             if (!repositoryMetaDataResult.Success)
                 return repositoryMetaDataResult.CastTo<SdkContracts.Service.Mods.Result.ModInstallSizeResult>();
-            var modFolderName = ModPath.GetModFolderName(modDetails.Id, currentlyInstalledVersion, legacyFallback: false, _logger);
+            var modFolderName = ModPath.GetModFolderName(modDetails.Id, currentlyInstalledVersion, tempFolder: false, _logger);
             var folderAbsolutePath = _pathFactory.GetModsPath(modFolderName, LocalType.Subscribed);
             var patchSizeResult = await _executor.CalculateSizeOfPatch(
                 repositoryMetaDataResult.RepositoryMetaData,
