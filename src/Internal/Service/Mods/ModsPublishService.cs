@@ -310,7 +310,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             {
                 // Thumbnail and screenshot uploads run without a transfer status and do not move
                 // the progress controller.
-                uploadTasks.Add(UploadFileWithPresignedUrl(wipMod.Name, Path.Combine(wipMod.LocalData.FolderAbsolutePath, wipMod.LocalData.ThumbnailFilename), fd: fd));
+                uploadTasks.Add(UploadFileWithPresignedUrl(wipMod.Name, Path.Combine(wipMod.LocalData.FolderAbsolutePath, wipMod.LocalData.ThumbnailFilename), flowData: fd));
             }
 
             // Upload mod screenshots
@@ -323,7 +323,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                     // rejects are skipped without error.
                     if (ModPath.VerifyModResourceAbsolutePath(_fileIO, wipMod.LocalData.FolderAbsolutePath, screenshotFilename, out string screenshotPath))
                     {
-                        uploadTasks.Add(UploadFileWithPresignedUrl(wipMod.Name, screenshotPath, fd: fd));
+                        uploadTasks.Add(UploadFileWithPresignedUrl(wipMod.Name, screenshotPath, flowData: fd));
                     }
                 }
             }
@@ -384,7 +384,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
 
             // Backend details are needed both to find which remote screenshots to drop and to
             // build the update request.
-            var getDetailsResult = await _modsBackendApiService.GetDetails(wipMod.Id, fd: fd);
+            var getDetailsResult = await _modsBackendApiService.GetDetails(wipMod.Id, flowData: fd);
             if (!getDetailsResult.Success)
             {
                 return getDetailsResult.CastTo<PublishUpdateResult>();
@@ -510,7 +510,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             var uploadTasks = new List<Task<Result>>();
             if (!string.IsNullOrEmpty(wipMod.LocalData.ThumbnailFilename) && _context.FileIO.PathExists(Path.Combine(wipMod.LocalData.FolderAbsolutePath, wipMod.LocalData.ThumbnailFilename)))
             {
-                uploadTasks.Add(UploadFileWithPresignedUrl(wipMod.Name, Path.Combine(wipMod.LocalData.FolderAbsolutePath, wipMod.LocalData.ThumbnailFilename), fd: fd));
+                uploadTasks.Add(UploadFileWithPresignedUrl(wipMod.Name, Path.Combine(wipMod.LocalData.FolderAbsolutePath, wipMod.LocalData.ThumbnailFilename), flowData: fd));
             }
             var screenshotNames = publishUpdateData.ScreenshotNames ?? wipMod.LocalData.ScreenshotsFilenames?.Select(s => Path.GetFileName(s)).ToList();
             if (screenshotNames != null)
@@ -519,7 +519,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 {
                     if (ModPath.VerifyModResourceAbsolutePath(_fileIO, wipMod.LocalData.FolderAbsolutePath, screenshotFilename, out string screenshotPath))
                     {
-                        uploadTasks.Add(UploadFileWithPresignedUrl(wipMod.Name, screenshotPath, fd: fd));
+                        uploadTasks.Add(UploadFileWithPresignedUrl(wipMod.Name, screenshotPath, flowData: fd));
                     }
                 }
             }
@@ -769,15 +769,15 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             await diskLock.AcquireWriterLock().ConfigureAwait(false);
             try
             {
-                // The stream is opened only to read the file length for the transfer size and is
-                // closed before the upload starts.
+                // The stream gives the file length for the transfer size and is the body of the
+                // upload; it is closed once the upload returns.
                 using (var stream = _context.FileIO.CreateReadStream(absoluteFilePath, fd))
                 {
                     // A negative stream length is recorded as size 0.
                     transfer?.SetSize((ulong) (stream != null && stream.Length < 0 ? 0 : stream.Length));
-                }
 
-                return await _modsBackendApiService.UploadFile(filetype, uuid, absoluteFilePath, transfer, fd: fd).ConfigureAwait(false);
+                    return await _modsBackendApiService.UploadFile(filetype, uuid, absoluteFilePath, transfer, stream, flowData: fd).ConfigureAwait(false);
+                }
             }
             catch (Exception e)
             {
@@ -829,15 +829,16 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 using (var stream = _context.FileIO.CreateReadStream(absoluteFilePath, flowData))
                 {
                     transfer?.SetSize((ulong)(stream != null && stream.Length < 0 ? 0 : stream.Length));
-                }
 
-                // The content type returned with the presigned URL is sent with the upload.
-                return await _modsBackendApiService.UploadFileToPresignedUrl(
-                    presignedUrlResult.PresignedUrl,
-                    absoluteFilePath,
-                    presignedUrlResult.ContentType,
-                    transfer,
-                    flow: flowData).ConfigureAwait(false);
+                    // The content type returned with the presigned URL is sent with the upload.
+                    return await _modsBackendApiService.UploadFileToPresignedUrl(
+                        presignedUrlResult.PresignedUrl,
+                        absoluteFilePath,
+                        presignedUrlResult.ContentType,
+                        transfer,
+                        stream,
+                        flowData: flowData).ConfigureAwait(false);
+                }
             }
             catch (Exception e)
             {
