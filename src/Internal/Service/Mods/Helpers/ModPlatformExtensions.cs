@@ -31,6 +31,11 @@ namespace PRILALIO.SDK.Internal.Service.Mods.Helpers
             }
         }
 
+        internal static string ToModsPlatformString(this ModPlatform platform)
+        {
+            return ((ModPlatform?)platform).ToModsPlatformString();
+        }
+
         internal static string ToModsPlatformString(this ModPlatform? platform)
         {
             return platform != null && modsPlatformStrings.TryGetValue(platform.Value, out var value) ? value : null;
