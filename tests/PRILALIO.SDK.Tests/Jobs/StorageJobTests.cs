@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
-using PRILALIO.Backend;
-using PRILALIO.SDK.Contracts.Credential;
 using PRILALIO.SDK.Contracts.Enums;
 using PRILALIO.SDK.Contracts.Service.Achievements.Models;
 using PRILALIO.SDK.Contracts.Service.DataStorage.KeyValue.Models;
@@ -14,27 +12,15 @@ using Xunit;
 
 namespace PRILALIO.SDK.Tests.Jobs
 {
-    // A context whose new account has logged in through the SDK, and the stand-in-only routes that
-    // set up what the SDK itself cannot (achievement definitions, inventory items).
+    // A context whose new account has logged in through the SDK, with its user id and files folder.
     internal static class Player
     {
         public static async Task<(Context Context, string UserId, string Root)> LogIn()
         {
-            var email = Guid.NewGuid().ToString("N") + "@example.com";
-            var credential = new EmailAndPasswordCredential(email, "secret");
-            await (await TestContext.Create()).Account.Create(credential, Language.en, Country.SE, new DateTime(1990, 1, 2));
             var root = TestContext.NewRoot();
-            var context = await TestContext.Create(root);
-            var login = await context.Account.Login(credential);
+            var (context, login) = await StandIn.Login(await StandIn.NewAccount(), root: root);
             Assert.True(login.Success, login.Error?.Details);
             return (context, login.UserId, root);
-        }
-
-        public static async Task StandIn(string path, string json)
-        {
-            using var http = new HttpClient();
-            var reply = await http.PutAsync(BackendServer.Url + path, new StringContent(json, Encoding.UTF8, "application/json"));
-            reply.EnsureSuccessStatusCode();
         }
     }
 
@@ -89,8 +75,8 @@ namespace PRILALIO.SDK.Tests.Jobs
         {
             var (context, _, _) = await Player.LogIn();
             var image = Convert.ToBase64String(new byte[] { 1, 2, 3 });
-            await Player.StandIn("/standin/achievements/ns", "{\"first_win\":{\"name\":\"First win\",\"titles\":{\"en\":\"First win\"},\"achieved_image\":\"" + image + "\"}," +
-                "\"collector\":{\"name\":\"Collector\",\"progress_max\":10,\"hidden\":true}}");
+            await StandIn.Put("/standin/achievements/ns", JsonNode.Parse("{\"first_win\":{\"name\":\"First win\",\"titles\":{\"en\":\"First win\"},\"achieved_image\":\"" + image + "\"}," +
+                "\"collector\":{\"name\":\"Collector\",\"progress_max\":10,\"hidden\":true}}"));
 
             Assert.True((await context.Achievements.Register("first_win", new ProgressModel { IsAchieved = true })).Success);
             var batch = await context.Achievements.Register(new Dictionary<string, ProgressModel> { ["collector"] = new ProgressModel { Value = 4 } });
@@ -111,7 +97,7 @@ namespace PRILALIO.SDK.Tests.Jobs
         public async Task InventoryItemsAreListed()
         {
             var (context, userId, _) = await Player.LogIn();
-            await Player.StandIn($"/standin/inventory/{userId}/ns", "{\"sword\":\"1\",\"potion\":\"5\"}");
+            await StandIn.Put($"/standin/inventory/{userId}/ns", JsonNode.Parse("{\"sword\":\"1\",\"potion\":\"5\"}"));
 
             var items = await context.Inventory.GetInventoryItems();
             Assert.True(items.Success, items.Error?.Details);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using PRILALIO.SDK.Contracts.Enums;
 using PRILALIO.SDK.Contracts.Service.Achievements.Models;
@@ -83,7 +84,7 @@ namespace PRILALIO.SDK.Tests.Services
         public async Task AchievementsRefuseUnknownIdsAndListFromTheCacheOnNotModified()
         {
             var (context, _, root) = await Player.LogIn();
-            await Player.StandIn("/standin/achievements/ns", "{\"first_win\":{\"name\":\"First win\"}}");
+            await StandIn.Put("/standin/achievements/ns", JsonNode.Parse("{\"first_win\":{\"name\":\"First win\"}}"));
 
             // Before any progress the list still succeeds, with no progress on the definitions.
             var list = await context.Achievements.List();
