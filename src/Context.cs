@@ -181,6 +181,7 @@ namespace PRILALIO.SDK
                 await context.StateCache.Init().ConfigureAwait(false);
                 await context.achievementsMetadataCache.Init().ConfigureAwait(false);
                 await context.achievementsImageCache.Init().ConfigureAwait(false);
+                await context.InitModsServices().ConfigureAwait(false);
                 await context.SetTelemetryUUId().ConfigureAwait(false);
                 context.OnUniverseUpdated();
                 if (true == context.Config.StandardTelemetryEnabled)
@@ -216,10 +217,6 @@ namespace PRILALIO.SDK
             }
 
             /// <summary>
-            /// Drops the session; unless the auto-login prompt state is kept, the user id and that
-            /// state are cleared too.
-            /// </summary>
-            /// <summary>
             /// Sets the id and id type that telemetry sends, and keeps them in the player cache,
             /// where a later failed pseudonymization finds them.
             /// </summary>
@@ -236,9 +233,13 @@ namespace PRILALIO.SDK
             /// </summary>
             internal Task CleanUpSyncedState()
             {
-                return Task.CompletedTask;
+                return modsCache?.CleanUpSyncedModState() ?? Task.CompletedTask;
             }
 
+            /// <summary>
+            /// Drops the session; unless the auto-login prompt state is kept, the user id and that
+            /// state are cleared too.
+            /// </summary>
             internal async Task ClearLoginSession(bool keepThirdPartyAutoLoginPrompState = false)
             {
                 await StateCache.Player.SetLoggedOut(hardClear: !keepThirdPartyAutoLoginPrompState).ConfigureAwait(false);

@@ -599,8 +599,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
         public async Task<Result> CleanupAllPRILALIOMods()
         {
             // Subscribed folder cleanup runs first, and a failure there is only logged as a
-            // warning. The returned result is that of the cache cleanup, which is called with
-            // includeSubscribed set to false.
+            // warning. The returned result is that of the cache cleanup, which keeps the playsets.
             return await _syncCoordinator.ExecuteWithSyncLock(
                 async () =>
                 {
@@ -616,7 +615,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                         var error = subscribedCleanupResult.ErrorCode.ToInternalError();
                         Log($"Cleaning up the Subscribed mods folder failed with error: {error}", LogLevel.L2_Warning, fd);
                     }
-                    return await ModsCache.CleanUpSyncedModState(includeSubscribed: false);
+                    return await ModsCache.CleanUpSyncedModState(hardClean: false);
                 }
             ).ConfigureAwait(false);
         }

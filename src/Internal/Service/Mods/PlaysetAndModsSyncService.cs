@@ -31,6 +31,8 @@ using PRILALIO.SDK.Util;
 
 namespace PRILALIO.SDK.Internal.Service.Mods
 {
+    using Errors = PRILALIO.SDK.Contracts.Enums.Errors;
+
     [Preserve]
     internal class PlaysetAndModsSyncService : InternalService, IPlaysetAndModsSyncService
     {
@@ -85,7 +87,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 {
                     Success = false,
                     Error = new Error(
-                        Enums.Errors.Mods.PromptNeeded,
+                        Errors.Mods.PromptNeeded,
                         $"There has been local changes while the user was offline, prompt the user to decide which state to keep for conflicting playsets",
                         string.Empty
                     )
@@ -166,7 +168,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                         {
                             Success = false,
                             Error = new Error(
-                                Enums.Errors.Mods.UnableToComplete,
+                                Errors.Mods.UnableToComplete,
                                 $"An error occured while syncing the remote state of playset {playsetId} to the local state",
                                 string.Empty
                             )
@@ -186,7 +188,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                         {
                             Success = false,
                             Error = new Error(
-                                Enums.Errors.Mods.LocalError,
+                                Errors.Mods.LocalError,
                                 $"An error occured while syncing the local state of playset {playsetId} to the backend",
                                 string.Empty
                             )
@@ -200,7 +202,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                     {
                         Success = false,
                         Error = new Error(
-                            Enums.Errors.Mods.PromptNeeded,
+                            Errors.Mods.PromptNeeded,
                             $"Prompt the user to decide which state to keep for the playset {playsetId}",
                             string.Empty
                         )
@@ -256,7 +258,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 Error = syncSuccess.Success switch
                 {
                     false => new Error(
-                        Enums.Errors.Mods.UnableToComplete,
+                        Errors.Mods.UnableToComplete,
                         "Failed to complete syncing the remote state to the local state, please retry at a later time",
                         string.Empty
                     ),
@@ -311,7 +313,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                     {
                         Success = false,
                         Error = new Error(
-                            Enums.Errors.Mods.LocalError,
+                            Errors.Mods.LocalError,
                             $"Could not sync the playset to local state",
                             string.Empty
                         )
@@ -335,7 +337,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 {
                     Success = false,
                     Error = new Error(
-                            Enums.Errors.Mods.LocalError,
+                            Errors.Mods.LocalError,
                             $"Could not sync the playset to local state",
                             string.Empty
                         )
@@ -378,7 +380,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                         {
                             Success = false,
                             Error = new Error(
-                                Enums.Errors.Mods.LocalError,
+                                Errors.Mods.LocalError,
                                 $"Could not sync the playset to local state",
                                 string.Empty
                             )
@@ -417,7 +419,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                     {
                         Success = false,
                         Error = new Error(
-                            Enums.Errors.Mods.LocalError,
+                            Errors.Mods.LocalError,
                             $"Could not sync the playset to local state",
                             string.Empty
                         )
@@ -441,7 +443,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 {
                     Success = false,
                     Error = new Error(
-                        Enums.Errors.Mods.LocalError,
+                        Errors.Mods.LocalError,
                         $"Could not sync the playset to local state",
                         string.Empty
                     )
@@ -758,7 +760,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 return Result.ResultSuccessful();
             }
 
-            var deleteTasks = new List<Task<Errors.ModsCacheError>>();
+            var deleteTasks = new List<Task<ModsCacheError>>();
             foreach (var remoteMod in modsToDelete)
             {
                 // Only mods found in the cache get a cleanup task. The lookups are awaited one at
@@ -859,7 +861,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 Error = syncSuccess.Success switch
                 {
                     false => new Error(
-                        Enums.Errors.Mods.UnableToComplete,
+                        Errors.Mods.UnableToComplete,
                         "Failed to complete syncing the local state to the backend, please retry at a later time",
                         string.Empty
                     ),

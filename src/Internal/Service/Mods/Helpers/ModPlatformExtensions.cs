@@ -1,6 +1,7 @@
 /*
  * The mods platform of a context platform (Windows, Linux and MacOS have one, other platforms
  * none) and the string the server uses for it; no platform gives null, so no os is sent.
+ * The mods console platform is Xbox, where the older version dropped mods that were not final.
  */
 using System.Collections.Generic;
 using PRILALIO.SDK.Contracts.Enums;
@@ -29,6 +30,11 @@ namespace PRILALIO.SDK.Internal.Service.Mods.Helpers
                 default:
                     return null;
             }
+        }
+
+        internal static bool IsValidModsConsolePlatform(this Platform platform)
+        {
+            return platform == Platform.Xbox;
         }
 
         internal static string ToModsPlatformString(this ModPlatform platform)
