@@ -45,7 +45,8 @@ public static class PublishRoutes
 
         app.MapGet("/mods", (string modId, string modVersion) =>
         {
-            var mod = ModsStore.Find(modId, modVersion);
+            // A version that is not stored answers with the latest one.
+            var mod = ModsStore.Find(modId, modVersion) ?? ModsStore.Find(modId);
             return mod == null ? BackendServer.Fail(404, "Not-Found", "No-Mod", "No mod " + modId + " " + modVersion) : BackendServer.Ok(new { modDetail = mod });
         }).Add(b => ((RouteEndpointBuilder)b).Order = 1);
 
@@ -109,7 +110,7 @@ public static class PublishRoutes
             var body = await BackendServer.ReadBody(request);
             var user = (string)body["userModVersion"];
             if (user != null && Versions(modId).Any(v => (string)v["userModVersion"] == user))
-                return BackendServer.Fail(409, "Conflict", "Version-Exists", "Version " + user + " of mod " + modId + " exists");
+                return BackendServer.Fail(409, "Duplicate-Entry", "Version-Exists", "Version " + user + " of mod " + modId + " exists");
             if (!Uploaded((string)latest["game"], (string)latest["name"], (string)body["contentFileName"]))
                 return BackendServer.Fail(400, "Invalid-Input", "Missing-Content", "The content file was not uploaded");
             var version = Next(modId);
@@ -175,7 +176,7 @@ public static class PublishRoutes
         if (string.IsNullOrEmpty(game) || string.IsNullOrEmpty(name) || string.IsNullOrEmpty((string)body["displayName"]))
             return BackendServer.Fail(400, "Invalid-Input", "Missing-Parameter", "gameName, modName and displayName are required");
         if (ModsStore.All().Any(m => (string)m["name"] == name && (string)m["state"] != "removedByUser"))
-            return BackendServer.Fail(409, "Conflict", "Mod-Exists", "A mod named " + name + " exists");
+            return BackendServer.Fail(409, "Duplicate-Entry", "Mod-Exists", "A mod named " + name + " exists");
         if (!Uploaded(game, name, (string)body["contentFileName"]))
             return BackendServer.Fail(400, "Invalid-Input", "Missing-Content", "The content file was not uploaded");
         var modId = ModsStore.All().Select(m => int.TryParse((string)m["modId"], out var id) ? id : 0).DefaultIfEmpty(0).Max() + 1;
