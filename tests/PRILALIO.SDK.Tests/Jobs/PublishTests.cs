@@ -100,7 +100,7 @@ namespace PRILALIO.SDK.Tests.Jobs
     internal static class Wips
     {
         public static string Folder(Context context, string guid) =>
-            Path.Combine(context.Config.DiskIORoot, "ns", "mods", "WorkInProgress", guid);
+            Path.Combine(context.Config.DiskIORoot, context.Namespace, "mods", "WorkInProgress", guid);
 
         // A registered WIP mod with a content folder of two files, a thumbnail of the given size
         // and a social display name for its author.

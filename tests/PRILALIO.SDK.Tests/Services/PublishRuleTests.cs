@@ -89,5 +89,24 @@ namespace PRILALIO.SDK.Tests.Services
             Assert.Equal((PackagingStage.PackagingCompleted, 1f, archive), (Assert.Single(events).CurrentStage, events[0].Progress, events[0].SourceFolder));
             Assert.True(File.Exists(archive));
         }
+
+        [Fact]
+        public async Task GamesWithoutLooseFilesTakeOneContentFile()
+        {
+            var context = await StandIn.LoggedIn("packed");
+            await StandIn.Put("standin/mods/games/packed", new { looseModFilesSupport = false });
+            var guid = await Wips.Ready(context, "Forest");
+            Assert.True((await context.Mods.PublishWIP(new PublishWipData { wipGuid = guid })).Error == InvalidInput.InvalidType);
+
+            File.WriteAllText(Path.Combine(Wips.Folder(context, guid), "forest.mod"), "trees");
+            await context.Mods.UpdateWIP(new UpdateWipData { guid = guid, contentFileOrFolderName = "forest.mod" });
+            var published = await context.Mods.PublishWIP(new PublishWipData { wipGuid = guid });
+            Assert.True(published.Success, published.Error?.ToString());
+            Assert.Equal(2, (await context.Mods.PublishNewModVersion(new PublishUpdateData { WipGuid = guid, UserModVersion = "2.0" })).ModVersion);
+            var updated = await context.Mods.UpdatePublishedModVersion(new PublishUpdateData { WipGuid = guid, DisplayName = "Dark Forest" });
+            Assert.Equal(2, updated.ModVersion);
+            var latest = ModsStore.Find(published.ModId.ToString());
+            Assert.Equal(("2", "Dark Forest", "packed/" + guid + "/forest.mod"), ((string)latest["modVersion"], (string)latest["displayName"], (string)latest["repositoryPath"]));
+        }
     }
 }
