@@ -14,6 +14,8 @@ public static class PublishRoutes
     // Largest thumbnail or screenshot the upload route takes.
     public const int MaxImageBytes = 512 * 1024;
 
+    // Uploaded bytes by game/mod/file; the account that published each mod id; the changelog
+    // text of each modId/version.
     private static readonly Dictionary<string, byte[]> Uploads = new();
     private static readonly Dictionary<string, string> Owners = new();
     private static readonly Dictionary<string, string> Entries = new();

@@ -61,6 +61,7 @@ namespace PRILALIO.SDK.Tests.Jobs
             Assert.True(published.Success, published.Error?.ToString());
             var stored = ModsStore.Find(published.ModId.ToString());
             Assert.Equal((guid, "1", "published", "Forest"), ((string)stored["name"], (string)stored["modVersion"], (string)stored["state"], (string)stored["displayName"]));
+            Assert.Equal(guid + "/shot.png", (string)stored["screenshots"][0]["image"]);
             Assert.False(File.Exists(Path.Combine(Wips.Folder(context, guid), guid + ".zip")));
         }
 
@@ -102,8 +103,8 @@ namespace PRILALIO.SDK.Tests.Jobs
         public static string Folder(Context context, string guid) =>
             Path.Combine(context.Config.DiskIORoot, context.Namespace, "mods", "WorkInProgress", guid);
 
-        // A registered WIP mod with a content folder of two files, a thumbnail of the given size
-        // and a social display name for its author.
+        // A registered WIP mod with a content folder of two files, a thumbnail of the given size, a
+        // screenshot and a social display name for its author.
         public static async Task<string> Ready(Context context, string name, int thumbnailBytes = 64)
         {
             await context.Profile.CreateSocialDisplayName("Author");
@@ -113,7 +114,8 @@ namespace PRILALIO.SDK.Tests.Jobs
             File.WriteAllText(Path.Combine(folder, "content", "mod.txt"), "name=" + name);
             File.WriteAllText(Path.Combine(folder, "content", "maps", "a.map"), "map");
             File.WriteAllBytes(Path.Combine(folder, "thumb.png"), new byte[thumbnailBytes]);
-            var updated = await context.Mods.UpdateWIP(new UpdateWipData { guid = guid, contentFileOrFolderName = "content", thumbnailFilename = "thumb.png" });
+            File.WriteAllBytes(Path.Combine(folder, "shot.png"), new byte[64]);
+            var updated = await context.Mods.UpdateWIP(new UpdateWipData { guid = guid, contentFileOrFolderName = "content", thumbnailFilename = "thumb.png", screenshotsFilenames = new() { "shot.png" } });
             Assert.True(updated.Success, updated.Error?.ToString());
             return guid;
         }

@@ -61,7 +61,7 @@ namespace PRILALIO.SDK.Tests.Services
             Assert.True(published.Error == Errors.InternalError.InternalError);
             Assert.Contains("Too-Large", published.Error.Raw);
             Assert.DoesNotContain(ModsStore.All(), m => (string)m["name"] == guid);
-            Assert.False(File.Exists(Path.Combine(Wips.Folder(context, guid), "Heavy.zip")));
+            Assert.False(File.Exists(Path.Combine(Wips.Folder(context, guid), guid + ".zip")));
         }
 
         [Fact]
