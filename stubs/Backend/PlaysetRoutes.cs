@@ -139,12 +139,13 @@ public static class PlaysetRoutes
             }
         });
 
-        // Subscriptions: every mod in every set of the game, one row per set.
+        // Subscriptions: every mod in every set of the game, one row per set, less the mods built
+        // for another os than the one asked (when both are named).
         app.MapGet("/mods/installed", (HttpRequest request) =>
         {
             var account = BackendServer.SessionAccount(request, store);
             if (account == null) return BackendServer.NotAuthorized();
-            string game = request.Query["game"];
+            string game = request.Query["game"], os = request.Query["os"];
             if (string.IsNullOrEmpty(game)) return BadInput("game is required");
             lock (Playsets)
             {
@@ -154,6 +155,8 @@ public static class PlaysetRoutes
                     foreach (var sub in set.Mods.OrderBy(m => m.Order))
                     {
                         var mod = ModsStore.Find(sub.ModId, sub.Version) ?? new JsonObject();
+                        var modOs = (string)mod["os"];
+                        if (!string.IsNullOrEmpty(os) && !string.IsNullOrEmpty(modOs) && modOs != "Any" && !string.Equals(os, modOs, StringComparison.OrdinalIgnoreCase)) continue;
                         var updated = (string)mod["latestUpdate"];
                         if (updated != null && (latest == null || DateTime.Parse(updated) > DateTime.Parse(latest))) latest = updated;
                         rows.Add(new JsonObject
