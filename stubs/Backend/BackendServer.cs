@@ -27,6 +27,7 @@ public static class BackendServer
         AchievementsRoutes.Map(app, store);
         InventoryRoutes.Map(app, store);
         PublishRoutes.Map(app, store);
+        PlaysetRoutes.Map(app, store);
         return app;
     }
 
