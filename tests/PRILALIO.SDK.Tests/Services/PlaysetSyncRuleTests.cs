@@ -48,15 +48,20 @@ namespace PRILALIO.SDK.Tests.Services
         {
             var email = await StandIn.NewAccount();
             var context = await TestContext.Create();
-            await context.Mods.CreatePlayset("Offline");
+            await context.Mods.ActivatePlayset((await context.Mods.CreatePlayset("Offline")).PlaysetId);
             Assert.True(context.Mods.HasLocalChanges());
             Assert.True((await context.Account.Login(new EmailAndPasswordCredential(email, "secret"))).Success);
 
             Assert.Equal(Errors.Mods.PromptNeeded, (await context.Mods.Sync()).Error.SubCategory);
             Assert.True(context.Mods.HasLocalChanges());
+            // Another player's playset takes a backend id, so this one gets an id other than its local one.
+            await (await StandIn.LoggedIn()).Mods.CreatePlayset("Other");
             var synced = await context.Mods.Sync(SyncDirection.Upstream);
             Assert.True(synced.Success, synced.Error?.Details);
             Assert.False(context.Mods.HasLocalChanges());
+            // The active playset follows the id the backend gave it.
+            var active = await context.Mods.GetActivePlayset();
+            Assert.True(active.Success, active.Error?.Details);
             Assert.Equal(new[] { "Offline" }, await Devices.OnlineNames((await StandIn.Login(email)).Context));
         }
     }

@@ -431,6 +431,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             }
 
             var playsetToUpdate = _playsets.GetValueOrNull(key);
+            var oldPlaysetId = playsetToUpdate.GeneralDataTracked.TrackedObject.Id;
             await playsetToUpdate.UpdatePlaysetId(newPlaysetId).ConfigureAwait(false);
 
             if (!await AddPlayset(newPlaysetId.ToString(), playsetToUpdate, cancellationToken).ConfigureAwait(false))
@@ -448,6 +449,12 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             {
                 await _fileIo.Delete(_pathFactory.GetModPlaysetsMetadataPath(key)).ConfigureAwait(false);
             }).ConfigureAwait(false);
+
+            // The active playset follows its new id.
+            if (_playsetSettings.ActivePlaysetId == oldPlaysetId)
+            {
+                await SetActivePlayset(newPlaysetId).ConfigureAwait(false);
+            }
 
             return true;
         }
