@@ -26,6 +26,7 @@ public static class BackendServer
         StorageRoutes.Map(app, store);
         AchievementsRoutes.Map(app, store);
         InventoryRoutes.Map(app, store);
+        ModsRoutes.Map(app, store);
         return app;
     }
 

@@ -1,6 +1,7 @@
 // Stand-in of the game's backend server: the mods it holds, shared by the mods route files. Each
 // entry is one version of a mod as a JSON object in the shape the SDK reads (ModDetailsResponse:
 // modId as a string, name, modVersion, state, os, repositoryPath, ...).
+using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 
 namespace PRILALIO.Backend;
@@ -8,6 +9,15 @@ namespace PRILALIO.Backend;
 public static class ModsStore
 {
     private static readonly List<JsonObject> Mods = new();
+
+    // Ratings (0 to 5) by mod id, then by account id.
+    public static readonly ConcurrentDictionary<string, ConcurrentDictionary<string, int>> Ratings = new();
+
+    // Reports as received: modId, reason, description and the reporting account.
+    public static readonly ConcurrentQueue<JsonObject> Reports = new();
+
+    // The game record of each namespace (name, appId, id, extension, tags, actions).
+    public static readonly ConcurrentDictionary<string, JsonObject> Games = new();
 
     // A copy of every mod version, in the order they were put.
     public static List<JsonObject> All()
