@@ -51,48 +51,9 @@ public static class ModsRoutes
             return Ok(new { modVersions = versions });
         });
 
-        // Search over the latest version of each mod: filters, then sort and page as the body says.
-        app.MapPost("/mods", async (HttpRequest request) =>
-        {
-            var body = await ReadBody(request);
-            var account = SessionAccount(request, store);
-            if ((bool?)body["onlyModsByMe"] == true && account == null)
-                return NotAuthorized();
-            var games = Strings(body["gameNames"]);
-            var osList = Strings(body["osList"]);
-            var tags = Strings(body["tags"]);
-            var states = Strings(body["states"]);
-            var query = (string)body["searchQuery"];
-            var author = (string)body["author"];
-            var found = Latest().Where(m =>
-                (games == null || games.Contains((string)m["game"]))
-                && (osList == null || RunsOn(m, osList))
-                && (tags == null || tags.All(t => Strings(m["tags"]).Contains(t)))
-                && (states == null || states.Contains((string)m["state"]))
-                && (author == null || (string)m["author"] == author)
-                && ((bool?)body["onlyModsByMe"] != true || (string)m["author"] == account.Email)
-                && (string.IsNullOrEmpty(query) || Contains(m, "name", query) || Contains(m, "displayName", query)))
-                .Select(WithRating).ToList();
-            IEnumerable<JsonObject> sorted = (string)body["sortBy"] switch
-            {
-                "displayName" => found.OrderBy(m => (string)m["displayName"] ?? (string)m["name"], StringComparer.OrdinalIgnoreCase),
-                "created" => found.OrderBy(m => (string)m["created"]),
-                "updated" => found.OrderBy(m => (string)m["created"]),
-                "rating" or "best" => found.OrderBy(m => (int)m["rating"]).ThenBy(m => Subscriptions(m)),
-                "popularity" => found.OrderBy(m => Subscriptions(m)),
-                _ => found.OrderBy(m => int.Parse((string)m["modId"])),
-            };
-            if ((string)body["orderBy"] == "desc")
-                sorted = sorted.Reverse();
-            var pageSize = Math.Max((int?)body["pageSize"] ?? 20, 1);
-            var page = Math.Max((int?)body["page"] ?? 1, 1);
-            var mods = sorted.Skip((page - 1) * pageSize).Take(pageSize).Select(m =>
-            {
-                m["installedCount"] = Subscriptions(m);
-                return m;
-            });
-            return Ok(new { mods, totalCount = found.Count });
-        });
+        // POST mods?metadata=yes is the search; the SDK's v2 publish posts to the same path
+        // without metadata, so a publish route on it should hand metadata=yes requests to Search.
+        app.MapPost("/mods", (HttpRequest request) => Search(request, store));
 
         app.MapGet("/mods/rating", (HttpRequest request) =>
         {
@@ -237,6 +198,49 @@ public static class ModsRoutes
             var selection = ParseSelection(tokens, ref at);
             return Ok(new { data = new JsonObject { ["game"] = Select(game, selection) } });
         });
+    }
+
+    // Search over the latest version of each mod: filters, then sort and page as the body says.
+    public static async Task<IResult> Search(HttpRequest request, Store store)
+    {
+        var body = await ReadBody(request);
+        var account = SessionAccount(request, store);
+        if ((bool?)body["onlyModsByMe"] == true && account == null)
+            return NotAuthorized();
+        var games = Strings(body["gameNames"]);
+        var osList = Strings(body["osList"]);
+        var tags = Strings(body["tags"]);
+        var states = Strings(body["states"]);
+        var query = (string)body["searchQuery"];
+        var author = (string)body["author"];
+        var found = Latest().Where(m =>
+            (games == null || games.Contains((string)m["game"]))
+            && (osList == null || RunsOn(m, osList))
+            && (tags == null || tags.All(t => Strings(m["tags"]).Contains(t)))
+            && (states == null || states.Contains((string)m["state"]))
+            && (author == null || (string)m["author"] == author)
+            && ((bool?)body["onlyModsByMe"] != true || (string)m["author"] == account.Email)
+            && (string.IsNullOrEmpty(query) || Contains(m, "name", query) || Contains(m, "displayName", query)))
+            .Select(WithRating).ToList();
+        IEnumerable<JsonObject> sorted = (string)body["sortBy"] switch
+        {
+            "displayName" => found.OrderBy(m => (string)m["displayName"] ?? (string)m["name"], StringComparer.OrdinalIgnoreCase),
+            "created" => found.OrderBy(m => (string)m["created"]),
+            "updated" => found.OrderBy(m => (string)m["created"]),
+            "rating" or "best" => found.OrderBy(m => (int)m["rating"]).ThenBy(m => Subscriptions(m)),
+            "popularity" => found.OrderBy(m => Subscriptions(m)),
+            _ => found.OrderBy(m => int.Parse((string)m["modId"])),
+        };
+        if ((string)body["orderBy"] == "desc")
+            sorted = sorted.Reverse();
+        var pageSize = Math.Max((int?)body["pageSize"] ?? 20, 1);
+        var page = Math.Max((int?)body["page"] ?? 1, 1);
+        var mods = sorted.Skip((page - 1) * pageSize).Take(pageSize).Select(m =>
+        {
+            m["installedCount"] = Subscriptions(m);
+            return m;
+        });
+        return Ok(new { mods, totalCount = found.Count });
     }
 
     private static IResult NoMod() => Fail(404, "Not-Found", "No-Mod", "The mod does not exist");
