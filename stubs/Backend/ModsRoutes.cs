@@ -201,6 +201,8 @@ public static class ModsRoutes
     }
 
     // Search over the latest version of each mod: filters, then sort and page as the body says.
+    // "By me" means the mod's author is the logged-in account's email; a mod without os (or with
+    // "Any") matches every os; tags must all be on the mod; pages count from 1.
     public static async Task<IResult> Search(HttpRequest request, Store store)
     {
         var body = await ReadBody(request);
@@ -226,7 +228,7 @@ public static class ModsRoutes
         {
             "displayName" => found.OrderBy(m => (string)m["displayName"] ?? (string)m["name"], StringComparer.OrdinalIgnoreCase),
             "created" => found.OrderBy(m => (string)m["created"]),
-            "updated" => found.OrderBy(m => (string)m["created"]),
+            "updated" => found.OrderBy(m => (string)m["updated"] ?? (string)m["created"]),
             "rating" or "best" => found.OrderBy(m => (int)m["rating"]).ThenBy(m => Subscriptions(m)),
             "popularity" => found.OrderBy(m => Subscriptions(m)),
             _ => found.OrderBy(m => int.Parse((string)m["modId"])),

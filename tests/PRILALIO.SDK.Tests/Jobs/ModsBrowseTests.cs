@@ -111,7 +111,8 @@ namespace PRILALIO.SDK.Tests.Jobs
             Assert.Equal(3, (await second.Rate(id, 1)).AverageRating);
 
             Assert.Equal(4, (await first.GetUserRating(id)).Rating);
-            Assert.Equal((3, 2), ((await first.GetDetails(id)).Mod.Rating, (await first.GetDetails(id)).Mod.RatingsTotal));
+            var details = (await first.GetDetails(id)).Mod;
+            Assert.Equal((3, 2), (details.Rating, details.RatingsTotal));
         }
 
         [Fact]
