@@ -28,6 +28,7 @@ public static class BackendServer
         InventoryRoutes.Map(app, store);
         PublishRoutes.Map(app, store);
         PlaysetRoutes.Map(app, store);
+        ModsRoutes.Map(app, store);
         return app;
     }
 

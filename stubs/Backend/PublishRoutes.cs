@@ -2,8 +2,7 @@
 // point back at itself (an upload route that keeps the bytes under gameName/modName/fileName, like
 // a storage bucket), takes the older direct content uploads, publishes mods and new versions into
 // ModsStore (version numbers follow what is stored), patches versions, and marks unpublished mods
-// as removed. It also answers the game data (GraphQL) and mod details reads these jobs make, as
-// fallbacks that a mods browse route file mapping the same paths takes precedence over.
+// as removed. The game data and mod details these jobs read come from ModsRoutes.
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
@@ -19,39 +18,9 @@ public static class PublishRoutes
     private static readonly Dictionary<string, byte[]> Uploads = new();
     private static readonly Dictionary<string, string> Owners = new();
     private static readonly Dictionary<string, string> Entries = new();
-    // Per namespace: whether the game takes loose mod files (the presigned-URL flow) or not.
-    private static readonly Dictionary<string, bool> LooseFiles = new();
 
     public static void Map(WebApplication app, Store store)
     {
-        app.MapPut("/standin/mods/games/{ns}", async (HttpRequest request, string ns) =>
-        {
-            var body = await BackendServer.ReadBody(request);
-            lock (LooseFiles) LooseFiles[ns] = (bool?)body["looseModFilesSupport"] ?? true;
-            return BackendServer.Ok();
-        });
-
-        app.MapPost("/metadata/graphql", async (HttpRequest request) =>
-        {
-            var query = (string)(await BackendServer.ReadBody(request))["query"] ?? "";
-            var id = Regex.Match(query, "game\\(id: \"([^\"]*)\"").Groups[1].Value;
-            bool loose;
-            lock (LooseFiles) loose = LooseFiles.GetValueOrDefault(id, true);
-            var game = new
-            {
-                name = id, appId = id, id, extension = ".mod", tags = Array.Empty<object>(),
-                actions = new { install = true, enable = true, rate = true, publish = true, download = true, report = true, selectVersion = true, setActivationOrder = true, activationSets = true, view = true, modDependencies = true, multipleForumThreads = true, looseModFilesSupport = loose }
-            };
-            return BackendServer.Ok(new { data = new { game } });
-        }).Add(b => ((RouteEndpointBuilder)b).Order = 1);
-
-        app.MapGet("/mods", (string modId, string modVersion) =>
-        {
-            // A version that is not stored answers with the latest one.
-            var mod = ModsStore.Find(modId, modVersion) ?? ModsStore.Find(modId);
-            return mod == null ? BackendServer.Fail(404, "Not-Found", "No-Mod", "No mod " + modId + " " + modVersion) : BackendServer.Ok(new { modDetail = mod });
-        }).Add(b => ((RouteEndpointBuilder)b).Order = 1);
-
         app.MapPost("/mods/presigned-urls", async (HttpRequest request) =>
         {
             if (BackendServer.SessionAccount(request, store) == null) return BackendServer.NotAuthorized();

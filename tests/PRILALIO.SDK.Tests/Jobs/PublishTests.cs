@@ -104,9 +104,10 @@ namespace PRILALIO.SDK.Tests.Jobs
             Path.Combine(context.Config.DiskIORoot, context.Namespace, "mods", "WorkInProgress", guid);
 
         // A registered WIP mod with a content folder of two files, a thumbnail of the given size, a
-        // screenshot and a social display name for its author.
-        public static async Task<string> Ready(Context context, string name, int thumbnailBytes = 64)
+        // screenshot and a social display name for its author, for a game with ".mod" mod files.
+        public static async Task<string> Ready(Context context, string name, int thumbnailBytes = 64, bool looseModFilesSupport = true)
         {
+            await ModsStandIn.PutGame(context.Namespace, new { name = context.Namespace, id = context.Namespace, extension = ".mod", tags = new object[0], actions = new { looseModFilesSupport } });
             await context.Profile.CreateSocialDisplayName("Author");
             var guid = (await context.Mods.RegisterWIP(name, "Short", "Long")).Guid;
             var folder = Folder(context, guid);

@@ -94,8 +94,7 @@ namespace PRILALIO.SDK.Tests.Services
         public async Task GamesWithoutLooseFilesTakeOneContentFile()
         {
             var context = await StandIn.LoggedIn("packed");
-            await StandIn.Put("standin/mods/games/packed", new { looseModFilesSupport = false });
-            var guid = await Wips.Ready(context, "Forest");
+            var guid = await Wips.Ready(context, "Forest", looseModFilesSupport: false);
             Assert.True((await context.Mods.PublishWIP(new PublishWipData { wipGuid = guid })).Error == InvalidInput.InvalidType);
 
             File.WriteAllText(Path.Combine(Wips.Folder(context, guid), "forest.mod"), "trees");
