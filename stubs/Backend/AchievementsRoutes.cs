@@ -103,7 +103,7 @@ public static class AchievementsRoutes
             var account = BackendServer.SessionAccount(request, store);
             if (account == null) return BackendServer.NotAuthorized();
             JsonArray items;
-            try { items = JsonNode.Parse(await new StreamReader(request.Body).ReadToEndAsync()) as JsonArray; }
+            try { items = await BackendServer.ReadJson(request) as JsonArray; }
             catch (System.Text.Json.JsonException) { items = null; }
             if (items == null || items.Any(i => string.IsNullOrEmpty((string)i?["id"])))
                 return BackendServer.Fail(400, "Bad-Input", "Bad-Input", "A JSON array of achievement progress is required");

@@ -55,11 +55,22 @@ public static class BackendServer
     internal static IResult NotAuthorized(string detail = "Invalid authentication") =>
         Fail(401, "Not-Authorized", "Invalid-Authentication", detail);
 
-    internal static async Task<JsonObject> ReadBody(HttpRequest request)
+    internal static async Task<JsonObject> ReadBody(HttpRequest request) =>
+        await ReadJson(request) as JsonObject ?? new JsonObject();
+
+    internal static async Task<byte[]> ReadBytes(HttpRequest request)
+    {
+        using var memory = new MemoryStream();
+        await request.Body.CopyToAsync(memory);
+        return memory.ToArray();
+    }
+
+    // The body as JSON (an object or an array); null when it is empty.
+    internal static async Task<JsonNode> ReadJson(HttpRequest request)
     {
         using var reader = new StreamReader(request.Body);
         var text = await reader.ReadToEndAsync();
-        return string.IsNullOrWhiteSpace(text) ? new JsonObject() : JsonNode.Parse(text) as JsonObject ?? new JsonObject();
+        return string.IsNullOrWhiteSpace(text) ? null : JsonNode.Parse(text);
     }
 
     // The Authorization header is a JSON object naming its kind (hawk, session, renewal, ...),

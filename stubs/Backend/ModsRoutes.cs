@@ -46,8 +46,7 @@ public static class ModsRoutes
         app.MapGet("/mods/versions", (HttpRequest request) =>
         {
             string modId = request.Query["modId"];
-            var versions = ModsStore.All().Where(m => (string)m["modId"] == modId)
-                .OrderBy(m => int.Parse((string)m["modVersion"]))
+            var versions = ModsStore.Versions(modId)
                 .Select(m => new { id = int.Parse((string)m["modVersion"]), created = (string)m["created"], size = Size(m) });
             return Ok(new { modVersions = versions });
         });
@@ -97,7 +96,7 @@ public static class ModsRoutes
         app.MapPost("/mods/dependenciesDetails", async (HttpRequest request) =>
         {
             if (SessionAccount(request, store) == null) return NotAuthorized();
-            var requested = (JsonNode.Parse(await new StreamReader(request.Body).ReadToEndAsync()) as JsonArray)?
+            var requested = (await ReadJson(request) as JsonArray)?
                 .Select(n => n.ToString()).ToList() ?? new List<string>();
             var playset = NullIfEmpty(request.Query["activationSetId"]);
             var order = new List<JsonObject>();

@@ -35,6 +35,12 @@ public static class ModsStore
         }
     }
 
+    // Every version of a mod, by version number.
+    public static List<JsonObject> Versions(string modId)
+    {
+        return All().Where(m => (string)m["modId"] == modId).OrderBy(m => int.Parse((string)m["modVersion"])).ToList();
+    }
+
     // The version asked for, or the last one put when version is null; null when there is none.
     public static JsonObject Find(string modId, string version = null)
     {

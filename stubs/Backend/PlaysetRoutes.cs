@@ -287,16 +287,10 @@ public static class PlaysetRoutes
 
     private static int Query(HttpRequest request, string name) => int.TryParse(request.Query[name], out var value) ? value : 0;
 
-    private static async Task<string[]> ReadIds(HttpRequest request)
-    {
-        using var reader = new StreamReader(request.Body);
-        var text = await reader.ReadToEndAsync();
-        var ids = string.IsNullOrWhiteSpace(text) ? null : JsonNode.Parse(text) as JsonArray;
-        return (ids ?? new JsonArray()).Select(i => i?.ToString()).ToArray();
-    }
+    private static async Task<string[]> ReadIds(HttpRequest request) =>
+        (await BackendServer.ReadJson(request) as JsonArray ?? new JsonArray()).Select(i => i?.ToString()).ToArray();
 
-    private static string LatestVersion(string modId) =>
-        ModsStore.All().Where(m => (string)m["modId"] == modId).Select(m => (string)m["modVersion"]).LastOrDefault();
+    private static string LatestVersion(string modId) => (string)ModsStore.Find(modId)?["modVersion"];
 
     private static ulong Size(JsonObject mod) =>
         ulong.TryParse(((string)mod?["metadata"]?["size_in_memory"])?.Replace(",", ""), out var size) ? size : 0;

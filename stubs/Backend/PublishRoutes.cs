@@ -36,7 +36,7 @@ public static class PublishRoutes
         // the content type must be the one handed out with the URL.
         app.MapPut("/uploads/{game}/{mod}/{file}", async (HttpRequest request, string game, string mod, string file) =>
         {
-            var bytes = await ReadBytes(request);
+            var bytes = await BackendServer.ReadBytes(request);
             if (request.ContentType?.Split(';')[0] != ContentTypeOf(file))
                 return BackendServer.Fail(415, "Invalid-Input", "Invalid-Format", "Content type " + request.ContentType + " does not match " + file);
             if (file.EndsWith(".zip") && !(bytes.Length >= 4 && bytes[0] == 'P' && bytes[1] == 'K'))
@@ -50,7 +50,7 @@ public static class PublishRoutes
         app.MapPut("/mods/content/{ns}/{uuid}/{type}/{file}", async (HttpRequest request, string ns, string uuid, string file) =>
         {
             if (BackendServer.SessionAccount(request, store) == null) return BackendServer.NotAuthorized();
-            var bytes = await ReadBytes(request);
+            var bytes = await BackendServer.ReadBytes(request);
             if (bytes.Length == 0) return BackendServer.Fail(400, "Invalid-Input", "Missing-Parameter", file + " is empty");
             lock (Uploads) Uploads[ns + "/" + uuid + "/" + file] = bytes;
             return BackendServer.Ok();
@@ -80,7 +80,7 @@ public static class PublishRoutes
             if (error != null) return error;
             var body = await BackendServer.ReadBody(request);
             var user = (string)body["userModVersion"];
-            if (user != null && Versions(modId).Any(v => (string)v["userModVersion"] == user))
+            if (user != null && ModsStore.Versions(modId).Any(v => (string)v["userModVersion"] == user))
                 return BackendServer.Fail(409, "Duplicate-Entry", "Version-Exists", "Version " + user + " of mod " + modId + " exists");
             if (!Uploaded((string)latest["game"], (string)latest["name"], (string)body["contentFileName"]))
                 return BackendServer.Fail(400, "Invalid-Input", "Missing-Content", "The content file was not uploaded");
@@ -129,7 +129,7 @@ public static class PublishRoutes
             var modId = (string)(await BackendServer.ReadBody(request))["modId"];
             var (_, error) = Owned(request, store, modId);
             if (error != null) return error;
-            foreach (var version in Versions(modId))
+            foreach (var version in ModsStore.Versions(modId))
             {
                 version["state"] = "removedByUser";
                 ModsStore.Put(version);
@@ -169,7 +169,7 @@ public static class PublishRoutes
     {
         var account = BackendServer.SessionAccount(request, store);
         if (account == null) return (null, BackendServer.NotAuthorized());
-        var latest = Versions(modId).LastOrDefault(v => (string)v["state"] != "removedByUser");
+        var latest = ModsStore.Versions(modId).LastOrDefault(v => (string)v["state"] != "removedByUser");
         if (latest == null) return (null, BackendServer.Fail(404, "Not-Found", "No-Mod", "No mod " + modId));
         lock (Owners)
             if (Owners.GetValueOrDefault(modId) != account.Id)
@@ -177,10 +177,7 @@ public static class PublishRoutes
         return (latest, null);
     }
 
-    private static List<JsonObject> Versions(string modId) =>
-        ModsStore.All().Where(m => (string)m["modId"] == modId).OrderBy(m => int.Parse((string)m["modVersion"])).ToList();
-
-    private static int Next(string modId) => Versions(modId).Select(v => int.Parse((string)v["modVersion"])).DefaultIfEmpty(0).Max() + 1;
+    private static int Next(string modId) => ModsStore.Versions(modId).Select(v => int.Parse((string)v["modVersion"])).DefaultIfEmpty(0).Max() + 1;
 
     // The version with the fields the request carries.
     private static JsonObject Apply(JsonObject mod, JsonObject body)
@@ -204,7 +201,7 @@ public static class PublishRoutes
     {
         var modId = (string)mod["modId"];
         lock (Entries) if (entry != null) Entries[modId + "/" + (string)mod["modVersion"]] = entry;
-        var versions = Versions(modId).Where(v => (string)v["modVersion"] != (string)mod["modVersion"]).Append(mod)
+        var versions = ModsStore.Versions(modId).Where(v => (string)v["modVersion"] != (string)mod["modVersion"]).Append(mod)
             .OrderBy(v => int.Parse((string)v["modVersion"])).ToList();
         JsonNode[] changes;
         lock (Entries)
@@ -232,11 +229,4 @@ public static class PublishRoutes
         ".jpg" or ".jpeg" => "image/jpeg",
         _ => "application/octet-stream"
     };
-
-    private static async Task<byte[]> ReadBytes(HttpRequest request)
-    {
-        using var memory = new MemoryStream();
-        await request.Body.CopyToAsync(memory);
-        return memory.ToArray();
-    }
 }

@@ -51,7 +51,7 @@ public static class StorageRoutes
             var account = BackendServer.SessionAccount(request, store);
             if (account == null) return BackendServer.NotAuthorized();
             JsonArray items;
-            try { items = JsonNode.Parse(await new StreamReader(request.Body).ReadToEndAsync()) as JsonArray; }
+            try { items = await BackendServer.ReadJson(request) as JsonArray; }
             catch (System.Text.Json.JsonException) { items = null; }
             if (items == null || items.Any(i => string.IsNullOrWhiteSpace((string)i?["path"])))
                 return BackendServer.Fail(400, "Bad-Input", "Bad-Input", "A JSON array of path/value pairs is required");
@@ -97,9 +97,7 @@ public static class StorageRoutes
         {
             var account = BackendServer.SessionAccount(http.Request, store);
             if (account == null) return BackendServer.NotAuthorized();
-            using var body = new MemoryStream();
-            await http.Request.Body.CopyToAsync(body);
-            var data = body.ToArray();
+            var data = await BackendServer.ReadBytes(http.Request);
             var now = DateTime.UtcNow;
             var blobs = UserBlobs(account, ns);
             var blob = blobs.GetOrAdd(path, _ => new Blob { Id = Guid.NewGuid().ToString(), Created = now });
