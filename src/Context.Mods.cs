@@ -17,19 +17,20 @@ namespace PRILALIO.SDK
 
         private ModsCache modsCache;
 
+        // The key ring of the Platypatch repositories starts from the environment's root key.
+        internal RepoPgpContext RepoPgpContext { get; private set; }
+
         private async Task InitModsServices()
         {
             modsCache = new ModsCache(Namespace, PathFactory, FileIO, Logger);
             var requestFactory = new RequestBuilderAndResponseParserFactory(this);
             var messageValidator = new MessageValidator();
             var fileDownloader = new FileDownloader(requestFactory, FileIO, Config.ChunkSize.Value);
-            var remoteRepositoryFactory = new RemoteRepositoryFactory(requestFactory,
-                new RepoPgpContext(Config.Environment.Value, messageValidator), fileDownloader, PathFactory,
+            RepoPgpContext = new RepoPgpContext(Config.Environment.Value, messageValidator);
+            var remoteRepositoryFactory = new RemoteRepositoryFactory(requestFactory, RepoPgpContext, fileDownloader, PathFactory,
                 new FileIntegrityVerifier(Logger), messageValidator);
-            // Executor (Internal/Platypatch/Executor.cs) stays out of the build until its local
-            // repository and patch manager factories exist; it would be made here from
-            // remoteRepositoryFactory, FileIO, PathFactory, Events and Logger.
-            IExecutor executor = null;
+            var executor = new Executor(remoteRepositoryFactory, new LocalRepoManagerFactory(FileIO), FileIO,
+                new PatchManagerFactory(FileIO), PathFactory, Events, Logger);
             var backendApi = new ModsBackendApiService(this);
             var downloader = new ModsDownloaderService(this, PathFactory, backendApi, fileDownloader, executor, Logger);
             var subscription = new ModsSubscriptionService(this, modsCache, PathFactory, backendApi, downloader);

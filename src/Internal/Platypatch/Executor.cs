@@ -12,6 +12,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using PRILALIO.SDK.Contracts;
 using PRILALIO.SDK.Contracts.Attributes;
 using PRILALIO.SDK.Contracts.Enums;
 using PRILALIO.SDK.Contracts.Exceptions;

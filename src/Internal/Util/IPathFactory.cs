@@ -15,5 +15,6 @@ namespace PRILALIO.SDK.Internal.Util
         string GetModsMetadataPath(string modFolder, LocalType type);
         string GetModPlaysetsMetadataPath(string playsetKey);
         string GetJournalPath(string journalName);
+        string GetPatchDownloadStagingPath(string repositoryFolderName);
     }
 }

@@ -5,7 +5,8 @@
  * Config.CloudSaves.RootPath when set, else under cloudsaves in the root folder; mods files go
  * under Config.Mods.RootPath when set, else under <namespace>/mods in the root folder, each mod in
  * the Subscribed, WorkInProgress or Unmanaged folder of its type, its metadata in
- * .metadata/metadata.json of its folder, playsets in "playsets" and change journals in "journals".
+ * .metadata/metadata.json of its folder, playsets in "playsets" and change journals in "journals";
+ * patch downloads are staged in "patchstaging" of the root folder.
  */
 using System.IO;
 using PRILALIO.SDK.Contracts.Service.Mods.Enums;
@@ -97,6 +98,14 @@ namespace PRILALIO.SDK.Internal.Util
         public string GetJournalPath(string journalName)
         {
             return GetModsRootPath(Path.Combine("journals", journalName));
+        }
+
+        /// <summary>
+        /// Staging folder of a repository's patch downloads, in "patchstaging" in the root folder.
+        /// </summary>
+        public string GetPatchDownloadStagingPath(string repositoryFolderName)
+        {
+            return GetPath(Path.Combine("patchstaging", repositoryFolderName));
         }
     }
 }
