@@ -29,6 +29,7 @@ public static class BackendServer
         PublishRoutes.Map(app, store);
         PlaysetRoutes.Map(app, store);
         ModsRoutes.Map(app, store);
+        PlatypatchRoutes.Map(app, store);
         return app;
     }
 

@@ -215,6 +215,8 @@ public static class PublishRoutes
             version["changelog"] = new JsonArray(changes.Select(c => c.DeepClone()).ToArray());
             ModsStore.Put(version);
         }
+        // An uploaded content zip becomes this version of the repository the mod names.
+        lock (Uploads) if ((string)mod["repositoryPath"] is string path && path.EndsWith(".zip") && Uploads.TryGetValue(path, out var zip)) PlatypatchRoutes.Put(path, (string)mod["modVersion"], zip);
     }
 
     private static bool Uploaded(string game, string name, string file)

@@ -25,7 +25,7 @@ namespace PRILALIO.SDK.Tests.Platypatch
 
             Assert.Equal(SignatureType.SignatureOfBinaryDocument, packet.SignatureType);
             Assert.Equal(HashAlgorithm.SHA256, packet.HashAlgorithm);
-            Assert.Equal("123456789ABCDEF", packet.IssuerKey);
+            Assert.Equal("0123456789ABCDEF", packet.IssuerKey);
             Assert.Equal(22u, packet.HashedLength);
             Assert.Equal(new byte[] { 0xFF, 0xC3, 0x28 }, packet.Signature.Single().RawValue);
         }

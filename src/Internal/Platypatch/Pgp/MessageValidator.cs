@@ -28,7 +28,7 @@ namespace PRILALIO.SDK.Internal.Platypatch.Pgp
 
             if (sigPacket.Version == 4) { AddV4Trailer(sigPacket, signedData); }
 
-            var verifyresult = rsa.VerifyData(signedData.ToArray(), sigPacket.Signature[0].RawValue, sigPacket.HashAlgorithm.GetHashAlgorithmName(), RSASignaturePadding.Pkcs1);
+            var verifyresult = rsa.VerifyData(signedData.ToArray(), Padded(sigPacket.Signature[0].RawValue, rsa), sigPacket.HashAlgorithm.GetHashAlgorithmName(), RSASignaturePadding.Pkcs1);
 
             return verifyresult;
         }
@@ -83,7 +83,7 @@ namespace PRILALIO.SDK.Internal.Platypatch.Pgp
 
                         var hashAlg = signaturePacket.HashAlgorithm.GetHashAlgorithmName();
 
-                        var verifyresult = rsa.VerifyData(hashedData.ToArray(), signaturePacket.Signature[0].RawValue, hashAlg, RSASignaturePadding.Pkcs1);
+                        var verifyresult = rsa.VerifyData(hashedData.ToArray(), Padded(signaturePacket.Signature[0].RawValue, rsa), hashAlg, RSASignaturePadding.Pkcs1);
 
                         return verifyresult;
                     }
@@ -101,6 +101,14 @@ namespace PRILALIO.SDK.Internal.Platypatch.Pgp
             hashedData.Add((byte)((signature.HashedLength >> 16) & 0xFF));
             hashedData.Add((byte)((signature.HashedLength >> 8) & 0xFF));
             hashedData.Add((byte)((signature.HashedLength) & 0xFF));
+        }
+
+        // The MPI drops the signature's leading zero bytes; RSA takes it as long as the modulus.
+        byte[] Padded(byte[] signature, RSA rsa)
+        {
+            var padded = new byte[Math.Max(signature.Length, (rsa.KeySize + 7) / 8)];
+            signature.CopyTo(padded, padded.Length - signature.Length);
+            return padded;
         }
 
         PgpKeyMessage FindInKeyring(string keyId, KeyRing keyRing)

@@ -18,7 +18,7 @@ namespace PRILALIO.SDK.Internal.Platypatch.Pgp.Packets
         {
             this.SignerKeyId = reader.ReadUInt64BigEndian();
 
-            this.SignerkeyIdString = $"{SignerKeyId:X}";
+            this.SignerkeyIdString = $"{SignerKeyId:X16}";
         }
     }
 }
