@@ -142,7 +142,7 @@ namespace PRILALIO.SDK.Tests.Jobs
         }
 
         [Fact]
-        public async Task SetLoadOrderAndResetLoadOrderOrderThePlayset()
+        public async Task SetLoadOrderAndResetLoadOrderOrderThePlaysetAndANewModComesLast()
         {
             var (context, playset) = await Installs.Ready();
             int a = await Installs.PutMod("Ash"), b = await Installs.PutMod("Oak"), c = await Installs.PutMod("Fir");
@@ -156,10 +156,12 @@ namespace PRILALIO.SDK.Tests.Jobs
             var given = await context.Mods.SetLoadOrder(new[] { b, a, c }.Select((id, i) => new ModLoadOrder { Mod = mods.First(m => m.Id == id), LoadOrder = i }).ToList(), playset);
             Assert.True(given.Success, given.Error?.ToString());
             Assert.Equal(new[] { "Oak", "Ash", "Fir" }, await Installs.InPlayset(context, playset));
+            await context.Mods.Subscribe(await Installs.PutMod("Elm"), playset);
+            Assert.Equal(new[] { "Oak", "Ash", "Fir", "Elm" }, await Installs.InPlayset(context, playset));
 
             var reset = await context.Mods.ResetLoadOrder(playset);
             Assert.True(reset.Success, reset.Error?.ToString());
-            Assert.Equal(new[] { "Ash", "Oak", "Fir" }, await Installs.InPlayset(context, playset));
+            Assert.Equal(new[] { "Ash", "Oak", "Fir", "Elm" }, await Installs.InPlayset(context, playset));
         }
 
         [Fact]
