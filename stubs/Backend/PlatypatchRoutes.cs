@@ -19,7 +19,7 @@ namespace PRILALIO.Backend;
 
 public static class PlatypatchRoutes
 {
-    private record Key(PgpPublicKey Public, PgpPrivateKey Private);
+    public record Key(PgpPublicKey Public, PgpPrivateKey Private);
 
     // One version of a repository: its files by relative path and the patch.zip of its full release.
     private record Release(string Version, SortedDictionary<string, byte[]> Files, byte[] Patch, DateTime Time);
@@ -92,7 +92,7 @@ public static class PlatypatchRoutes
         if (path == "_keys/public.gpg") return Encoding.ASCII.GetBytes(Armour(RepoKey.Value.Public.Encode));
         var signed = path.EndsWith(".asc");
         var text = Text(name, releases, signed ? path[..^4] : path);
-        if (text != null) return Encoding.UTF8.GetBytes(signed ? Sign(Encoding.UTF8.GetBytes(text)) : text);
+        if (text != null) return Encoding.UTF8.GetBytes(signed ? Sign(Encoding.UTF8.GetBytes(text), RepoKey.Value.Private) : text);
         var parts = path.Split('/', 3);
         var release = releases.FirstOrDefault(r => parts.Length == 3 && r.Version == parts[0]);
         if (release == null) return null;
@@ -139,8 +139,9 @@ public static class PlatypatchRoutes
         stream.Write(bytes);
     }
 
-    // An RSA key with a user id and its self-signature, certified by the given key when there is one.
-    private static Key NewKey(string userId, Key certifier)
+    // An RSA key with a user id and its self-signature, certified by the given key when there is one
+    // (the tests make their keys with it too).
+    public static Key NewKey(string userId, Key certifier)
     {
         var generator = new RsaKeyPairGenerator();
         generator.Init(new RsaKeyGenerationParameters(BigInteger.ValueOf(0x10001), new SecureRandom(), 2048, 80));
@@ -157,17 +158,17 @@ public static class PlatypatchRoutes
         return generator.GenerateCertification(userId, key);
     }
 
-    // The armoured detached signature of the data by the repository key.
-    private static string Sign(byte[] data)
+    // The armoured detached signature of the data by the key.
+    public static string Sign(byte[] data, PgpPrivateKey key)
     {
         var generator = new PgpSignatureGenerator(PublicKeyAlgorithmTag.RsaGeneral, HashAlgorithmTag.Sha256);
-        generator.InitSign(PgpSignature.BinaryDocument, RepoKey.Value.Private);
+        generator.InitSign(PgpSignature.BinaryDocument, key);
         generator.Update(data);
         return Armour(generator.Generate().Encode);
     }
 
     // Armour without the line break after the end line, as the SDK's parser reads it.
-    private static string Armour(Action<Stream> encode)
+    public static string Armour(Action<Stream> encode)
     {
         using var memory = new MemoryStream();
         using (var armoured = new ArmoredOutputStream(memory)) encode(armoured);
