@@ -1,9 +1,8 @@
 // Stand-in of the game's backend server: the signed content (Platypatch) repositories the SDK
 // downloads mod content from. A session asks for the address of a repository's files, which point
 // back at this stand-in: the repository key (certified by the stand-in root key served under
-// /standin/platypatch/root.gpg), repository.json, and per version a complete manifest with its
-// files and a full release from -1 (manifest and patch.zip), each text signed by the repository
-// key. Keys are made once per process; versions are put with a zip or by publishing a mod.
+// /standin/platypatch/root.gpg), repository.json, and per version a complete manifest and a full
+// release from -1 (manifest and patch.zip), each text signed by the repository key. Keys are made once per process; versions are put with a zip or by publishing a mod.
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
@@ -93,11 +92,7 @@ public static class PlatypatchRoutes
         var signed = path.EndsWith(".asc");
         var text = Text(name, releases, signed ? path[..^4] : path);
         if (text != null) return Encoding.UTF8.GetBytes(signed ? Sign(Encoding.UTF8.GetBytes(text), RepoKey.Value.Private) : text);
-        var parts = path.Split('/', 3);
-        var release = releases.FirstOrDefault(r => parts.Length == 3 && r.Version == parts[0]);
-        if (release == null) return null;
-        if (parts[1] == "complete") return release.Files.GetValueOrDefault(parts[2]);
-        return parts[1] == "-1_to_" + release.Version && parts[2] == "patch.zip" ? release.Patch : null;
+        return releases.FirstOrDefault(r => path == r.Version + "/-1_to_" + r.Version + "/patch.zip")?.Patch;
     }
 
     // repository.json and the manifests, made from the releases; null for any other path.
