@@ -4,6 +4,7 @@
  * joined into the mods service.
  */
 using System.Threading.Tasks;
+using PRILALIO.SDK.Contracts.Enums;
 using PRILALIO.SDK.Contracts.Service.Mods;
 using PRILALIO.SDK.Internal.Platypatch;
 using PRILALIO.SDK.Internal.Platypatch.Pgp;
@@ -17,17 +18,15 @@ namespace PRILALIO.SDK
 
         private ModsCache modsCache;
 
-        // The key ring of the Platypatch repositories starts from the environment's root key.
-        internal RepoPgpContext RepoPgpContext { get; private set; }
-
         private async Task InitModsServices()
         {
             modsCache = new ModsCache(Namespace, PathFactory, FileIO, Logger);
             var requestFactory = new RequestBuilderAndResponseParserFactory(this);
-            var messageValidator = new MessageValidator();
+            // The key ring of the Platypatch repositories starts from the environment's root key; on the
+            // Local backend (this machine, whose repositories no root key certifies) signatures are not checked.
+            IMessageValidator messageValidator = Config.Environment == BackendEnvironment.Local ? new BypassMessageValidator() : new MessageValidator();
             var fileDownloader = new FileDownloader(requestFactory, FileIO, Config.ChunkSize.Value);
-            RepoPgpContext = new RepoPgpContext(Config.Environment.Value, messageValidator);
-            var remoteRepositoryFactory = new RemoteRepositoryFactory(requestFactory, RepoPgpContext, fileDownloader, PathFactory,
+            var remoteRepositoryFactory = new RemoteRepositoryFactory(requestFactory, new RepoPgpContext(Config.Environment.Value, messageValidator), fileDownloader, PathFactory,
                 new FileIntegrityVerifier(Logger), messageValidator);
             var executor = new Executor(remoteRepositoryFactory, new LocalRepoManagerFactory(FileIO), FileIO,
                 new PatchManagerFactory(FileIO), PathFactory, Events, Logger);

@@ -6,14 +6,12 @@ using PRILALIO.SDK.Contracts.Events.Mods;
 using PRILALIO.SDK.Contracts.Service.Mods.Enums;
 using PRILALIO.SDK.Contracts.Service.Mods.Models;
 using PRILALIO.SDK.Internal.Events.Internal.Mods;
-using PRILALIO.SDK.Internal.Platypatch.Pgp;
-using PRILALIO.SDK.Internal.Platypatch.Pgp.Messages;
 using Xunit;
 
 namespace PRILALIO.SDK.Tests.Jobs
 {
-    // A logged-in context in a game that takes loose mod files, trusting the stand-in's repository
-    // root key, with a playset; and mods whose content the stand-in's repository serves.
+    // A logged-in context on the Local backend in a game that takes loose mod files, with a playset;
+    // and mods whose content the stand-in's repository serves.
     internal static class Installs
     {
         public const string Ns = "installs";
@@ -22,7 +20,6 @@ namespace PRILALIO.SDK.Tests.Jobs
         {
             await ModsStandIn.PutGame(Ns, new { name = Ns, id = Ns, tags = new object[0], actions = new { looseModFilesSupport = true } });
             var context = await StandIn.LoggedIn(Ns);
-            context.RepoPgpContext.KeyRing.Add((PgpKeyMessage)AsciiArmourParser.GetMessage(await ModsStandIn.RootKey()), true);
             return (context, (await context.Mods.CreatePlayset("Main")).PlaysetId);
         }
 

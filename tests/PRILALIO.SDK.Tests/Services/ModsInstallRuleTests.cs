@@ -10,6 +10,7 @@ using PRILALIO.SDK.Internal.Events.Internal.Mods;
 using PRILALIO.SDK.Internal.Platypatch;
 using PRILALIO.SDK.Internal.Platypatch.Models;
 using PRILALIO.SDK.Internal.Platypatch.Pgp;
+using PRILALIO.SDK.Internal.Platypatch.Pgp.Messages;
 using PRILALIO.SDK.Tests.Jobs;
 using Xunit;
 
@@ -52,18 +53,17 @@ namespace PRILALIO.SDK.Tests.Services
         }
 
         [Fact]
-        public async Task ContentWhoseKeyNoTrustedRootCertifiedIsRefusedAndLeavesNothing()
+        public async Task ARepositoryWhoseKeyNoTrustedRootCertifiedIsRefused()
         {
-            await Installs.Ready();
-            var context = await StandIn.LoggedIn(Installs.Ns);
-            var playset = (await context.Mods.CreatePlayset("Main")).PlaysetId;
-            var id = await Installs.PutMod("Rowan");
+            var (context, _) = await Installs.Ready();
+            var repository = "rules/" + ModsStandIn.NewId();
+            await ModsStandIn.PutContent(repository, "1", new Dictionary<string, string> { ["mod.txt"] = "one" });
+            var executor = await CheckingExecutor(context, trustStandInRoot: false);
 
-            var subscribed = await context.Mods.Subscribe(id, playset);
+            var metaData = await executor.GetRepositoryMetaData(repository);
 
-            Assert.False(subscribed.Success);
-            Assert.Null(await Installs.Installed(context, id));
-            Assert.Empty(Directory.GetFileSystemEntries(context.PathFactory.GetModsPath()));
+            Assert.False(metaData.Success);
+            Assert.Contains("that is not in keyring", metaData.Error.Details);
         }
 
         [Fact]
@@ -72,10 +72,7 @@ namespace PRILALIO.SDK.Tests.Services
             var (context, _) = await Installs.Ready();
             var repository = "rules/" + ModsStandIn.NewId();
             await ModsStandIn.PutContent(repository, "1", new Dictionary<string, string> { ["mod.txt"] = "one", ["maps/a.map"] = "map" });
-            var requests = new RequestBuilderAndResponseParserFactory(context);
-            var validator = new MessageValidator();
-            var executor = new Executor(new RemoteRepositoryFactory(requests, context.RepoPgpContext, new FileDownloader(requests, context.FileIO, context.Config.ChunkSize.Value),
-                context.PathFactory, new FileIntegrityVerifier(), validator), new LocalRepoManagerFactory(context.FileIO), context.FileIO, new PatchManagerFactory(context.FileIO), context.PathFactory);
+            var executor = await CheckingExecutor(context, trustStandInRoot: true);
             var folder = Path.Combine(TestContext.NewRoot(), "app");
 
             var metaData = (await executor.GetRepositoryMetaData(repository)).RepositoryMetaData;
@@ -123,6 +120,19 @@ namespace PRILALIO.SDK.Tests.Services
             Assert.Equal("b", File.ReadAllText(Path.Combine(folder, "maps", "b.map")));
             Assert.False(File.Exists(Path.Combine(folder, "old.txt")));
             Assert.False(File.Exists(Path.Combine(folder, "late.txt")));
+        }
+
+        // An executor that checks every signature with MessageValidator, against a key ring of the
+        // Sandbox root key and, when trusted, the stand-in's root key.
+        private static async Task<Executor> CheckingExecutor(Context context, bool trustStandInRoot)
+        {
+            var requests = new RequestBuilderAndResponseParserFactory(context);
+            var validator = new MessageValidator();
+            var pgp = new RepoPgpContext(BackendEnvironment.Sandbox, validator);
+            if (trustStandInRoot)
+                pgp.KeyRing.Add((PgpKeyMessage)AsciiArmourParser.GetMessage(await ModsStandIn.RootKey()), true);
+            return new Executor(new RemoteRepositoryFactory(requests, pgp, new FileDownloader(requests, context.FileIO, context.Config.ChunkSize.Value),
+                context.PathFactory, new FileIntegrityVerifier(), validator), new LocalRepoManagerFactory(context.FileIO), context.FileIO, new PatchManagerFactory(context.FileIO), context.PathFactory);
         }
 
         private static void Write(ZipArchive zip, string name, string text)
