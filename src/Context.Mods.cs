@@ -6,6 +6,7 @@
 using System.Threading.Tasks;
 using PRILALIO.SDK.Contracts.Enums;
 using PRILALIO.SDK.Contracts.Service.Mods;
+using PRILALIO.SDK.Events;
 using PRILALIO.SDK.Internal.Platypatch;
 using PRILALIO.SDK.Internal.Platypatch.Pgp;
 using PRILALIO.SDK.Internal.Service.Mods;
@@ -22,6 +23,7 @@ namespace PRILALIO.SDK
         {
             modsCache = new ModsCache(Namespace, PathFactory, FileIO, Logger);
             var requestFactory = new RequestBuilderAndResponseParserFactory(this);
+            var events = (IInternalEventHub)Events;
             // The key ring of the Platypatch repositories starts from the environment's root key; on the
             // Local backend (this machine, whose repositories no root key certifies) signatures are not checked.
             IMessageValidator messageValidator = Config.Environment == BackendEnvironment.Local ? new BypassMessageValidator() : new MessageValidator();
@@ -29,13 +31,13 @@ namespace PRILALIO.SDK
             var remoteRepositoryFactory = new RemoteRepositoryFactory(requestFactory, new RepoPgpContext(Config.Environment.Value, messageValidator), fileDownloader, PathFactory,
                 new FileIntegrityVerifier(Logger), messageValidator);
             var executor = new Executor(remoteRepositoryFactory, new LocalRepoManagerFactory(FileIO), FileIO,
-                new PatchManagerFactory(FileIO), PathFactory, Events, Logger);
+                new PatchManagerFactory(FileIO), PathFactory, events, Logger);
             var backendApi = new ModsBackendApiService(this);
             var downloader = new ModsDownloaderService(this, PathFactory, backendApi, fileDownloader, executor, Logger);
             var subscription = new ModsSubscriptionService(this, modsCache, PathFactory, backendApi, downloader);
-            var publish = new ModsPublishService(this, PathFactory, modsCache, backendApi, FileIO, Events);
+            var publish = new ModsPublishService(this, PathFactory, modsCache, backendApi, FileIO, events);
             var sync = new PlaysetAndModsSyncService(this, PathFactory, downloader, subscription, modsCache, backendApi);
-            var coordinator = new PlaysetsAndModsOperationCoordinator(Events);
+            var coordinator = new PlaysetsAndModsOperationCoordinator(events);
             Mods = new ModsService(this, PathFactory, downloader, subscription, sync, publish, modsCache, backendApi, coordinator);
             await modsCache.Init().ConfigureAwait(false);
         }

@@ -59,7 +59,7 @@ namespace PRILALIO.SDK
 
             internal IStateCache StateCache { get; private set; }
 
-            internal IInternalEventHub Events { get; private set; }
+            public IEventHub Events { get; private set; }
 
             internal ILogger Logger { get; private set; }
 

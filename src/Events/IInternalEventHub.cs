@@ -1,19 +1,13 @@
 /*
  * Publish/subscribe hub of the kit's events (download, upload, mods), implemented by
- * InternalEventHub.
+ * InternalEventHub: the public IEventHub plus publishing and clearing, which the SDK keeps.
  */
 using System;
 
 namespace PRILALIO.SDK.Events
 {
-    public interface IInternalEventHub : IDisposable
+    public interface IInternalEventHub : IEventHub, IDisposable
     {
-        Guid Subscribe<TMessage>(Action<TMessage> action);
-        Guid Subscribe<TMessage>(Action<TMessage> action, TimeSpan throttleBy);
-        void Unsubscribe(Guid token);
-        bool IsSubscribed(Guid token);
-        void RegisterGlobalHandler(Action<Type, object> onMessage);
-        void RegisterGlobalErrorHandler(Action<Guid, Exception> onError);
         void Publish<T>(T message);
         void ClearSubscriptions();
     }

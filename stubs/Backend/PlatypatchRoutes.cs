@@ -82,6 +82,12 @@ public static class PlatypatchRoutes
         }
     }
 
+    // Whether a repository holds the version, so its content can be installed.
+    public static bool Has(string name, string version)
+    {
+        lock (Repositories) return name != null && Repositories.TryGetValue(name, out var releases) && releases.Any(r => r.Version == version);
+    }
+
     // The bytes at a path of a repository, or null.
     private static byte[] FileAt(string name, string path)
     {

@@ -1,7 +1,8 @@
 // Stand-in of the game's backend server: each account's mod state, kept in memory. It serves the
 // playsets (the backend calls them activation sets: mods/sets...) and the subscriptions in them
 // (mods/installed, mods/enable, mods/disable, mods/enableBulk, mods/disableBulk, mods/setOrder,
-// mods/resetOrder). The details of a subscribed mod come from ModsStore.
+// mods/resetOrder). The details of a subscribed mod come from ModsStore; its state in these lists
+// is "final" once it is published and its content is ready.
 using System.Text.Json.Nodes;
 
 namespace PRILALIO.Backend;
@@ -121,7 +122,7 @@ public static class PlaysetRoutes
                         ["modId"] = int.Parse(sub.ModId),
                         ["shortDescription"] = mod["shortDescription"]?.DeepClone(),
                         ["requiredVersion"] = mod["requiredVersion"]?.DeepClone(),
-                        ["state"] = mod["state"]?.DeepClone(),
+                        ["state"] = SubscribedState(mod),
                         ["enabled"] = sub.Enabled,
                         ["displayName"] = mod["displayName"]?.DeepClone(),
                         ["preferredVersion"] = int.TryParse(sub.Version, out var v) ? v : null,
@@ -162,7 +163,7 @@ public static class PlaysetRoutes
                         rows.Add(new JsonObject
                         {
                             ["modId"] = sub.ModId,
-                            ["state"] = mod["state"]?.DeepClone(),
+                            ["state"] = SubscribedState(mod),
                             ["enabled"] = sub.Enabled,
                             ["installed"] = Time(sub.Installed),
                             ["displayName"] = mod["displayName"]?.DeepClone(),
@@ -291,6 +292,11 @@ public static class PlaysetRoutes
         (await BackendServer.ReadJson(request) as JsonArray ?? new JsonArray()).Select(i => i?.ToString()).ToArray();
 
     private static string LatestVersion(string modId) => (string)ModsStore.Find(modId)?["modVersion"];
+
+    // A subscribed version is "final" while the mod is published and its content is in its
+    // repository; otherwise it keeps the mod's own state (removedByUser, disabledByManager, ...).
+    private static JsonNode SubscribedState(JsonObject mod) =>
+        (string)mod["state"] == "published" && PlatypatchRoutes.Has((string)mod["repositoryPath"], (string)mod["modVersion"]) ? "final" : mod["state"]?.DeepClone();
 
     private static ulong Size(JsonObject mod) =>
         ulong.TryParse(((string)mod?["metadata"]?["size_in_memory"])?.Replace(",", ""), out var size) ? size : 0;

@@ -2,10 +2,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using PRILALIO.SDK.Contracts.Enums;
+using PRILALIO.SDK.Contracts.Events.Download;
 using PRILALIO.SDK.Contracts.Events.Mods;
 using PRILALIO.SDK.Contracts.Service.Mods.Enums;
 using PRILALIO.SDK.Contracts.Service.Mods.Models;
-using PRILALIO.SDK.Internal.Events.Internal.Mods;
+using PRILALIO.SDK.Events;
 using Xunit;
 
 namespace PRILALIO.SDK.Tests.Jobs
@@ -16,9 +18,11 @@ namespace PRILALIO.SDK.Tests.Jobs
     {
         public const string Ns = "installs";
 
+        public static Task PutGame() => ModsStandIn.PutGame(Ns, new { name = Ns, id = Ns, tags = new object[0], actions = new { looseModFilesSupport = true } });
+
         public static async Task<(Context Context, int PlaysetId)> Ready()
         {
-            await ModsStandIn.PutGame(Ns, new { name = Ns, id = Ns, tags = new object[0], actions = new { looseModFilesSupport = true } });
+            await PutGame();
             var context = await StandIn.LoggedIn(Ns);
             return (context, (await context.Mods.CreatePlayset("Main")).PlaysetId);
         }
@@ -43,21 +47,26 @@ namespace PRILALIO.SDK.Tests.Jobs
     public class ModsInstallTests
     {
         [Fact]
-        public async Task SubscribeDownloadsVerifiesAndUnpacksTheModAndRaisesItsEvents()
+        public async Task SubscribeDownloadsVerifiesAndUnpacksTheModAndTheGameHearsOfItAndOfEnabling()
         {
             var (context, playset) = await Installs.Ready();
+            await context.Mods.ActivatePlayset(playset);
             var id = await Installs.PutMod("Maple");
             var events = new List<string>();
-            context.Events.Subscribe<ModSubscribed>(e => { lock (events) events.Add("subscribed"); });
-            context.Events.Subscribe<ModDownloadCompleted>(e => { lock (events) events.Add("downloaded"); });
+            IEventHub hub = context.Events;
+            hub.Subscribe<IModDownloadCompleted>(e => { lock (events) events.Add("downloaded " + e.ModId); });
+            hub.Subscribe<IInstallProgressEvent>(e => { lock (events) if (e.CurrentStage == InstallStage.CleanupCompleted) events.Add("installed"); });
+            hub.Subscribe<IModSubscribed>(e => { lock (events) events.Add("subscribed " + e.ManagedModId); });
+            hub.Subscribe<IModLoadStatusChanged>(e => { lock (events) events.Add("load " + e.NewModToLoad?.Id); });
 
-            var subscribed = await context.Mods.Subscribe(id, playset);
+            var subscribed = await context.Mods.Subscribe(id, playset, enableMod: false);
+            Assert.True((await context.Mods.Enable(id, playset)).Success);
 
             Assert.True(subscribed.Success, subscribed.Error?.ToString());
             var folder = (await Installs.Installed(context, id)).LocalData.FolderAbsolutePath;
             Assert.Equal("Maple 1", File.ReadAllText(Path.Combine(folder, "mod.txt")));
             Assert.Equal("map", File.ReadAllText(Path.Combine(folder, "maps", "a.map")));
-            Assert.Equal(new[] { "downloaded", "subscribed" }, events.OrderBy(e => e));
+            Assert.Equal(new[] { "downloaded " + id, "installed", "load " + id, "subscribed " + id }, events.Distinct().OrderBy(e => e));
             Assert.Equal(new[] { "Maple" }, await Installs.InPlayset(context, playset, enabledOnly: true));
         }
 
@@ -162,16 +171,34 @@ namespace PRILALIO.SDK.Tests.Jobs
         }
 
         [Fact]
-        public async Task CleanupReportedModsRemovesModsTheBackendTookDown()
+        public async Task CleanupReportedModsRemovesModsTheBackendTookDownAndKeepsPublishedOnes()
         {
             var (context, playset) = await Installs.Ready();
-            var id = await Installs.PutMod("Yew");
-            await context.Mods.Subscribe(id, playset);
+            int id = await Installs.PutMod("Yew"), kept = await Installs.PutMod("Linden");
+            await context.Mods.SubscribeBulk(new[] { new KeyValuePair<int, string>(id, null), new KeyValuePair<int, string>(kept, null) }, playset);
             await ModsStandIn.PutMod(id, "Yew", "1", new { game = Installs.Ns, repositoryPath = "mods/" + id, state = "removedByUser" });
 
             Assert.True((await context.Mods.CleanupReportedMods()).Success);
 
             Assert.Null(await Installs.Installed(context, id));
+            Assert.NotNull(await Installs.Installed(context, kept));
+        }
+
+        [Fact]
+        public async Task SyncDownloadsAModSubscribedOnAnotherDevice()
+        {
+            await Installs.PutGame();
+            var email = await StandIn.NewAccount();
+            var (a, _) = await StandIn.Login(email, Installs.Ns);
+            var (b, _) = await StandIn.Login(email, Installs.Ns);
+            var id = await Installs.PutMod("Spruce");
+            Assert.True((await a.Mods.Subscribe(id, (await a.Mods.CreatePlayset("Main")).PlaysetId)).Success);
+
+            var synced = await b.Mods.Sync();
+
+            Assert.True(synced.Success, synced.Error?.Details);
+            var folder = (await Installs.Installed(b, id)).LocalData.FolderAbsolutePath;
+            Assert.Equal("Spruce 1", File.ReadAllText(Path.Combine(folder, "mod.txt")));
         }
 
         [Fact]

@@ -37,7 +37,8 @@ namespace PRILALIO.SDK.Internal.Service.Mods.Helpers
             { "disabledByManager", ModState.Disabled },
             { "removedByUser", ModState.Removed },
             { "rejectedVirus", ModState.Rejected },
-            { "autoBlocked", ModState.AutoBlocked }
+            { "autoBlocked", ModState.AutoBlocked },
+            { "final", ModState.Final }
         };
         
         /// <summary>
