@@ -74,7 +74,7 @@ public static class ModsRoutes
             var rating = (int?)(await ReadBody(request))["rating"];
             if (ModsStore.Find(modId) == null) return NoMod();
             if (rating is null or < 0 or > 5)
-                return Fail(400, "Invalid-Input", "Invalid-Rating", "A rating is 0 to 5");
+                return Fail(400, "Invalid-Input", "Invalid-Format", "A rating is 0 to 5");
             ModsStore.Ratings.GetOrAdd(modId, _ => new())[account.Id] = rating.Value;
             return Ok(new { rating = (int)WithRating(ModsStore.Find(modId))["rating"] });
         });
@@ -201,8 +201,9 @@ public static class ModsRoutes
     }
 
     // Search over the latest version of each mod: filters, then sort and page as the body says.
-    // "By me" means the mod's author is the logged-in account's email; a mod without os (or with
-    // "Any") matches every os; tags must all be on the mod; pages count from 1.
+    // "By me" means the mod's authorId is the logged-in account (the account that published it);
+    // a mod without os (or with "Any") matches every os; tags must all be on the mod; "created"
+    // sorts by the date of the mod's first version; pages count from 1.
     public static async Task<IResult> Search(HttpRequest request, Store store)
     {
         var body = await ReadBody(request);
@@ -221,13 +222,13 @@ public static class ModsRoutes
             && (tags == null || tags.All(t => Strings(m["tags"]).Contains(t)))
             && (states == null || states.Contains((string)m["state"]))
             && (author == null || (string)m["author"] == author)
-            && ((bool?)body["onlyModsByMe"] != true || (string)m["author"] == account.Email)
+            && ((bool?)body["onlyModsByMe"] != true || (string)m["authorId"] == account.Id)
             && (string.IsNullOrEmpty(query) || Contains(m, "name", query) || Contains(m, "displayName", query)))
             .Select(WithRating).ToList();
         IEnumerable<JsonObject> sorted = (string)body["sortBy"] switch
         {
             "displayName" => found.OrderBy(m => (string)m["displayName"] ?? (string)m["name"], StringComparer.OrdinalIgnoreCase),
-            "created" => found.OrderBy(m => (string)m["created"]),
+            "created" => found.OrderBy(m => (string)ModsStore.Versions((string)m["modId"])[0]["created"]),
             "updated" => found.OrderBy(m => (string)m["updated"] ?? (string)m["created"]),
             "rating" or "best" => found.OrderBy(m => (int)m["rating"]).ThenBy(m => Subscriptions(m)),
             "popularity" => found.OrderBy(m => Subscriptions(m)),
@@ -260,7 +261,7 @@ public static class ModsRoutes
 
     private static int Subscriptions(JsonObject mod) => (int?)mod["subscriptions"] ?? 0;
 
-    private static ulong Size(JsonObject mod) =>
+    internal static ulong Size(JsonObject mod) =>
         ulong.TryParse((string)mod["metadata"]?["size_in_memory"], out var size) ? size : 0;
 
     // The latest version of each mod.

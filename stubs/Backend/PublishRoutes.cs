@@ -2,7 +2,10 @@
 // point back at itself (an upload route that keeps the bytes under gameName/modName/fileName, like
 // a storage bucket), takes the older direct content uploads, publishes mods and new versions into
 // ModsStore (version numbers follow what is stored), patches versions, and marks unpublished mods
-// as removed. The game data and mod details these jobs read come from ModsRoutes.
+// as removed. Each version keeps the date it was published (created), the mod's last change
+// (updated), the publishing account (authorId), its dependencies as requirements and the unpacked
+// size of its content. The game data and mod details these jobs read come from ModsRoutes.
+using System.IO.Compression;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
@@ -13,10 +16,8 @@ public static class PublishRoutes
     // Largest thumbnail or screenshot the upload route takes.
     public const int MaxImageBytes = 512 * 1024;
 
-    // Uploaded bytes by game/mod/file; the account that published each mod id; the changelog
-    // text of each modId/version.
+    // Uploaded bytes by game/mod/file; the changelog text of each modId/version.
     private static readonly Dictionary<string, byte[]> Uploads = new();
-    private static readonly Dictionary<string, string> Owners = new();
     private static readonly Dictionary<string, string> Entries = new();
 
     public static void Map(WebApplication app, Store store)
@@ -81,12 +82,13 @@ public static class PublishRoutes
             var body = await BackendServer.ReadBody(request);
             var user = (string)body["userModVersion"];
             if (user != null && ModsStore.Versions(modId).Any(v => (string)v["userModVersion"] == user))
-                return BackendServer.Fail(409, "Duplicate-Entry", "Version-Exists", "Version " + user + " of mod " + modId + " exists");
+                return BackendServer.Fail(409, "Duplicate-Entry", "Document-Exists", "Version " + user + " of mod " + modId + " exists");
             if (!Uploaded((string)latest["game"], (string)latest["name"], (string)body["contentFileName"]))
                 return BackendServer.Fail(400, "Invalid-Input", "Missing-Content", "The content file was not uploaded");
             var version = Next(modId);
             var mod = Apply(latest, body);
             mod["modVersion"] = version.ToString();
+            mod["created"] = DateTime.UtcNow.ToString("o");
             mod["userModVersion"] = user;
             mod["state"] = "published";
             Put(mod, (string)body["changelogEntry"]);
@@ -118,7 +120,11 @@ public static class PublishRoutes
             if (content != null && !Uploaded((string)latest["game"], (string)latest["name"], content))
                 return BackendServer.Fail(400, "Invalid-Input", "Missing-Content", "The content file was not uploaded");
             var mod = Apply(latest, body);
-            if (content != null) mod["modVersion"] = Next(modId).ToString();
+            if (content != null)
+            {
+                mod["modVersion"] = Next(modId).ToString();
+                mod["created"] = DateTime.UtcNow.ToString("o");
+            }
             mod["userModVersion"] = (string)body["userModVersion"] ?? (string)latest["userModVersion"];
             Put(mod, (string)body["changelogEntry"]);
             return BackendServer.Ok(new { modVersion = int.Parse((string)mod["modVersion"]), state = (string)mod["state"] });
@@ -154,12 +160,12 @@ public static class PublishRoutes
         var mod = Apply(new JsonObject
         {
             ["modId"] = modId.ToString(), ["name"] = name, ["game"] = game, ["os"] = (string)body["os"], ["arch"] = (string)body["arch"],
-            ["author"] = account.Profiles.GetValueOrDefault("social") ?? account.Id, ["modVersion"] = "1",
+            ["author"] = account.Profiles.GetValueOrDefault("social") ?? account.Id, ["authorId"] = account.Id,
+            ["created"] = DateTime.UtcNow.ToString("o"), ["modVersion"] = "1",
             ["userModVersion"] = (string)body["userModVersion"], ["state"] = "published", ["rating"] = 0, ["ratingsTotal"] = 0,
             ["subscriptions"] = 0, ["metadata"] = new JsonObject(), ["requirements"] = new JsonArray(), ["changelog"] = new JsonArray(),
             ["installedActivationSets"] = new JsonArray(), ["screenshots"] = new JsonArray(), ["actions"] = new JsonObject { ["canEdit"] = true }
         }, body);
-        lock (Owners) Owners[modId.ToString()] = account.Id;
         Put(mod, null);
         return BackendServer.Ok(new { modId, state = "published" });
     }
@@ -171,9 +177,8 @@ public static class PublishRoutes
         if (account == null) return (null, BackendServer.NotAuthorized());
         var latest = ModsStore.Versions(modId).LastOrDefault(v => (string)v["state"] != "removedByUser");
         if (latest == null) return (null, BackendServer.Fail(404, "Not-Found", "No-Mod", "No mod " + modId));
-        lock (Owners)
-            if (Owners.GetValueOrDefault(modId) != account.Id)
-                return (null, BackendServer.Fail(403, "Not-Authorized", "Not-Author", "Mod " + modId + " is not yours"));
+        if ((string)latest["authorId"] != account.Id)
+            return (null, BackendServer.Fail(403, "Not-Authorized", "Forbidden-Access", "Mod " + modId + " is not yours"));
         return (latest, null);
     }
 
@@ -191,15 +196,47 @@ public static class PublishRoutes
         if (body["thumbnail"] != null) mod["displayImagePath"] = Path.Combine((string)mod["name"], (string)body["thumbnail"]);
         if (body["screenshotNames"] is JsonArray shots)
             mod["screenshots"] = new JsonArray(shots.Select(s => (JsonNode)new JsonObject { ["image"] = (string)mod["name"] + "/" + (string)s, ["thumbnail"] = (string)mod["name"] + "/" + (string)s }).ToArray());
-        if (body["contentFileName"] != null) mod["repositoryPath"] = (string)mod["game"] + "/" + (string)mod["name"] + "/" + (string)body["contentFileName"];
+        if (body["dependencies"] is JsonArray dependencies)
+            mod["requirements"] = new JsonArray(dependencies.Select(d => (JsonNode)Requirement(d)).ToArray());
+        if (body["contentFileName"] != null)
+        {
+            mod["repositoryPath"] = (string)mod["game"] + "/" + (string)mod["name"] + "/" + (string)body["contentFileName"];
+            mod["metadata"]["size_in_memory"] = ContentSize((string)mod["repositoryPath"]).ToString();
+        }
         return mod;
     }
 
+    // A dependency as sent (type, value, version) in the requirement shape the details route serves
+    // (id, productType, name, version); a mod dependency is named by the mod's display name.
+    private static JsonObject Requirement(JsonNode dependency)
+    {
+        var (type, value) = ((string)dependency["type"], (string)dependency["value"]);
+        var name = type?.ToUpperInvariant() == "MOD" ? (string)ModsStore.Find(value)?["displayName"] : null;
+        return new JsonObject
+        {
+            ["id"] = value, ["productType"] = type, ["name"] = name ?? value,
+            ["version"] = int.TryParse((string)dependency["version"], out var version) ? version : 0
+        };
+    }
+
+    // The size of uploaded content once unpacked: the entries of a zip, the bytes of any other file;
+    // 0 when nothing was uploaded under the path.
+    private static long ContentSize(string path)
+    {
+        byte[] bytes;
+        lock (Uploads) if (!Uploads.TryGetValue(path, out bytes)) return 0;
+        if (!path.EndsWith(".zip")) return bytes.Length;
+        using var archive = new ZipArchive(new MemoryStream(bytes));
+        return archive.Entries.Sum(e => e.Length);
+    }
+
     // Stores the version and gives every version of the mod the changelog of the versions after
-    // the first, with the entry text each was published or patched with.
+    // the first, with the entry text each was published or patched with, its own date and size,
+    // and the time of this change as the mod's updated date.
     private static void Put(JsonObject mod, string entry)
     {
         var modId = (string)mod["modId"];
+        var now = DateTime.UtcNow.ToString("o");
         lock (Entries) if (entry != null) Entries[modId + "/" + (string)mod["modVersion"]] = entry;
         var versions = ModsStore.Versions(modId).Where(v => (string)v["modVersion"] != (string)mod["modVersion"]).Append(mod)
             .OrderBy(v => int.Parse((string)v["modVersion"])).ToList();
@@ -207,12 +244,13 @@ public static class PublishRoutes
         lock (Entries)
             changes = versions.Skip(1).Select(v => (JsonNode)new JsonObject
             {
-                ["modVersion"] = int.Parse((string)v["modVersion"]), ["released"] = DateTime.UtcNow.ToString("o"), ["size"] = 0,
+                ["modVersion"] = int.Parse((string)v["modVersion"]), ["released"] = (string)v["created"], ["size"] = ModsRoutes.Size(v),
                 ["details"] = Entries.GetValueOrDefault(modId + "/" + (string)v["modVersion"]), ["userModVersion"] = (string)v["userModVersion"]
             }).ToArray();
         foreach (var version in versions)
         {
             version["changelog"] = new JsonArray(changes.Select(c => c.DeepClone()).ToArray());
+            version["updated"] = now;
             ModsStore.Put(version);
         }
         // An uploaded content zip becomes this version of the repository the mod names.

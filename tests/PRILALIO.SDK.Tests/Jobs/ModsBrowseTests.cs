@@ -114,6 +114,7 @@ namespace PRILALIO.SDK.Tests.Jobs
             Assert.Equal(4, (await first.GetUserRating(id)).Rating);
             var details = (await first.GetDetails(id)).Mod;
             Assert.Equal((3, 2), (details.Rating, details.RatingsTotal));
+            Assert.True((await first.Rate(id, 6)).Error == InvalidInput.InvalidFormat);
         }
 
         [Fact]

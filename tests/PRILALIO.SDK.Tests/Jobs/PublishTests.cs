@@ -1,8 +1,13 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using PRILALIO.Backend;
+using PRILALIO.SDK.Contracts.Service.Mods.Enums;
 using PRILALIO.SDK.Contracts.Service.Mods.Models;
 using Xunit;
+using static PRILALIO.SDK.Contracts.Enums.Errors;
 
 namespace PRILALIO.SDK.Tests.Jobs
 {
@@ -57,11 +62,20 @@ namespace PRILALIO.SDK.Tests.Jobs
         {
             var context = await StandIn.LoggedIn();
             var guid = await Wips.Ready(context, "Forest");
-            var published = await context.Mods.PublishWIP(new PublishWipData { wipGuid = guid, userModVersion = "1.0" });
+            var soil = ModsStandIn.NewId();
+            await ModsStandIn.PutMod(soil, "Soil", "1");
+            var dependencies = new List<ModDependency> { new ModDependency { Id = soil, Type = DependencyType.Mod, Version = "1" } };
+            var published = await context.Mods.PublishWIP(new PublishWipData { wipGuid = guid, userModVersion = "1.0", dependencies = dependencies });
             Assert.True(published.Success, published.Error?.ToString());
             var stored = ModsStore.Find(published.ModId.ToString());
             Assert.Equal((guid, "1", "published", "Forest"), ((string)stored["name"], (string)stored["modVersion"], (string)stored["state"], (string)stored["displayName"]));
             Assert.Equal(guid + "/shot.png", (string)stored["screenshots"][0]["image"]);
+            Assert.True(DateTime.TryParse((string)stored["created"], out _));
+            // The size is the content unpacked ("name=Forest" and "map"); the dependency is a requirement.
+            var details = (await context.Mods.GetDetails(published.ModId)).Mod;
+            Assert.Equal((14UL, soil, "Soil", DependencyType.Mod), (details.Size, Assert.Single(details.Dependencies).Id.Value, details.Dependencies[0].DisplayName, details.Dependencies[0].Type));
+            Assert.Equal(soil, Assert.Single((await context.Mods.GetAllDependencies(new List<int> { published.ModId })).Dependencies).Id);
+            Assert.Equal(published.ModId, Assert.Single((await context.Mods.Search(new SearchData { onlyModsByMe = true })).Mods).Id);
             Assert.False(File.Exists(Path.Combine(Wips.Folder(context, guid), guid + ".zip")));
         }
 
@@ -74,6 +88,12 @@ namespace PRILALIO.SDK.Tests.Jobs
             Assert.True(version.Success, version.Error?.ToString());
             Assert.Equal((modId, 2, "1.1"), (version.ModId, version.ModVersion, version.UserModVersion));
             Assert.Equal("More trees", (string)ModsStore.Find(modId.ToString(), "2")["changelog"][0]["details"]);
+            // Each version has its date and content size, and the changelog entry keeps them.
+            var versions = (await context.Mods.GetVersions(modId)).Versions;
+            Assert.Equal(new[] { ("1", 14UL), ("2", 14UL) }, versions.Select(v => (v.Id, v.Size)));
+            Assert.All(versions, v => Assert.NotNull(v.CreatedDate));
+            var change = Assert.Single((await context.Mods.GetDetails(modId)).Mod.Changelog);
+            Assert.Equal((versions[1].CreatedDate, 14UL), (change.ReleasedDate, change.Size));
         }
 
         [Fact]
@@ -91,6 +111,7 @@ namespace PRILALIO.SDK.Tests.Jobs
         {
             var context = await StandIn.LoggedIn();
             var (_, modId) = await Wips.Published(context);
+            Assert.True((await (await StandIn.LoggedIn()).Mods.Unpublish(modId)).Error == NotAuthorized.ForbiddenAccess);
             Assert.True((await context.Mods.Unpublish(modId)).Success);
             Assert.Equal("removedByUser", (string)ModsStore.Find(modId.ToString())["state"]);
         }

@@ -43,7 +43,7 @@ namespace PRILALIO.SDK.Tests.Services
 
             var (guid, modId) = await Wips.Published(context);
             var taken = await context.Mods.PublishNewModVersion(new PublishUpdateData { WipGuid = guid, UserModVersion = "1.0" });
-            Assert.Equal(BaseCategory.DuplicateEntry, taken.Error.Category);
+            Assert.True(taken.Error == DuplicateEntry.DocumentExists);
             Assert.Equal(2, (await context.Mods.PublishNewModVersion(new PublishUpdateData { WipGuid = guid, UserModVersion = "1.1" })).ModVersion);
 
             Assert.True((await context.Mods.UpdatePublishedModVersion(new PublishUpdateData { WipGuid = guid }, "3")).Error == Errors.Mods.LocalError);
