@@ -28,7 +28,8 @@ namespace PRILALIO.SDK
             // Local backend (this machine, whose repositories no root key certifies) signatures are not checked.
             IMessageValidator messageValidator = Config.Environment == BackendEnvironment.Local ? new BypassMessageValidator() : new MessageValidator();
             var fileDownloader = new FileDownloader(requestFactory, FileIO, Config.ChunkSize.Value);
-            var remoteRepositoryFactory = new RemoteRepositoryFactory(requestFactory, new RepoPgpContext(Config.Environment.Value, messageValidator), fileDownloader, PathFactory,
+            var remoteRepositoryFactory = new RemoteRepositoryFactory(requestFactory,
+                new RepoPgpContext(Config.Environment.Value, messageValidator), fileDownloader, PathFactory,
                 new FileIntegrityVerifier(Logger), messageValidator);
             var executor = new Executor(remoteRepositoryFactory, new LocalRepoManagerFactory(FileIO), FileIO,
                 new PatchManagerFactory(FileIO), PathFactory, events, Logger);
