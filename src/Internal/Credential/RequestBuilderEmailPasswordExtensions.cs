@@ -18,7 +18,7 @@ internal static class RequestBuilderEmailPasswordExtensions
 {
     internal static RequestBuilder SetAuthHeader(this RequestBuilder builder, EmailAndPasswordCredential credential)
     {
-        var sha256 = SHA256.Create();
+        using var sha256 = SHA256.Create();
         var hash = sha256.ComputeHash(
             Encoding.UTF8.GetBytes(credential.Password + "<EMAIL_PASSWORD_SALT>"));
 
