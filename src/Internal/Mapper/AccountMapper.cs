@@ -14,7 +14,7 @@ namespace PRILALIO.SDK.Internal.Mapper
         {
             string ulp(string input)
             {
-                return string.IsNullOrWhiteSpace(input) || string.IsNullOrEmpty(input) || input == "ul"
+                return string.IsNullOrWhiteSpace(input) || string.IsNullOrEmpty(input) || input == "null"
                     ? null
                     : input;
             }

@@ -13,8 +13,8 @@ namespace PRILALIO.SDK.Tests.Internal
         [Fact]
         public void MapsTheBackendDetailsAndReadsPlaceholdersAsUnset()
         {
-            var response = ("{\"result\":\"OK\",\"account\":{\"email\":\"a@b.c\",\"isEmailVerified\":true,\"creationDate\":\"2020-01-02T03:04:05Z\",\"referer\":\"ul\",\"source\":\" \"}," +
-                "\"accountDetails\":{\"language\":\"de-DE\",\"country\":\"SE\",\"city\":\"Stockholm\",\"firstName\":\"ul\",\"dateOfBirth\":\"2000-05-06\"}}")
+            var response = ("{\"result\":\"OK\",\"account\":{\"email\":\"a@b.c\",\"isEmailVerified\":true,\"creationDate\":\"2020-01-02T03:04:05Z\",\"referer\":\"null\",\"source\":\" \"}," +
+                "\"accountDetails\":{\"language\":\"de-DE\",\"country\":\"SE\",\"city\":\"Stockholm\",\"firstName\":\"null\",\"dateOfBirth\":\"2000-05-06\"}}")
                 .FromJson<GetDetailsResponse>();
 
             var details = new GetDetailsResult().FromGetDetailsResponse(response);
