@@ -519,7 +519,7 @@ namespace PRILALIO.SDK.Internal.Mapper
                             !modDetails.Screenshots.Any(rm => Path.GetFileName(rm.Image) == screenshotName))
                         .ToArray()
                     : localScreenshotNames?.ToArray(),
-                screenshotsToRemove = modData.LocalData.ScreenshotsFilenames?.Count != 0
+                screenshotsToRemove = localScreenshotNames is not null && modData.LocalData.ScreenshotsFilenames?.Count != 0
                     ? modDetails.Screenshots?
                         .Where(s => !localScreenshotNames.Contains(Path.GetFileName(s.Image)))
                         .Select(s => Path.GetFileName(s.Image))

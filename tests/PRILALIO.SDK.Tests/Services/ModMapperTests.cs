@@ -97,6 +97,14 @@ namespace PRILALIO.SDK.Tests.Services
         }
 
         [Fact]
+        public void AnUpdateWithNoLocalScreenshotsRemovesTheServersOnes()
+        {
+            var mod = new Mod { Id = 12, LocalData = new LocalData { ScreenshotsFilenames = null } };
+            var details = new ModDetails { Screenshots = new List<Screenshot> { new Screenshot { Image = "https://cdn/12/a.png" } } };
+            Assert.Equal(new[] { "a.png" }, new PublishUpdateData().ToPublishUpdateRequest(mod, details, false).screenshotsToRemove);
+        }
+
+        [Fact]
         public void ModsTakeTheirEarliestSubscriptionAndLocalKind()
         {
             var details = new ModDetails { Id = 3, Playsets = new List<PlaysetInMod> { new PlaysetInMod { SubscribedDate = new DateTime(2026, 1, 10) }, new PlaysetInMod { SubscribedDate = new DateTime(2026, 1, 3) } } };
