@@ -28,7 +28,8 @@ namespace PRILALIO.SDK.Internal.Mapper
             "Document ",
             "Invalid language, must be ISO 639-1:",
             "missing field",
-            "Invalid name:"
+            "Invalid name:",
+            "Attribute fileName.fileExtension is invalid. It should be "
         };
 
         /// <summary>
