@@ -392,8 +392,9 @@ namespace PRILALIO.SDK.Internal.Platypatch
             }
             catch (ExceptionWithSubCategory e)
             {
-                // Sub-categorised exceptions become their own result directly, without the log
-                // line below.
+                // Sub-categorised exceptions become their own result after the same cleanup,
+                // without the log line below.
+                await CleanupTemporaryFiles(patchZipFilePath);
                 return e.ToResult();
             }
             catch (Exception e)
