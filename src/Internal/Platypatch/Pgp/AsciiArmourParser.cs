@@ -111,9 +111,11 @@ namespace PRILALIO.SDK.Internal.Platypatch.Pgp
                                     length = TwoOctetLengthOldFormat(reader, lengthPacket);
                                     break;
                                 case 2:
+                                    reader.BaseStream.Position--;
                                     length = FourOctetLength(reader);
                                     break;
                                 case 3:
+                                    reader.BaseStream.Position--;
                                     length = (uint)(reader.BaseStream.Length - reader.BaseStream.Position);
                                     break;
                                 default:
