@@ -29,5 +29,19 @@ namespace PRILALIO.SDK.Tests.Platypatch
             Assert.Equal(22u, packet.HashedLength);
             Assert.Equal(new byte[] { 0xFF, 0xC3, 0x28 }, packet.Signature.Single().RawValue);
         }
+
+        [Fact]
+        public void ReadsSubpacketsWithATwoOctetLength()
+        {
+            var notation = new byte[] { 192, 9, 20 }.Concat(new byte[200]);         // 201 bytes: type 20 and its body
+            byte[] issuer = { 9, 16, 0x01, 0x23, 0x45, 0x67, 0x89, 0xAB, 0xCD, 0xEF };
+            var body = new byte[] { 4, 0x00, 1, 8, 0, 213 }.Concat(notation).Concat(issuer)
+                .Concat(new byte[] { 0, 0, 0xAA, 0xBB, 0, 7, 0x7F }).ToArray();
+
+            var packet = (SignaturePacket)PacketFactory.Create(TagType.Signature, (uint)body.Length, body);
+
+            Assert.Equal("0123456789ABCDEF", packet.IssuerKey);
+            Assert.Equal(new byte[] { 0x7F }, packet.Signature.Single().RawValue);
+        }
     }
 }

@@ -79,15 +79,26 @@ namespace PRILALIO.SDK.Internal.Platypatch.Pgp.Packets
             var processed = 0;
             while (processed < count)
             {
-                var bodyLen = reader.ReadByte();
+                uint bodyLen = reader.ReadByte();
                 processed++;
+
+                if (bodyLen >= 192 && bodyLen < 255)
+                {
+                    bodyLen = ((bodyLen - 192) << 8) + reader.ReadByte() + 192;
+                    processed++;
+                }
+                else if (bodyLen == 255)
+                {
+                    bodyLen = (uint)(reader.ReadByte() << 24 | reader.ReadByte() << 16 | reader.ReadByte() << 8 | reader.ReadByte());
+                    processed += 4;
+                }
 
                 var signatureSubPacketType = (SignatureSubPacketType)reader.ReadByte();
                 processed++;
 
-                processed += bodyLen - 1;
+                processed += (int)bodyLen - 1;
 
-                var body = reader.ReadBytes(bodyLen - 1);
+                var body = reader.ReadBytes((int)bodyLen - 1);
                 switch (signatureSubPacketType)
                 {
                     case SignatureSubPacketType.SignatureCreationTime:
