@@ -6,6 +6,7 @@
 using System;
 using PRILALIO.SDK.Contracts.Enums;
 using PRILALIO.SDK.Internal.Service.Account.Request;
+using PRILALIO.SDK.Util;
 using static PRILALIO.SDK.Contracts.StandardConstantValues;
 
 namespace PRILALIO.SDK.Internal.Service.Account.Models
@@ -34,12 +35,12 @@ namespace PRILALIO.SDK.Internal.Service.Account.Models
 
         internal AccountCreateDetailsRequest ToAccountCreateDetailsRequest()
         {
-            // Language is written with plain ToString, the enum member name, where sign-up uses
-            // ToIetfTagLanguageString, so the two paths can send different strings for the same
-            // value. A date of 5 March 1990 becomes 1990-03-05, and a null date stays null.
+            // Language is written with ToIetfTagLanguageString, as sign-up does, so the two paths
+            // send the same string for the same value.
+            // A date of 5 March 1990 becomes 1990-03-05, and a null date stays null.
             return new AccountCreateDetailsRequest
             {
-                language = Language?.ToString(),
+                language = Language?.ToIetfTagLanguageString(),
                 country = Country?.ToString(),
                 dateOfBirth = DateOfBirth?.ToString("yyyy-MM-dd", Defaults.Culture),
                 firstName = FirstName,
