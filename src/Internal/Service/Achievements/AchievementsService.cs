@@ -135,8 +135,8 @@ namespace PRILALIO.SDK.Internal.Service.Achievements
             foreach (var ach in achievements)
             {
                 // The reply maps each id to a status, and the status is compared as text with OK.
-                // A null status also counts as a failure.
-                if (registerResponse.data[ach.Key]?.ToString() != "OK")
+                // A missing or null status also counts as a failure.
+                if (!registerResponse.data.TryGetValue(ach.Key, out var status) || status?.ToString() != "OK")
                 {
                     failedAchievements.Add(ach.Key);
                 }
