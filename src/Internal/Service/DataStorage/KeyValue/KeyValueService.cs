@@ -91,10 +91,10 @@ namespace PRILALIO.SDK.Internal.Service.DataStorage.KeyValue
             var results = await Task.WhenAll(tasks.ToArray()).ConfigureAwait(false);
             foreach (GetResult r in results)
             {
-                // Stops at the first result, in key order, that failed or carries no entry, and
-                // returns it converted to GetAllResult; any later results are discarded.
-                if (!r.Success || r.Entry == null) return r.CastTo<GetAllResult>();
-                entries.Add(r.Entry);
+                // Stops at the first result, in key order, that failed, and returns it converted
+                // to GetAllResult; any later results are discarded. Results with no entry are skipped.
+                if (!r.Success) return r.CastTo<GetAllResult>();
+                if (r.Entry != null) entries.Add(r.Entry);
             }
 
             return new GetAllResult() {Success = true, Entries = entries};
