@@ -62,7 +62,7 @@ namespace PRILALIO.SDK.Internal.Service.Inventory
 			// The reply's items map is keyed by namespace; only the requested namespace's inner
 			// map is copied into a new dictionary. Otherwise the result gets an empty dictionary,
 			// so InventoryItems is never null on success.
-			if (inventoryItemsResponse.items.Count > 0 && inventoryItemsResponse.items[@namespace].Count > 0) result.InventoryItems = new Dictionary<string, string>(inventoryItemsResponse.items[@namespace]);
+			if (inventoryItemsResponse.items.ContainsKey(@namespace) && inventoryItemsResponse.items[@namespace].Count > 0) result.InventoryItems = new Dictionary<string, string>(inventoryItemsResponse.items[@namespace]);
 			else result.InventoryItems = new Dictionary<string, string>();
 			return result;
 		}
