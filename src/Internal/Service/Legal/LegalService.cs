@@ -164,7 +164,7 @@ namespace PRILALIO.SDK.Internal.Service.Legal
             // Keeps required documents whose title is not in the viewed set and downloads each one
             // concurrently in the configured language. Example: list has required A and B plus
             // optional C, viewed holds A, so only B is downloaded.
-            GetDocumentResult[] documentResults =  await Task.WhenAll(allDocuments.Documents.Where(document => document.Required).Where(document => viewed.DocumentTitles.Any(title => document.Title == title) == false)
+            GetDocumentResult[] documentResults =  await Task.WhenAll((allDocuments.Documents ?? Enumerable.Empty<DocumentFrontpage>()).Where(document => document.Required).Where(document => viewed.DocumentTitles.Any(title => document.Title == title) == false)
                 .Select(
                     document => DownloadDocument(document, null, fd)
                     )                  
@@ -301,7 +301,7 @@ namespace PRILALIO.SDK.Internal.Service.Legal
 
                     // Runs only after a successful server read, since it needs the online list to
                     // find titles the server lacks.
-                    await SyncLocallyViewedDocuments(resultViewed.DocumentTitles, getViewedData.viewed).ConfigureAwait(false);
+                    await SyncLocallyViewedDocuments(resultViewed.DocumentTitles, getViewedData.viewed ?? Enumerable.Empty<string>()).ConfigureAwait(false);
                 }
                 #endregion
             }
