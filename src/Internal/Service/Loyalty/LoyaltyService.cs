@@ -131,6 +131,10 @@ namespace PRILALIO.SDK.Internal.Service.Loyalty
                 var userPointResponse = responseParser.GetResponse();
                 var result = responseParser.GetResultObject<Contracts.Service.Loyalty.Result.UserPointsResult>();
                 result.Points = new System.Collections.Generic.Dictionary<string, int>();
+                if (!result.Success)
+                {
+                    return result;
+                }
                 // The single record is wrapped in a one-entry dictionary, so callers read both
                 // forms the same way.
                 result.Points.Add(userPointResponse.pointType, userPointResponse.sum);
