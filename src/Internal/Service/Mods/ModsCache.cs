@@ -721,7 +721,11 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             var mod = await LockWhileReadingCache(() => _mods.GetValueOrNull(key)).ConfigureAwait(false);
             if (mod != null && _fileIo.PathExists(_pathFactory.GetModsMetadataPath(mod.LocalData.FolderAbsolutePath, mod.LocalData.LocalType)))
             {
-                await _fileIo.Delete(_pathFactory.GetModsMetadataPath(mod.LocalData.FolderAbsolutePath, mod.LocalData.LocalType)).ConfigureAwait(false);
+                var deleteMetadataResult = await _fileIo.Delete(_pathFactory.GetModsMetadataPath(mod.LocalData.FolderAbsolutePath, mod.LocalData.LocalType)).ConfigureAwait(false);
+                if (!deleteMetadataResult.Success)
+                {
+                    return new ModsCacheError(deleteMetadataResult.ToResult());
+                }
             }
 
             // A key that was never cached skips the file step and is reported here as LocalError.
