@@ -62,6 +62,14 @@ namespace PRILALIO.SDK.Tests.Services
             Assert.Contains("Too-Large", published.Error.Raw);
             Assert.DoesNotContain(ModsStore.All(), m => (string)m["name"] == guid);
             Assert.False(File.Exists(Path.Combine(Wips.Folder(context, guid), guid + ".zip")));
+
+            // Content that is already a zip is the user's own file and stays.
+            var packed = await Wips.Ready(context, "Packed", PublishRoutes.MaxImageBytes + 1);
+            var archive = Path.Combine(Wips.Folder(context, packed), "pack.zip");
+            ZipFile.CreateFromDirectory(Path.Combine(Wips.Folder(context, packed), "content"), archive);
+            await context.Mods.UpdateWIP(new UpdateWipData { guid = packed, contentFileOrFolderName = "pack.zip" });
+            Assert.True((await context.Mods.PublishWIP(new PublishWipData { wipGuid = packed })).Error == Errors.InternalError.InternalError);
+            Assert.True(File.Exists(archive));
         }
 
         [Fact]

@@ -158,7 +158,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             // publish are reported under that GUID.
             var progressController = new ModsUploadProgressController(publishWipData.wipGuid);
             // Archive name for generated zips, e.g. a mod named Forest gives Forest.zip inside the
-            // mod folder; the same name is used below to decide whether the archive is deleted.
+            // mod folder.
             var zipName = wipMod.Name + ".zip";
             var uploadFilesResult = await PreparePublishWithZipping(wipMod, zipName, wipMod.LocalData.ScreenshotsFilenames, progressController, fd).ConfigureAwait(false);
             if (!uploadFilesResult.Success)
@@ -166,9 +166,10 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 // Prevent the Error event to be fired twice in case something went wrong when uploading thumbnails or screenshots.
                 // This won't prevent the event if the file you are uploading is above the max allowed size
                 progressController.MarkAsFailed();
-                // Removes the archive reported in the failed result before returning the upload
-                // error.
-                await _fileIO.Delete(uploadFilesResult.ZipPath).ConfigureAwait(false);
+                // Removes a generated archive reported in the failed result before returning the
+                // upload error.
+                if (uploadFilesResult.ZipPath != Path.Combine(wipMod.LocalData.FolderAbsolutePath, wipMod.LocalData.ContentFileOrFolder))
+                    await _fileIO.Delete(uploadFilesResult.ZipPath).ConfigureAwait(false);
                 return uploadFilesResult.CastTo<PublishResult>();
             }
 
@@ -192,10 +193,10 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                     result.Error = new Error(e, "Published successfully, but setting Id in cache failed. If this WIP mod is published again, it will create a new mod in the backend.", error.FileIoStatus.Message);
                 }
             }
-            // Deletes only an archive built here: a mod Forest with content pack.zip uploads
-            // pack.zip directly, its name differs from Forest.zip, and the user's file is kept;
+            // Deletes only an archive built here: content that is already a .zip, e.g. pack.zip
+            // or Forest.zip, is uploaded directly and the user's file is kept;
             // delete errors are ignored so they never replace the publish result.
-            if (Path.GetFileName(uploadFilesResult.ZipPath) == zipName) {
+            if (uploadFilesResult.ZipPath != Path.Combine(wipMod.LocalData.FolderAbsolutePath, wipMod.LocalData.ContentFileOrFolder)) {
                 try
                 {
                     await _fileIO.Delete(uploadFilesResult.ZipPath).ConfigureAwait(false);
@@ -472,9 +473,10 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 // Prevent the Error event to be fired twice in case something went wrong when uploading thumbnails or screenshots.
                 // This won't prevent the event if the file you are uploading is above the max allowed size
                 progressController.MarkAsFailed();
-                // Removes the archive reported in the failed result before returning the upload
-                // error.
-                await _fileIO.Delete(uploadFilesResult.ZipPath).ConfigureAwait(false);
+                // Removes a generated archive reported in the failed result before returning the
+                // upload error.
+                if (uploadFilesResult.ZipPath != Path.Combine(wipMod.LocalData.FolderAbsolutePath, wipMod.LocalData.ContentFileOrFolder))
+                    await _fileIO.Delete(uploadFilesResult.ZipPath).ConfigureAwait(false);
                 return uploadFilesResult.CastTo<PublishUpdateResult>();
             }
             // Uses the backend Id stored on the WIP mod by an earlier publish, with the uploaded
@@ -486,9 +488,9 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             // On a backend failure the controller is left unmarked; only success is reported here.
             if (resultToReturn.Success)
                 progressController.MarkAsSuccess();
-            // As in PublishV2WIP, only an archive named like the generated one is deleted, and
+            // As in PublishV2WIP, only an archive built here is deleted, and
             // delete errors are ignored.
-            if (Path.GetFileName(uploadFilesResult.ZipPath) == zipName) {
+            if (uploadFilesResult.ZipPath != Path.Combine(wipMod.LocalData.FolderAbsolutePath, wipMod.LocalData.ContentFileOrFolder)) {
                 try
                 {
                     await _fileIO.Delete(uploadFilesResult.ZipPath).ConfigureAwait(false);
@@ -608,6 +610,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
         {
             var absoluteSourcePath = Path.Combine(wipMod.LocalData.FolderAbsolutePath, wipMod.LocalData.ContentFileOrFolder);
             var currentStage = PackagingStage.PackagingStarted;
+            var archiveCreated = false;
 
             // The handler captures currentStage by reference, so each progress event carries the
             // stage reached at the moment it fires.
@@ -652,6 +655,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 using (ZipArchive archive = ZipFile.Open(zipPath, ZipArchiveMode.Create))
                 {                
                     currentStage = PackagingStage.ZipFileCreated;
+                    archiveCreated = true;
                     // Record progress after having created the zip file
                     overallPackagingProgress?.RecordProgress(1);
                     if (isDirectory)
@@ -681,6 +685,13 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             }
             catch (Exception e)
             {
+                if (archiveCreated)
+                {
+                    try
+                    {
+                        await _fileIO.Delete(zipPath).ConfigureAwait(false);
+                    } catch {}
+                }
                 return new Result()
                 {
                     Success = false,
