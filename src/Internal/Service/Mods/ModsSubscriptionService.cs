@@ -560,8 +560,8 @@ namespace PRILALIO.SDK.Internal.Service.Mods
         /// <summary>
         /// Sets a server mod's entry to enabled in the cache, optionally marks it enabled in the
         /// backend, then persists. The backend step is skipped when enableOnBackend is false, and
-        /// enableResult then stays successful. In that case the persist counts as synced and clears
-        /// the dirty flags, although UpdatedSyncedWithBackend is not moved.
+        /// enableResult then stays successful. In that case the persist is treated as a local change,
+        /// so the dirty flags are cleared only if the playset was not already dirty.
         /// </summary>
         public async Task<Result> Enable(int modId, int playsetId, bool enableOnBackend = true, FlowData flowData = null)
         {
@@ -614,7 +614,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 });
             }
 
-            return await UpdateAndPersistPlaysetMetadata(playset, enableResult.Success).ConfigureAwait(false);
+            return await UpdateAndPersistPlaysetMetadata(playset, enableOnBackend && enableResult.Success, !enableOnBackend).ConfigureAwait(false);
         }
         
         /// <summary>
