@@ -434,6 +434,16 @@ namespace PRILALIO.SDK.Internal.Util
                 // file nor its directory.
                 using (var fs = CreateAppendStream(path))
                 {
+                    if (fs == null)
+                    {
+                        return new FileIOStatus
+                        {
+                            Success = false,
+                            ErrorCode = DiskIOError.FileNotFound,
+                            Message = "Path does not exist"
+                        };
+                    }
+
                     // Rewinds the source so that all of it is appended, not just what remains
                     // after the caller's last write to it.
                     data.Seek(0, SeekOrigin.Begin);
