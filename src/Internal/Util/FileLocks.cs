@@ -15,7 +15,11 @@ namespace PRILALIO.SDK.Internal.Util
 
         public FileLocks()
         {
-            FileLockList = new Dictionary<string, AsyncReaderWriterLock>();
+            lock (AccessList)
+            {
+                if (FileLockList == null)
+                    FileLockList = new Dictionary<string, AsyncReaderWriterLock>();
+            }
         }
 
         public AsyncReaderWriterLock FetchLock(string absolutePath)
