@@ -185,9 +185,9 @@ namespace PRILALIO.SDK.Network.Unity
             if (prilalioRequest is not null)
             {
                 LogI("==Request Headers==", LogLevel.L1_Debug);
-                var headers = prilalioRequest.Headers;
-                // Defaults are appended into the list held by the request object itself, after the
-                // caller's own headers, and that combined list is what gets applied.
+                var headers = new List<Header>(prilalioRequest.Headers);
+                // Defaults are appended into a copy of the request's list, after the caller's own
+                // headers, and that combined list is what gets applied.
                 headers.AddRange(DefaultRequestHeaders);
 
                 foreach (Header header in headers)
@@ -432,7 +432,7 @@ namespace PRILALIO.SDK.Network.Unity
             }
 
             // Set before GenerateRequest so that it reaches unityRequest.timeout. With a null
-            // request the timeout stays 0, so the polling loop below runs no iterations.
+            // request the download default is applied to the Unity request instead.
             if (request != null && request.Timeout == 0)
             {
                 request.Timeout = (int)this.timeoutFileDownload.TotalSeconds;
@@ -448,6 +448,11 @@ namespace PRILALIO.SDK.Network.Unity
                 GenerateDownloadHandler(downloadChunkHandler), null))
             {
                 var tokenRegistration = cancellationToken.Register(() => unityRequest.Abort());
+
+                if (unityRequest.timeout == 0)
+                {
+                    unityRequest.timeout = (int)this.timeoutFileDownload.TotalSeconds;
+                }
 
                 LogI("Sending request", LogLevel.L1_Debug);
                 LogI("Awaiting response", LogLevel.L1_Debug);
