@@ -426,7 +426,7 @@ namespace PRILALIO
 
                 Func<String, String> FixJsonValue = (input) =>
                 {
-                    if (string.IsNullOrWhiteSpace(input) == true || string.IsNullOrEmpty(input) == true || input == @"ul")
+                    if (string.IsNullOrWhiteSpace(input) == true || string.IsNullOrEmpty(input) == true || input == @"null")
                     {
                         return null;
                     }
