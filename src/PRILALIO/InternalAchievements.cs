@@ -309,7 +309,7 @@ namespace PRILALIO
                 var failedAchievements = new List<string>();
                 foreach (var a in achievements)
                 {
-                    if (parsedResponse.data[a.Key].GetType() != typeof(string) || (string)parsedResponse.data[a.Key] != "OK")
+                    if (!parsedResponse.data.TryGetValue(a.Key, out var value) || !(value is string) || (string)value != "OK")
                     {
                         failedAchievements.Add(a.Key);
                     }
