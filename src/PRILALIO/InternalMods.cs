@@ -44,6 +44,10 @@ namespace PRILALIO
                 Log("Mods.SetActivationOrder", LogLevel.L1_Debug, fd);
 
                 var setId = playsetId ?? 0;
+                if (modActivationOrderList != null && modActivationOrderList.Exists(x => x.ActivationOrder < 0))
+                {
+                    return new Mods.Result.ResetActivationOrder { Success = false, Error = new Error(Error.InvalidInput.InvalidFormat, "mods: Must be an array in the format [{id: number, order: number}]") };
+                }
                 var setActivationOrderResult = await this.PerformSetActivationOrder(modActivationOrderList, setId);
 
                 var activationOrderList = modActivationOrderList;
@@ -765,14 +769,14 @@ namespace PRILALIO
                     };
                 }
 
+                mod.Playsets.Find(x => x.PlaysetId == setId).ModIsEnabled = true;
+                var cacheResult = Cache.Update(mod);
+
                 if (!markAsEnabledResult.Success)
                 {
                     InternalContext.Cache.Mods.SetHasLocalChanges(true);
                     InternalContext.Cache.Mods.SaveCacheToDisk();
                 }
-
-                mod.Playsets.Find(x => x.PlaysetId == setId).ModIsEnabled = true;
-                var cacheResult = Cache.Update(mod);
                 if (!cacheResult.Success)
                 {
                     var errorEnum = FileIO.ConvertInternalFileError(cacheResult.ErrorCode);
