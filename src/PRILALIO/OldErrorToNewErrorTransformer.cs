@@ -70,9 +70,16 @@ namespace PRILALIO
                 {
                     foreach (var error in WildCardTransform)
                     {
-                        if (errorMessage.StartsWith(error))
+                        if (errorCode == error)
                         {
-                            errorMessage = error + "*";
+                            foreach (var key in TransformMap.Keys)
+                            {
+                                if (key.Item1 == error && key.Item2.Length > 0 && errorMessage.StartsWith(key.Item2, StringComparison.Ordinal))
+                                {
+                                    errorMessage = key.Item2;
+                                    break;
+                                }
+                            }
                             break;
                         }
                     }
