@@ -264,20 +264,27 @@ namespace PRILALIO
                 }
 
                 Result result = new Result();
-                if (syncDirection == SyncDirection.Upstream)
+                FileIOStatus fileIOStatus;
+                FileIOStatus ioStateus;
+                try
                 {
-                    result = await UpstreamSync(flowData);
+                    if (syncDirection == SyncDirection.Upstream)
+                    {
+                        result = await UpstreamSync(flowData);
+                    }
+                    else
+                    {
+                        result = await DownstreamSync(flowData);
+                    }
+
+                    fileIOStatus = CleanSubscribedModsFolder(flowData);
+                    ioStateus = Cache.UpdateUnmanagedCache();
                 }
-                else
+                finally
                 {
-                    result = await DownstreamSync(flowData);
+                    // we just performed a sync - there can not be any changes
+                    UnsetSync();
                 }
-
-                FileIOStatus fileIOStatus = CleanSubscribedModsFolder(flowData);
-                FileIOStatus ioStateus = Cache.UpdateUnmanagedCache();
-
-                // we just performed a sync - there can not be any changes
-                UnsetSync();
 
                 if (!fileIOStatus.Success)
                 {
@@ -390,8 +397,11 @@ namespace PRILALIO
                                 _Result.Download downloadResult = await DownloadAllImages(getDetailsResult.Mod, flowData: flowData);
                                 if (downloadResult.Success)
                                 {
-                                    cachedMod.LocalData.ThumbnailFilename = downloadResult.ThumbnailFilename;
-                                    cachedMod.LocalData.ScreenshotsFilenames = downloadResult.ScreenshotsFilenames;
+                                    if (cachedMod.LocalData != null)
+                                    {
+                                        cachedMod.LocalData.ThumbnailFilename = downloadResult.ThumbnailFilename;
+                                        cachedMod.LocalData.ScreenshotsFilenames = downloadResult.ScreenshotsFilenames;
+                                    }
                                 }
                                 else
                                 {
@@ -425,7 +435,7 @@ namespace PRILALIO
 
                                 // Delete unnessasary files
                                 filePaths = new List<string>();
-                                if (InternalContext.FileIO.ListFiles(cachedMod.LocalData.FolderAbsolutePath, out filePaths).Success)
+                                if (cachedMod.LocalData != null && InternalContext.FileIO.ListFiles(cachedMod.LocalData.FolderAbsolutePath, out filePaths).Success)
                                 {
                                     foreach (string file in filePaths)
                                     {
@@ -559,7 +569,16 @@ namespace PRILALIO
                 }
 
                 InternalContext.Cache.Mods.SetHasLocalChanges(syncFail);
-                InternalContext.Cache.Mods.SaveCacheToDisk();
+                FileIOStatus fileIOStatus = InternalContext.Cache.Mods.SaveCacheToDisk();
+                if (!fileIOStatus.Success)
+                {
+                    Enum error = SDK.FileIO.ConvertInternalFileError(fileIOStatus.ErrorCode);
+                    return new Result()
+                    {
+                        Success = false,
+                        Error = new Error(error, "Save changes to disk failed", fileIOStatus.Message)
+                    };
+                }
 
                 return new Result()
                 {
