@@ -78,7 +78,7 @@ namespace PRILALIO
                 {
                     lock (CacheLock)
                     {
-                        return UnmanagedCache;
+                        return new List<Mods.Mod>(UnmanagedCache);
                     }
                 }
 
@@ -230,6 +230,11 @@ namespace PRILALIO
 
                         var status = InternalContext.FileIO.ListDirectories(InternalContext.FileIO.GetModsPath("", Mods.LocalType.Subscribed), out modFolderNames);
 
+                        if (!status.Success)
+                        {
+                            return;
+                        }
+
                         var modWorkInProgressFolderNames = new List<string>();
                         status = InternalContext.FileIO.ListDirectories(InternalContext.FileIO.GetModsPath("", Mods.LocalType.WorkInProgress), out modWorkInProgressFolderNames);
 
@@ -364,15 +369,18 @@ namespace PRILALIO
 
                 public Mods.Mod GetModInPlayset(int modId, int playsetId)
                 {
-                    foreach (var modMetadata in ModMetadataCache.Values)
+                    lock (CacheLock)
                     {
-                        if (modMetadata.id == modId && modMetadata.playsets.ContainsKey(playsetId.ToString()))
+                        foreach (var modMetadata in ModMetadataCache.Values)
                         {
-                            return MetadataToMod(modMetadata);
+                            if (modMetadata.id == modId && modMetadata.playsets.ContainsKey(playsetId.ToString()))
+                            {
+                                return MetadataToMod(modMetadata);
+                            }
                         }
-                    }
 
-                    return null;
+                        return null;
+                    }
                 }
                 #endregion
 
