@@ -332,7 +332,7 @@ namespace PRILALIO
 				if (!viewed.Success)
 					return CastResult<Legal.Result.ListUnviewed>(viewed);
 
-				foreach (_DocumentFrontpage document in allDocuments.Documents)
+				foreach (_DocumentFrontpage document in allDocuments.Documents ?? new List<_DocumentFrontpage>())
 				{
 					if (document.Type == Legal.DocumentType.Notice || document.Type == Legal.DocumentType.Privacy)
 					{
