@@ -140,6 +140,9 @@ namespace PRILALIO
 
 					result.Points = new Dictionary<string, int>();
 
+					if (!result.Success)
+						return result;
+
 					foreach(_Response._Point point in internalResult.points)
 					{
 						result.Points.Add(point.pointType, point.sum);
@@ -155,6 +158,10 @@ namespace PRILALIO
 				Loyalty.Result.UserPoints result2 = parser2.GetResultObject<Loyalty.Result.UserPoints>();
 
 				result2.Points = new Dictionary<string, int>();
+
+				if (!result2.Success)
+					return result2;
+
 				result2.Points.Add(internalResult2.pointType, internalResult2.sum);
 
 				return result2;
