@@ -63,7 +63,8 @@ namespace PRILALIO
 
             public _RequestBuilder SetAuthHeader(Credential.EmailAndPassword credential)
             {
-                byte[] bytes = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(credential.Password + "<PASSWORD_SALT>"));
+                using var sha256 = SHA256.Create();
+                byte[] bytes = sha256.ComputeHash(Encoding.UTF8.GetBytes(credential.Password + "<PASSWORD_SALT>"));
                 StringBuilder builder = new StringBuilder();
                 foreach (byte b in bytes)
                 {
