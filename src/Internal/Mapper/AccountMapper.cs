@@ -12,7 +12,7 @@ namespace PRILALIO.SDK.Internal.Mapper
         internal static GetDetailsResult FromGetDetailsResponse(this GetDetailsResult details,
             GetDetailsResponse response, ILogger logger = null, FlowData fd = null)
         {
-            string ulp(string input)
+            string fixJsonValue(string input)
             {
                 return string.IsNullOrWhiteSpace(input) || string.IsNullOrEmpty(input) || input == "null"
                     ? null
@@ -24,12 +24,12 @@ namespace PRILALIO.SDK.Internal.Mapper
                 return details;
             }
 
-            details.Email = ulp(response.account.email);
+            details.Email = fixJsonValue(response.account.email);
             details.IsEmailVerified = response.account.isEmailVerified;
-            details.CreationDate = ulp(response.account.creationDate).ParseDateTime("creation date",
+            details.CreationDate = fixJsonValue(response.account.creationDate).ParseDateTime("creation date",
                 "GetDetailsResult", "AccountMapper", logger, fd);
-            details.Referer = ulp(response.account.referer);
-            details.Source = ulp(response.account.source);
+            details.Referer = fixJsonValue(response.account.referer);
+            details.Source = fixJsonValue(response.account.source);
 
             if (response.accountDetails == null)
             {
@@ -37,16 +37,16 @@ namespace PRILALIO.SDK.Internal.Mapper
             }
             else
             {
-                details.Language = ulp(response.accountDetails.language).GetLanguage();
-                details.Country = ulp(response.accountDetails.country).GetCountry();
-                details.FirstName = ulp(response.accountDetails.firstName);
-                details.LastName = ulp(response.accountDetails.lastName);
-                details.AddressLine1 = ulp(response.accountDetails.addressLine1);
-                details.AddressLine2 = ulp(response.accountDetails.addressLine2);
-                details.City = ulp(response.accountDetails.city);
-                details.State = ulp(response.accountDetails.state);
-                details.ZipCode = ulp(response.accountDetails.zipCode);
-                details.DateOfBirth = ulp(response.accountDetails.dateOfBirth).ParseDateTime("date of birth",
+                details.Language = fixJsonValue(response.accountDetails.language).GetLanguage();
+                details.Country = fixJsonValue(response.accountDetails.country).GetCountry();
+                details.FirstName = fixJsonValue(response.accountDetails.firstName);
+                details.LastName = fixJsonValue(response.accountDetails.lastName);
+                details.AddressLine1 = fixJsonValue(response.accountDetails.addressLine1);
+                details.AddressLine2 = fixJsonValue(response.accountDetails.addressLine2);
+                details.City = fixJsonValue(response.accountDetails.city);
+                details.State = fixJsonValue(response.accountDetails.state);
+                details.ZipCode = fixJsonValue(response.accountDetails.zipCode);
+                details.DateOfBirth = fixJsonValue(response.accountDetails.dateOfBirth).ParseDateTime("date of birth",
                     "GetDetailsResult", "AccountMapper", logger, fd);
             }
 
