@@ -126,15 +126,15 @@ namespace PRILALIO.SDK.Internal.Service.DataStorage.KeyValue
                 .ConfigureAwait(false);
 
             var parser = CreateResponseParser<GetEntryResponse>(response, fd);
-            var eglResponse = parser.GetResponse();
+            var getEntryResponse = parser.GetResponse();
             var result = parser.GetResultObject<GetResult>();
 
             // On failure, or when the server sends no entries, the parsed result is returned with
             // Entry left unset.
-            if (!result.Success || eglResponse.entries == null || eglResponse.entries.Length == 0) return result;
+            if (!result.Success || getEntryResponse.entries == null || getEntryResponse.entries.Length == 0) return result;
 
             // Only the first returned entry is used, even if the server sends several.
-            EntryResponse entryResponse = eglResponse.entries[0];
+            EntryResponse entryResponse = getEntryResponse.entries[0];
             result.Entry = new Entry(entryResponse.path, entryResponse.value, entryResponse.timestamp);
 
             return result;
@@ -160,19 +160,19 @@ namespace PRILALIO.SDK.Internal.Service.DataStorage.KeyValue
                 .ConfigureAwait(false);
 
             var parser = CreateResponseParser<GetEntryResponse>(response, fd);
-            var eglResponse = parser.GetResponse();
+            var getEntryResponse = parser.GetResponse();
             var result = parser.GetResultObject<GetAllResult>();
 
             // On failure or an empty entries array, Entries is left as the parser produced it
             // rather than set to an empty list here.
-            if (!result.Success || eglResponse.entries == null || eglResponse.entries.Length == 0) return result;
+            if (!result.Success || getEntryResponse.entries == null || getEntryResponse.entries.Length == 0) return result;
 
             result.Entries = new List<Entry>();
             // Entries are copied in the server's order, each keeping its path, value and
             // timestamp.
-            foreach (var eglValue in eglResponse.entries)
+            foreach (var entryResponse in getEntryResponse.entries)
             {
-                var kvpValue = new Entry(eglValue.path, eglValue.value, eglValue.timestamp);
+                var kvpValue = new Entry(entryResponse.path, entryResponse.value, entryResponse.timestamp);
                 result.Entries.Add(kvpValue);
             }
 
