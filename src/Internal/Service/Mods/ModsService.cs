@@ -1601,8 +1601,8 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                             // Only playsets whose ID is missing online are added. For example,
                             // online playsets 1 and 2 with local playsets 1, 2 and 3 add playset
                             // 3.
-                            var mods1 = lm.Playsets.Where(lp => !mod.Playsets.Any(op => op.PlaysetId == lp.PlaysetId));
-                            mod.Playsets.AddRange(mods1);
+                            var missingPlaysets = lm.Playsets.Where(lp => !mod.Playsets.Any(op => op.PlaysetId == lp.PlaysetId));
+                            mod.Playsets.AddRange(missingPlaysets);
                         }
 
                         localMods.Remove(lm);

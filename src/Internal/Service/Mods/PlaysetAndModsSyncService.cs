@@ -591,22 +591,22 @@ namespace PRILALIO.SDK.Internal.Service.Mods
             // Images go to the temp folder first, so a failed download leaves the final folder as
             // it was. This call also writes the new thumbnail and screenshot names into
             // cachedMod.LocalData, and DeleteOldFiles then keeps exactly those files.
-            var resultA = await DownloadModToTempFolder(getDetails.Mod.ToModDownloadMetadata(), cachedMod, flowData).ConfigureAwait(false);
-            if (!resultA.Success)
+            var downloadResult = await DownloadModToTempFolder(getDetails.Mod.ToModDownloadMetadata(), cachedMod, flowData).ConfigureAwait(false);
+            if (!downloadResult.Success)
             {
-                return resultA;
+                return downloadResult;
             }
 
-            var resultB = await MoveTempFilesToFinalFolder(cachedMod.Id, cachedMod.Version).ConfigureAwait(false);
-            if (!resultB.Success)
+            var moveResult = await MoveTempFilesToFinalFolder(cachedMod.Id, cachedMod.Version).ConfigureAwait(false);
+            if (!moveResult.Success)
             {
-                return resultB.ToResult();
+                return moveResult.ToResult();
             }
 
-            var resultC = await DeleteOldFiles(cachedMod.LocalData).ConfigureAwait(false);
-            if (!resultC.Success)
+            var deleteOldFilesResult = await DeleteOldFiles(cachedMod.LocalData).ConfigureAwait(false);
+            if (!deleteOldFilesResult.Success)
             {
-                Log(resultC.Message, LogLevel.L2_Warning);
+                Log(deleteOldFilesResult.Message, LogLevel.L2_Warning);
             }
 
             // The mod's dirty flag is cleared only if the cache accepted the update.
@@ -629,20 +629,20 @@ namespace PRILALIO.SDK.Internal.Service.Mods
         {
             string tempMetaFilesDirectory = _pathFactory.GetModsPath(ModPath.GetModFolderName(modDownloadMetadata.Id, modDownloadMetadata.Version, true, _context.Logger), LocalType.Subscribed);
 
-            var resultA = await _modsDownloader.DownloadAllImages(
+            var downloadImagesResult = await _modsDownloader.DownloadAllImages(
                 modDownloadMetadata,
                 tempMetaFilesDirectory,
                 null,
                 flowData
             ).ConfigureAwait(false);
 
-            if (resultA.Success)
+            if (downloadImagesResult.Success)
             {
-                cachedMod.LocalData.ThumbnailFilename = resultA.ThumbnailFilename;
-                cachedMod.LocalData.ScreenshotsFilenames = resultA.ScreenshotsFilenames;
+                cachedMod.LocalData.ThumbnailFilename = downloadImagesResult.ThumbnailFilename;
+                cachedMod.LocalData.ScreenshotsFilenames = downloadImagesResult.ScreenshotsFilenames;
             }
 
-            return resultA;
+            return downloadImagesResult;
         }
 
         /// <summary>
@@ -654,8 +654,8 @@ namespace PRILALIO.SDK.Internal.Service.Mods
         internal async Task<FileIOStatus> MoveTempFilesToFinalFolder(int modId, string version)
         {
             string tempMetaFilesDirectory = Path.Combine(_pathFactory.GetModsPath(ModPath.GetModFolderName(modId, version, true, _context.Logger), LocalType.Subscribed), ".metadata");
-            var listFilesC = await _context.FileIO.ListFiles(tempMetaFilesDirectory).ConfigureAwait(false);
-            if (listFilesC.Status.Success)
+            var listTempFilesResult = await _context.FileIO.ListFiles(tempMetaFilesDirectory).ConfigureAwait(false);
+            if (listTempFilesResult.Status.Success)
             {
                 var modFolderName = ModPath.GetModFolderName(modId, version, false, _context.Logger);
                 var finalModBaseDir = _pathFactory.GetModsPath(modFolderName, LocalType.Subscribed);
@@ -672,7 +672,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                     await _context.FileIO.CreateDirectory(Path.Combine(finalModBaseDir, ".metadata")).ConfigureAwait(false);
                 }
 
-                foreach (var filePath in listFilesC.Result)
+                foreach (var filePath in listTempFilesResult.Result)
                 {
                     var finalMetadataFilePath = _pathFactory.GetModsPath(Path.Combine(modFolderName, ".metadata", Path.GetFileName(filePath)), LocalType.Subscribed);
                     // A file of the same name already at the target is deleted first, so the move
@@ -697,7 +697,7 @@ namespace PRILALIO.SDK.Internal.Service.Mods
                 }
             }
 
-            return listFilesC.Status;
+            return listTempFilesResult.Status;
         }
 
         /// <summary>
@@ -1024,14 +1024,14 @@ namespace PRILALIO.SDK.Internal.Service.Mods
         /// </summary>
         internal async Task<Result> PerformSubscribeMods(int playsetId, Dictionary<string, ChangeTracked<PlaysetSubscribedModMetaData>> dirtyMods, FlowData flowData)
         {
-            var subscribeMe = dirtyMods.Select(m => new KeyValuePair<int, string>(m.Value.TrackedObject.Id, m.Value.TrackedObject.Version));
+            var modsToSubscribe = dirtyMods.Select(m => new KeyValuePair<int, string>(m.Value.TrackedObject.Id, m.Value.TrackedObject.Version));
 
-            if (subscribeMe.Count() == 0)
+            if (modsToSubscribe.Count() == 0)
             {
                 return Result.ResultSuccessful();
             }
 
-            var subscribeResult = await _modsBackendApiService.MarkAsSubscribed(subscribeMe, playsetId, flowData).ConfigureAwait(false);
+            var subscribeResult = await _modsBackendApiService.MarkAsSubscribed(modsToSubscribe, playsetId, flowData).ConfigureAwait(false);
             if (subscribeResult.Success)
             {
                 // Mark synced mods
