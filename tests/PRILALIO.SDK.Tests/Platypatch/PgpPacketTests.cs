@@ -43,5 +43,19 @@ namespace PRILALIO.SDK.Tests.Platypatch
             Assert.Equal("0123456789ABCDEF", packet.IssuerKey);
             Assert.Equal(new byte[] { 0x7F }, packet.Signature.Single().RawValue);
         }
+
+        [Fact]
+        public void ReadsAnEmbeddedSignatureAsASignatureBody()
+        {
+            byte[] embedded = { 4, 0x19, 1, 10, 0, 0, 0, 0, 0xAA, 0xBB, 0, 7, 0x7F };  // v4 primary key binding, SHA512
+            var body = new byte[] { 4, 0x18, 1, 8, 0, 0, 0, 15, 14, 32 }.Concat(embedded)
+                .Concat(new byte[] { 0xAA, 0xBB, 0, 7, 0x7F }).ToArray();
+
+            var packet = (SignaturePacket)PacketFactory.Create(TagType.Signature, (uint)body.Length, body);
+
+            var signature = packet.UnhashedSubpacketDataSet.OfType<EmbeddedSignatureSubPacket>().Single().Signature;
+            Assert.Equal((SignatureType)0x19, signature.SignatureType);
+            Assert.Equal(HashAlgorithm.SHA512, signature.HashAlgorithm);
+        }
     }
 }

@@ -13,11 +13,10 @@ namespace PRILALIO.SDK.Internal.Platypatch.Pgp.Packets
 
         protected override void ParseInternal(BinaryReader reader)
         {
-            TagType type = (TagType)reader.ReadByte();
-            byte length = reader.ReadByte();
-            var body = reader.ReadBytes(length);
+            // The subpacket body is a whole signature packet body, without a packet header.
+            var body = reader.ReadBytes((int)reader.BaseStream.Length);
 
-            Signature = new SignaturePacket(type, length, body);
+            Signature = new SignaturePacket(TagType.Signature, (uint)body.Length, body);
         }
     }
 }
