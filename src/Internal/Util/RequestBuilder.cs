@@ -241,12 +241,12 @@ namespace PRILALIO.SDK.Internal.Util
                 }
 
                 // POST and PUT with no body is not allowed by firewall
-                // Set an empty body, required by firewall rule, unless a file is uploaded
+                // Set an empty body, required by firewall rule, unless a file or stream is uploaded
                 if (method == RESTMethod.POST || method == RESTMethod.PUT)
                 {
                     if (request.Body == null)
                     {
-                        if (chunkHandler == null || string.IsNullOrEmpty((chunkHandler as ChunkHandler)?.FileAbsolutePath))
+                        if (chunkHandler == null || (chunkHandler.Stream == null && string.IsNullOrEmpty((chunkHandler as ChunkHandler)?.FileAbsolutePath)))
                         {
                             request.Body = new byte[0];
                             contentType = ContentType.JSON;

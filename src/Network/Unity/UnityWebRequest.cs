@@ -530,12 +530,18 @@ namespace PRILALIO.SDK.Network.Unity
             }
 
             UploadHandler uploadHandler = null;
-            // Uploads from memory only when the chunk handler has neither a stream nor a file
-            // path; otherwise it sends the file at FileAbsolutePath, read through the ChunkHandler
-            // type.
+            // Uploads from memory when the chunk handler has neither a stream nor a file path,
+            // sends the stream's bytes when it has a stream alone, and otherwise sends the file at
+            // FileAbsolutePath, read through the ChunkHandler type.
             if (uploadChunkHandler.Stream is null && string.IsNullOrEmpty((uploadChunkHandler as ChunkHandler).FileAbsolutePath))
             {
                 uploadHandler = GenerateUploadHandler(request);
+            }
+            else if (string.IsNullOrEmpty((uploadChunkHandler as ChunkHandler).FileAbsolutePath))
+            {
+                var streamBytes = new MemoryStream();
+                uploadChunkHandler.Stream.CopyTo(streamBytes);
+                uploadHandler = new UploadHandlerRaw(streamBytes.ToArray());
             }
             else
             {

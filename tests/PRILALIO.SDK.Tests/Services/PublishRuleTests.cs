@@ -7,6 +7,7 @@ using PRILALIO.Backend;
 using PRILALIO.SDK.Contracts.Enums;
 using PRILALIO.SDK.Contracts.Service.Mods.Models;
 using PRILALIO.SDK.Internal.Events.Upload;
+using PRILALIO.SDK.Internal.Service.Mods;
 using PRILALIO.SDK.Tests.Jobs;
 using Xunit;
 using static PRILALIO.SDK.Contracts.Enums.Errors;
@@ -70,6 +71,16 @@ namespace PRILALIO.SDK.Tests.Services
             await context.Mods.UpdateWIP(new UpdateWipData { guid = packed, contentFileOrFolderName = "pack.zip" });
             Assert.True((await context.Mods.PublishWIP(new PublishWipData { wipGuid = packed })).Error == Errors.InternalError.InternalError);
             Assert.True(File.Exists(archive));
+        }
+
+        [Fact]
+        public async Task AStreamWithoutAFilePathIsUploaded()
+        {
+            var context = await StandIn.LoggedIn();
+            var mods = new ModsBackendApiService(context);
+            var url = await mods.GetPresignedUrl("Streamed", "content.zip");
+            var uploaded = await mods.UploadFileToPresignedUrl(url.PresignedUrl, null, url.ContentType, null, new MemoryStream(new byte[] { (byte)'P', (byte)'K', 3, 4 }));
+            Assert.True(uploaded.Success, uploaded.Error?.ToString());
         }
 
         [Fact]
