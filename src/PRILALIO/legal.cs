@@ -447,7 +447,7 @@ namespace PRILALIO
 				{
 					AgeCheck ageCheck = new AgeCheck(InternalContext);
 					AgeCheck.Result.Check ageCheckResult = await ageCheck.IsUserUnderAgeAsync(fd);
-					if(ageCheckResult != AgeCheck.Result.Check.NotUnderAge)
+					if(ageCheckResult == AgeCheck.Result.Check.NotUnderAge)
 					{
 						InternalContext.InternalTelemetry.Enable(fd);
 					}
